@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+public class WindowChange : UIBehaviour
+{
+	/// <summary>
+	/// Empty override: dimension changes trigger nothing here.
+	/// </summary>
+	protected override void OnRectTransformDimensionsChange()
+	{
+	}
+}
