@@ -1,6 +1,5 @@
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Co;
 using DG.Tweening;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Co;
 using DG.Tweening;
 using Spine;
 using UnityEngine;

@@ -14,7 +14,20 @@ public class Globals : StaticObject
 		Story=0,
 		Challenge,
 		Hard,
-		Hell
+		Hell,
+		NORMAL=Story
+	}
+
+	// Stage ids the ad checks look at: both name the first stage.
+	public static class STAGE_TYPE
+	{
+		public const int SIMPLE = 1;
+		public const int NORMAL = 1;
+	}
+
+	public enum LANGUAGE
+	{
+		kor = (int)SystemLanguage.Korean
 	}
 
 	static Globals s_instance = null;
@@ -80,8 +93,8 @@ public class Globals : StaticObject
 	private int m_dw = 0;
 	private int m_dh = 0;
 
-	private SaveDataTKV	m_showMonsterInfo;
-	private SaveDataTKV	m_newHonInfo;
+	private SaveDataTKV	m_showMonsterInfo = new SaveDataTKV();
+	private SaveDataTKV	m_newHonInfo = new SaveDataTKV();
 
 
 	public ObscuredInt m_level { set; get; }

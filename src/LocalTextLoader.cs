@@ -19,7 +19,7 @@ public class LocalTextLoader : StaticObject
     }
 
     [HideInInspector]
-	public Dictionary<string, string> m_localTexts;
+	public Dictionary<string, string> m_localTexts = new Dictionary<string, string>();
 
 	private static Dictionary<string, int> s_keyIndex;
 
@@ -92,7 +92,7 @@ public class LocalTextLoader : StaticObject
     {
         XmlDocument xml = new XmlDocument();
         xml.XmlResolver = null;
-        xml.LoadXml(Helper.getTextFromEncryptedResource3("common/Data/localText", "localText"));
+        xml.LoadXml(Helper.getTextFromEncryptedResource("common/Data/localText", "localText"));
 		XmlNodeList texts = xml.GetElementsByTagName ("text");
 
         for (int i = 0; i < texts.Count; ++i)

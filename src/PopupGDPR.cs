@@ -14,7 +14,6 @@ using TMPro;
 
 using DG.Tweening;
 
-using StructData;
 
 using System.Security.Cryptography;
 

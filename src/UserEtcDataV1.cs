@@ -1,5 +1,4 @@
 using UnityEngine;
-using Stores;
 using CodeStage.AntiCheat.Storage;
 using CodeStage.AntiCheat.ObscuredTypes;
 

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// The attacks of one path within a wave.
+/// </summary>
+public struct _StagePathAttack
+{
+	public int id;
+	public List<_StageAttack> listttacks;
+}

@@ -1,0 +1,132 @@
+// Stand-in for uGUI (UnityEngine.UI): the components hold their state and raise their events; the
+// player's "click" command presses Buttons and Toggles, and "show" prints what they display.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Graphic : UIBehaviour
+    {
+        [SerializeField] Color m_Color = Color.white;
+        public bool raycastTarget = true;
+        public virtual Color color { get => m_Color; set => m_Color = value; }
+        public virtual void SetNativeSize() { }
+        public RectTransform rectTransform => (RectTransform)transform;
+    }
+    public class MaskableGraphic : Graphic { }
+
+    public class Image : MaskableGraphic
+    {
+        public Sprite sprite;
+        public float fillAmount = 1f;
+        public Material material;
+        public override void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+        public override void SetNativeSize() { if (texture != null) rectTransform.sizeDelta = new Vector2(texture.width, texture.height); }
+    }
+
+    public class Text : MaskableGraphic
+    {
+        [SerializeField] string m_Text = "";
+        public int fontSize = 14;
+        public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        [SerializeField] bool m_Interactable = true;
+        public Graphic targetGraphic;
+        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
+        public bool IsInteractable() => m_Interactable;
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        /// <summary>What a touch on the button does: raises onClick when active and interactable.</summary>
+        public void Press() { if (isActiveAndEnabled && interactable) m_OnClick.Invoke(); }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+    }
+
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        [SerializeField] bool m_IsOn;
+        public ToggleGroup group;
+        public Graphic graphic;
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                if (value && group != null)
+                    foreach (var t in group.transform.root.GetComponentsInChildren<Toggle>(true))
+                        if (t != this && t.group == group && t.m_IsOn) { t.m_IsOn = false; t.onValueChanged.Invoke(false); }
+                onValueChanged.Invoke(value);
+            }
+        }
+        /// <summary>What a touch on the toggle does: a grouped toggle that is on stays on.</summary>
+        public void Press()
+        {
+            if (!isActiveAndEnabled || !interactable) return;
+            if (group != null && m_IsOn && !group.allowSwitchOff) return;
+            isOn = !isOn;
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        [SerializeField] float m_Value;
+        public float minValue = 0f, maxValue = 1f;
+        public bool wholeNumbers;
+        public RectTransform fillRect;
+        public SliderEvent onValueChanged = new SliderEvent();
+        public float value
+        {
+            get => m_Value;
+            set
+            {
+                float v = Mathf.Clamp(value, minValue, maxValue);
+                if (wholeNumbers) v = Mathf.Round(v);
+                if (v == m_Value) return;
+                m_Value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public bool horizontal = true, vertical = true;
+        public float horizontalNormalizedPosition, verticalNormalizedPosition;
+        public Vector2 normalizedPosition
+        {
+            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
+            set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
+        }
+    }
+
+    public class GraphicRaycaster : UIBehaviour { }
+    public class Mask : UIBehaviour { }
+    public class CanvasScaler : UIBehaviour { }
+    public class LayoutGroup : UIBehaviour { }
+    public class HorizontalLayoutGroup : LayoutGroup { }
+    public class VerticalLayoutGroup : LayoutGroup { }
+    public class GridLayoutGroup : LayoutGroup { }
+}

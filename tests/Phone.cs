@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives the game as the player program does: a fresh launch in a save folder of the test's own
+/// (the game's statics start over, as in a new process), then waits, clicks and taps.
+/// </summary>
+static class Phone
+{
+	public static string NewSave()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		return dir;
+	}
+
+	static List<(FieldInfo field, object value)> s_initial;
+
+	/// <summary>Launches the game; an existing save folder is a later start of the same phone.</summary>
+	public static string Start(string save = null)
+	{
+		if (s_initial == null)
+		{
+			s_initial = new List<(FieldInfo, object)>();
+			foreach (Type t in typeof(Globals).Assembly.GetTypes().Where(t => !t.IsGenericTypeDefinition).Append(typeof(MonoSingleton<StaticObject>)))
+			{
+				RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (!f.IsLiteral && !f.IsInitOnly) s_initial.Add((f, f.GetValue(null)));
+			}
+		}
+		foreach (var (f, v) in s_initial) f.SetValue(null, Fresh(v));
+		save ??= NewSave();
+		Player.Start(save);
+		return save;
+	}
+
+	/// <summary>A new copy of a static's first value, so what one run added is gone.</summary>
+	static object Fresh(object v)
+	{
+		switch (v)
+		{
+			case Array a: return a.Clone();
+			case IDictionary d:
+				var nd = (IDictionary)Activator.CreateInstance(v.GetType());
+				foreach (DictionaryEntry e in d) nd.Add(e.Key, e.Value);
+				return nd;
+			case IList l:
+				var nl = (IList)Activator.CreateInstance(v.GetType());
+				foreach (object e in l) nl.Add(e);
+				return nl;
+		}
+		return v;
+	}
+
+	/// <summary>Launches and waits until the lobby is up.</summary>
+	public static string StartInLobby(string save = null)
+	{
+		save = Start(save);
+		Assert.True(WaitFor(() => SceneLobby.instance() != null, 15), "the lobby did not come up");
+		Wait(0.5f);
+		return save;
+	}
+
+	public static void Wait(float seconds) => Engine.Run(seconds);
+
+	public static bool WaitFor(Func<bool> done, float seconds)
+	{
+		for (float t = 0; t < seconds; t += Engine.FrameTime)
+		{
+			if (done()) return true;
+			Engine.Step();
+		}
+		return done();
+	}
+
+	public static void Click(string name)
+	{
+		Assert.True(Player.Click(name), "nothing to click: " + name);
+		Engine.Step();
+	}
+
+	public static string Show()
+	{
+		var w = new StringWriter();
+		Player.Show(w);
+		return w.ToString();
+	}
+
+	public static T Find<T>() where T : Component
+		=> Engine.AllObjects(true).Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
+
+	/// <summary>No script threw: the engine reports each exception as an error.</summary>
+	public static void NoErrors()
+		=> Assert.DoesNotContain(Engine.Log, l => l.StartsWith("error: "));
+}
