@@ -13,6 +13,8 @@ public class KgGameLogic : MonoBehaviour
 	static bool s_isPaused = false;
 	static int s_tweenTag = 0;
 
+	public ScenePlay m_scenePlay;
+
 	[HideInInspector] public ObscuredInt m_idCurWave = 0;
 
 	public static KgGameLogic instance()
