@@ -59,7 +59,7 @@ public class NewMonList : MonoBehaviour
 
             scroll_item.m_index = i;
             string key = m_curMonList[i];
-            FighterInfo data = FighterInfoLoader.instance().get_data(key);
+            _Fighter data = FighterInfoLoader.instance().get_data(key);
 
             // Keys that have no fighter data keep an empty item.
             if (data.id != key)
