@@ -130,27 +130,30 @@ public class DataManager : StaticObject
 		else
 		{
 			load();
-			Globals.instance().Set_curGold(m_baseData.gold);
-			Globals.instance().Set_curGems(m_baseData.gem);
-			Globals.instance().Set_curStar(m_baseData.star);
-			Globals.instance().Set_curTrophy(m_baseData.trophy);
-			Globals.instance().Set_curTrophyOpenCount(m_baseData.trophyOpen);
-
-			Globals.instance().Set_soundOn(m_baseData.soundOn);
-			Globals.instance().Set_musicOn(m_baseData.musicOn);
-			Globals.instance().Set_tutorialStep(m_baseData.tutorialStep);
-
-			Globals.instance().Set_firstHeroIndex(m_baseData.firstHero);
-			Globals.instance().Set_secondHeroIndex(m_baseData.secondHero);
-			
-			Globals.instance().Set_firstPetIndex(m_baseData.firstPet);
-
-			Globals.instance().Set_firstHonIndex(m_baseData.firstHon);
-			Globals.instance().Set_secondHonIndex(m_baseData.secondHon);
-			Globals.instance().Set_thirdHonIndex(m_baseData.thirdHon);
-			
-			Globals.instance().Set_firstMercenaryIndex(m_baseData.firstMercenary);
 		}
+
+		// A new profile starts from the values it saved, as a loaded one does, not from the ones
+		// Globals is created with.
+		Globals.instance().Set_curGold(m_baseData.gold);
+		Globals.instance().Set_curGems(m_baseData.gem);
+		Globals.instance().Set_curStar(m_baseData.star);
+		Globals.instance().Set_curTrophy(m_baseData.trophy);
+		Globals.instance().Set_curTrophyOpenCount(m_baseData.trophyOpen);
+
+		Globals.instance().Set_soundOn(m_baseData.soundOn);
+		Globals.instance().Set_musicOn(m_baseData.musicOn);
+		Globals.instance().Set_tutorialStep(m_baseData.tutorialStep);
+
+		Globals.instance().Set_firstHeroIndex(m_baseData.firstHero);
+		Globals.instance().Set_secondHeroIndex(m_baseData.secondHero);
+		
+		Globals.instance().Set_firstPetIndex(m_baseData.firstPet);
+
+		Globals.instance().Set_firstHonIndex(m_baseData.firstHon);
+		Globals.instance().Set_secondHonIndex(m_baseData.secondHon);
+		Globals.instance().Set_thirdHonIndex(m_baseData.thirdHon);
+		
+		Globals.instance().Set_firstMercenaryIndex(m_baseData.firstMercenary);
     }
 	
 	void OnDestroy()

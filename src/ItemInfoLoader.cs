@@ -13,7 +13,7 @@ public class ItemInfoLoader : StaticObject
     private static bool s_appIsQuitting = false;
 
 	[HideInInspector]
-	public Dictionary<string, List<_ItemInfo>> m_items;
+	public Dictionary<string, List<_ItemInfo>> m_items = new Dictionary<string, List<_ItemInfo>>();
 
 
     /// <summary>
@@ -81,6 +81,8 @@ public class ItemInfoLoader : StaticObject
             // Store the edited entry back in the list so the change is kept.
             infos[i] = one;
         }
+
+        set_iap_info();
     }
 
     void OnDestroy()

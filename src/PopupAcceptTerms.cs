@@ -48,27 +48,16 @@ public class PopupAcceptTerms : PopupBase
     }
 
     /// <summary>
-    /// Unchecking either box hides the accept button; checking both never shows it again here, and
-    /// never clears m_accepted.
+    /// The accept button shows only while both boxes are checked.
     /// </summary>
     void check_accept()
     {
-        if (m_privacyStatement && m_termOfServices)
-        {
-            m_accepted = true;
-        }
-        else
-        {
-            m_btnAccept.gameObject.SetActive(false);
-        }
+        m_btnAccept.gameObject.SetActive(m_privacyStatement && m_termOfServices);
     }
 
-    /// <summary>
-    /// Accepts without checking the two boxes.
-    /// </summary>
     public void on_btn_accept()
     {
-        m_accepted = true;
+        m_accepted = m_privacyStatement && m_termOfServices;
     }
 
     public void on_btn_quit()

@@ -111,6 +111,7 @@ public class PopupGDPR1 : PopupBase
 
 	public void on_check_eu_gdpr()
 	{
+		StartCoroutine(co_check_eu_gdpr());
 	}
 
 	public void on_btn_accept()
@@ -127,5 +128,6 @@ public class PopupGDPR1 : PopupBase
 
 	public void on_btn_learn_more()
 	{
+		Application.OpenURL("http://gdprinfo.example:33364/GdprServer/aosdesc.html");
 	}
 }

@@ -104,7 +104,7 @@ public class PopupShop : PopupBase
 
     private bool m_checkGetItem;
 
-    private List<string> m_listHeroMotion;
+    private List<string> m_listHeroMotion = new List<string>();
 
     /// <summary>
     /// Static, so the locks survive this popup being disabled and re-enabled.

@@ -709,18 +709,25 @@ namespace UnityEngine
                 return copy;
             }
             var map = new Dictionary<Object, Object>();
-            var pairs = new List<(Component src, Component dst)>();
             GameObject root = null;
             Build(() =>
             {
-                root = CloneTree(srcRoot, parent, map, pairs);
+                root = CloneInto(srcRoot, parent, map);
                 root.name = srcRoot.name + "(Clone)";
-                if (parent == null) { root.m_transform.m_parent = null; }
-                else if (worldStays) root.m_transform.position = srcRoot.m_transform.position;
+                if (parent != null && worldStays) root.m_transform.position = srcRoot.m_transform.position;
                 if (at.HasValue) { root.m_transform.position = at.Value.pos; root.m_transform.rotation = at.Value.rot; }
-                foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
             }, false);
             return original is GameObject ? root : map[original];
+        }
+
+        /// <summary>A copy of the tree under parent, inside the build in progress.</summary>
+        internal static GameObject CloneInto(GameObject src, Transform parent, Dictionary<Object, Object> map = null)
+        {
+            map ??= new Dictionary<Object, Object>();
+            var pairs = new List<(Component src, Component dst)>();
+            var root = CloneTree(src, parent, map, pairs);
+            foreach (var (s, d) in pairs) CopyFields(s, d, map);
+            return root;
         }
 
         static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map, List<(Component, Component)> pairs)

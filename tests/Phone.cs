@@ -62,13 +62,34 @@ static class Phone
 		return v;
 	}
 
-	/// <summary>Launches and waits until the lobby is up.</summary>
+	/// <summary>Launches and waits until the lobby is up, accepting the terms on a first run.</summary>
 	public static string StartInLobby(string save = null)
 	{
 		save = Start(save);
 		Assert.True(WaitFor(() => SceneLobby.instance() != null, 15), "the lobby did not come up");
 		Wait(0.5f);
+		if (Globals.instance().firstRun)
+		{
+			Click("Tgl_Privacy");
+			Click("Tgl_Terms");
+			Click("Btn_Accept");
+		}
+		Wait(0.5f);
 		return save;
+	}
+
+	/// <summary>Opens Options and lets its notice check (which closes what is on top when it fails) finish.</summary>
+	public static void OpenOptions()
+	{
+		Click("popupOption");
+		Wait(0.5f);
+	}
+
+	/// <summary>The text shown on the active object at the end of path.</summary>
+	public static string Text(string path)
+	{
+		GameObject go = Engine.AllObjects(false).First(g => Engine.PathOf(g).EndsWith(path));
+		return go.GetComponent<UnityEngine.UI.Text>()?.text ?? go.GetComponent<TMPro.TMP_Text>().text;
 	}
 
 	public static void Wait(float seconds) => Engine.Run(seconds);
@@ -101,5 +122,5 @@ static class Phone
 
 	/// <summary>No script threw: the engine reports each exception as an error.</summary>
 	public static void NoErrors()
-		=> Assert.DoesNotContain(Engine.Log, l => l.StartsWith("error: "));
+		=> Assert.False(Engine.Log.Any(l => l.StartsWith("error: ")), string.Join("\n", Engine.Log.Where(l => l.StartsWith("error: "))));
 }

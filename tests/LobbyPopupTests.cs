@@ -1,0 +1,55 @@
+using UnityEngine;
+using Xunit;
+
+public class LobbyPopupTests
+{
+	[Fact]
+	public void J12_rating_opens_the_store_page_and_gives_100_gems_and_cancel_gives_nothing()
+	{
+		Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_Rate");
+		Phone.Click("popupStarRating/Btn_Cancel");
+		Assert.Equal(0, (int)Globals.instance().curGems);
+		Assert.Empty(Application.OpenedUrls);
+
+		Phone.Click("Btn_Rate");
+		Phone.Click("popupStarRating/Btn_Ok");
+		Assert.Equal(100, (int)Globals.instance().curGems);
+		Assert.StartsWith("market://details?id=", Application.OpenedUrls[0]);
+		Assert.Equal("popupOption", PopupManager.instance().curPopup.name);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J13_the_quit_popup_opens_from_the_menu_or_the_back_key_and_quits()
+	{
+		Phone.StartInLobby();
+		Input.PressKey(KeyCode.Escape);
+		Engine.Step();
+		Assert.Equal("popupQuit", PopupManager.instance().curPopup.name);
+		Phone.Click("popupQuit/Btn_Close");
+		Assert.False(PopupManager.instance().is_show_popup());
+
+		Phone.Click("Menu/Btn_Quit");
+		Phone.Click("Btn_MoreGame");
+		Assert.Single(Application.OpenedUrls);
+		Assert.False(Application.isQuitting);
+		Phone.Click("popupQuit/Btn_Quit");
+		Assert.True(Application.isQuitting);
+	}
+
+	[Fact]
+	public void J29_the_item_info_popup_shows_its_title_text_and_icon_and_closes()
+	{
+		Phone.StartInLobby();
+		PopupManager.instance().on_add_popup("popupItemInfo");
+		PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key("Reward", "Gems x5", "Icon_Gem");
+		string shown = Phone.Show();
+		Assert.Contains("popupItemInfo/Root/TMP_Title (0, 0) text \"Reward\"", shown);
+		Assert.Contains("popupItemInfo/Root/Raw_Icon (0, 0) image Icon_Gem", shown);
+		Phone.Click("popupItemInfo/Root/Btn_Close");
+		Assert.False(PopupManager.instance().is_show_popup());
+		Phone.NoErrors();
+	}
+}

@@ -1,0 +1,56 @@
+using UnityEngine;
+using Xunit;
+
+public class OptionsTests
+{
+	[Fact]
+	public void J5_a_language_chosen_in_options_reloads_the_texts_and_is_kept_across_starts()
+	{
+		string save = Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_Language");
+		Phone.Click("German");
+		Assert.Equal("de", LocalTextLoader.instance().m_language);
+		Assert.Equal("Optionen", Phone.Text("popupOption/Root/Title"));
+
+		Phone.StartInLobby(save);
+		Assert.Equal("de", LocalTextLoader.instance().m_language);
+		Assert.Equal("Baue Türme neben die Straße.", LocalTextLoader.instance().get_string("loading_ment_1"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void A_language_without_its_own_texts_falls_back_to_English_and_a_toggle_turning_off_changes_nothing()
+	{
+		Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_Language");
+		Phone.Click("German");
+		Phone.Click("French");
+		Assert.Equal((int)SystemLanguage.French, Globals.instance().selectedLanguage);
+		Assert.Equal("en", LocalTextLoader.instance().m_language);
+		Assert.Equal("Options", Phone.Text("popupOption/Root/Title"));
+	}
+
+	[Fact]
+	public void J6_sound_and_music_switches_are_saved_with_the_profile()
+	{
+		string save = Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Tgl_Music");
+		Phone.Click("Tgl_Sound");
+		Assert.False(Globals.instance().musicOn);
+		Assert.False(Globals.instance().soundOn);
+		Assert.False(Camera.main.GetComponent<AudioSource>().isPlaying);
+
+		Phone.StartInLobby(save);
+		Assert.False(Globals.instance().musicOn);
+		Assert.False(Globals.instance().soundOn);
+		Phone.OpenOptions();
+		Assert.Contains("popupOption/Root/Tgl_Music (0, 0) toggle off", Phone.Show());
+		Phone.Click("Tgl_Music");
+		Assert.True(Globals.instance().musicOn);
+		Assert.True(Camera.main.GetComponent<AudioSource>().isPlaying);
+		Phone.NoErrors();
+	}
+}
