@@ -33,6 +33,11 @@ public class KgGameLogic : MonoBehaviour
 	/// </summary>
 	public static int s_continueCount = 0;
 	public static int s_continueFee = 30;
+	/// <summary>
+	/// Damage and blast radius of the bomb items, by item id (BltBomb.EITEM_BOMB).
+	/// </summary>
+	static readonly float[] s_bombDamage = { 0f, 60f, 120f, 240f };
+	static readonly float[] s_bombRadius = { 0f, 80f, 110f, 150f };
 
 	public ScenePlay m_scenePlay;
 	public NewMonList m_newMonList;
@@ -625,7 +630,48 @@ public class KgGameLogic : MonoBehaviour
 				m_waitingBarrack.set_stand_by_pos(pos);
 			on_touch_cancel();
 		}
+		else
+		{
+			m_touchMode = E_WAIT_TOUCH.EWAIT_NONE;
+			use_item(pos);
+		}
 	}
+
+	/// <summary>
+	/// Drops the chosen bomb on _pos from above the screen and takes one from the player's stock.
+	/// Battle items 1 to 3 are the bombs BIG, SUPER and MEGA; their damage and blast radius grow
+	/// with their kind.
+	/// </summary>
+	void use_item(Vector3 _pos)
+	{
+		ItemUserData item = DataManager.instance().get_item_user_data(m_itemId, "InGame");
+		if (item == null || item.cnt < 1 || m_itemId >= s_bombDamage.Length)
+			return;
+
+		item.cnt -= 1;
+		DataManager.instance().m_userData.m_dirty1 = true;
+		DataManager.instance().save_etc();
+
+		BltBomb bomb = PrefabPool.instance().pop_unit("blt_bomb_2", "prefab", "/Bullet/").GetComponent<BltBomb>();
+		bomb.fire_direct(m_itemId, _pos + new Vector3(0f, 400f), _pos, s_bombDamage[m_itemId], s_bombRadius[m_itemId]);
+		m_scenePlay.refresh_item_ui();
+	}
+
+	/// <summary>
+	/// A spirit of the player's deck (data mon&lt;id&gt;, prefab hon) comes to guard the end of the first
+	/// path.
+	/// </summary>
+	public void summon_hon(string _key)
+	{
+		List<Vector3> path = m_paths[1];
+		Vector3 guard = path[path.Count - 1];
+		_Fighter data = FighterInfoLoader.instance().get_data(_key);
+		Warrior spirit = PrefabPool.instance().pop_unit("hon", "avatar", "/Warrior/").GetComponent<Warrior>();
+		spirit.gameObject.SetActive(true);
+		spirit.init(_key, guard, guard, data.info.arrSkills[0].mainTarget.fRx[0], null);
+		show_effect("EFF_SummonMercenary", guard, 1f);
+	}
+
 
 	/// <summary>
 	/// An arrow landed: it hits its target if the target is still there and near, the bullet func

@@ -77,9 +77,10 @@ public class PopupInGameShop : PopupBase
         }
 
         // For item 1, s_shopList[1] is 6, giving shop row 5; an ID whose entry is 0 yields -1
-        // here.
+        // here, and such an item is offered only singly.
         int _ingameShopIndex = s_shopList[m_itemID] - 1;
-        _ItemInfo _inGameShopInfo = ItemInfoLoader.instance().m_items["InGameShop"][_ingameShopIndex];
+        m_btnBuy5.gameObject.SetActive(_ingameShopIndex >= 0);
+        _ItemInfo _inGameShopInfo = _ingameShopIndex >= 0 ? ItemInfoLoader.instance().m_items["InGameShop"][_ingameShopIndex] : _inGameInfo;
 
         m_rawIcon5.texture = BundleManager.instance().load_resource<Texture>("image", _inGameInfo.strPicFile, "/03_Item/");
         m_txtName5.text = LocalTextLoader.instance().get_string(_inGameInfo.type + ".name" + _inGameInfo.id) + "x5";

@@ -129,11 +129,11 @@ public class PopupTowerUpgrade : PopupBase {
 
 				if (m_selectedTower.m_grade == 6) {
 					// The start price is picked by tower type for grade 6 or other grades, then 10
-					// is added per infinity level already gained.
-					price = s_infinityStartPrice6[(int)m_selectedTower.m_towerType] + (int)m_selectedTower.m_infinityLevel * 10;
+					// is added per level up to the next one, the price on_btn_upgrade_infinity takes.
+					price = s_infinityStartPrice6[(int)m_selectedTower.m_towerType] + ((int)m_selectedTower.m_infinityLevel + 1) * 10;
 				}
 				else {
-					price = s_infinityStartPrice5[(int)m_selectedTower.m_towerType] + (int)m_selectedTower.m_infinityLevel * 10;
+					price = s_infinityStartPrice5[(int)m_selectedTower.m_towerType] + ((int)m_selectedTower.m_infinityLevel + 1) * 10;
 				}
 
 				float buffTime = 0.0f;
@@ -646,10 +646,12 @@ public class PopupTowerUpgrade : PopupBase {
 
 		int root_index = tower.m_unitInfo.arrOpenSkill[index];
 		int current_level = tower.m_unitInfo.arrOpenSkillLevel[index];
-		// A skill already at its max level is not charged and not levelled.
+		// A skill already at its max level, or one the gold does not cover, is not charged and not
+		// levelled.
 		if (curTower.info.arrSkills[root_index].maxLevel <= current_level) return;
 
 		int price = curTower.info.arrSkills[root_index].price;
+		if (KgGameLogic.instance().get_game_gold() < price) return;
 
 		KgGameLogic.instance().update_gold(KgGameLogic.instance().get_game_gold() - price);
 

@@ -4,14 +4,15 @@ using TMPro;
 
 /// <summary>
 /// The play scene's UI behind KgGameLogic.m_scenePlay: the gold, lives and wave labels, the build
-/// menu of a site, a tower's upgrade ring, the battle's popups (children of the PopupManager) and
-/// the pause button.
+/// menu of a site, a tower's upgrade ring, the spirit slots, the battle item bar, the battle's
+/// popups (children of the PopupManager) and the pause button.
 /// </summary>
 public class ScenePlay : MonoBehaviour
 {
 	public TextMeshProUGUI m_txtGold;
 	public TextMeshProUGUI m_txtLife;
 	public TextMeshProUGUI m_txtWave;
+	public TextMeshProUGUI m_txtHonPoint;
 	public Button m_btnCallWave;
 	public Button m_btnCancelRally;
 
@@ -21,12 +22,31 @@ public class ScenePlay : MonoBehaviour
 	public Button m_btnOpenSite;
 	public Text m_txtOpenPrice;
 
+	public HonSlot[] m_honSlots;
+	public int[] m_itemIds;
+	public Button[] m_btnItems;
+	public Text[] m_txtItemCounts;
+
 	Button m_selectedSite = null;
 	bool m_isPausedByPopup = false;
 	int m_escFrame = -1;
 
+	/// <summary>
+	/// The spirit slots and the item bar show unless the level disables them; slot i takes the
+	/// spirit of the player's deck slot i, open while i is under the player's slot limit.
+	/// </summary>
 	public void init_ui()
 	{
+		_StageLevel level = KgGameLogic.instance().m_curLevelData;
+		for (int i = 0; i < m_honSlots.Length; ++i)
+		{
+			m_honSlots[i].gameObject.SetActive(!level.disableHon);
+			m_honSlots[i].init(Globals.instance().m_honSlotLimit, i);
+		}
+		m_txtHonPoint.gameObject.SetActive(!level.disableHon);
+		for (int i = 0; i < m_btnItems.Length; ++i)
+			m_btnItems[i].gameObject.SetActive(!level.disableItem);
+
 		update_ui();
 		refresh_item_ui();
 	}
@@ -37,10 +57,58 @@ public class ScenePlay : MonoBehaviour
 		m_txtGold.text = logic.get_game_gold().ToString();
 		m_txtLife.text = logic.m_curGameLife.ToString();
 		m_txtWave.text = logic.m_idCurWave + "/" + logic.m_curLevelData.listWaves.Count;
+		m_txtHonPoint.text = logic.m_honPoint.ToString();
+		for (int i = 0; i < m_honSlots.Length; ++i)
+			m_honSlots[i].update_cost(logic.m_honPoint);
 	}
 
+	/// <summary>
+	/// The count of each battle item the player holds.
+	/// </summary>
 	public void refresh_item_ui()
 	{
+		for (int i = 0; i < m_btnItems.Length; ++i)
+		{
+			ItemUserData item = DataManager.instance().get_item_user_data(m_itemIds[i], "InGame");
+			m_txtItemCounts[i].text = (item != null ? (int)item.cnt : 0).ToString();
+		}
+	}
+
+	/// <summary>
+	/// A touch on a battle item: with some in stock the next touch on the map drops it there,
+	/// with none the battle shop offers it.
+	/// </summary>
+	public void on_btn_item(int _id)
+	{
+		KgGameLogic logic = KgGameLogic.instance();
+		if (KgGameLogic.s_isGameOver || logic.get_touch_mode() == KgGameLogic.E_WAIT_TOUCH.EWAIT_RESET_BARRACK_POS)
+			return;
+
+		ItemUserData item = DataManager.instance().get_item_user_data(_id, "InGame");
+		if (item != null && item.cnt > 0)
+		{
+			logic.m_itemId = _id;
+			logic.set_touch_mode(KgGameLogic.E_WAIT_TOUCH.EWAIT_USE_ITEM);
+			return;
+		}
+
+		show_popup("popupInGameShop", true, true, true, null).GetComponent<PopupInGameShop>().set_data(_id);
+	}
+
+	/// <summary>
+	/// A spirit slot's button: summons its spirit when the spirit points cover its cost.
+	/// </summary>
+	public void on_btn_summon(int _slot)
+	{
+		HonSlot slot = m_honSlots[_slot];
+		KgGameLogic logic = KgGameLogic.instance();
+		if (logic.m_honPoint < slot.m_honCost || slot.m_summonCount >= 7)
+			return;
+
+		logic.m_honPoint -= slot.m_honCost;
+		logic.summon_hon(slot.m_hon);
+		slot.on_summon();
+		update_ui();
 	}
 
 	/// <summary>
