@@ -954,6 +954,13 @@ namespace UnityEngine
             mousePosition = new Vector3(x, y);
             s_mouseDown = true;
         }
+        /// <summary>Holds one finger at (x, y) for the next frame, moved by (dx, dy) since the frame
+        /// before; a drag is one call a frame.</summary>
+        public static void Drag(float x, float y, float dx, float dy)
+        {
+            s_touches.Clear();
+            s_touches.Add(new Touch { position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy), phase = TouchPhase.Moved });
+        }
         public static void PressKey(KeyCode k) => s_keys.Add(k);
         internal static void EndFrame() { s_touches.Clear(); s_keys.Clear(); s_mouseDown = false; }
         internal static void Clear() { EndFrame(); mousePosition = Vector3.zero; }

@@ -12,10 +12,11 @@ public class BattleTests
 	static int Gold => Logic.get_game_gold();
 
 	/// <summary>Map gate 1, then Start (or the infinity mode); the first start's story is skipped
-	/// unless asked for.</summary>
-	static void Play(string _button = "Btn_Start", bool _skipStory = true, string _save = null)
+	/// unless asked for. _inLobby runs in the lobby first.</summary>
+	static void Play(string _button = "Btn_Start", bool _skipStory = true, string _save = null, System.Action _inLobby = null)
 	{
 		Phone.StartInLobby(_save);
+		_inLobby?.Invoke();
 		Phone.Click("Gate1/Body");
 		Phone.Click(_button);
 		Assert.True(Phone.WaitFor(() => Logic != null && Engine.currentScene == "play", 20), "no battle");
@@ -100,6 +101,423 @@ public class BattleTests
 		Logic.m_scenePlay.on_btn_build("CT_1");
 		Assert.Null(Tower(4));
 		Assert.Equal(110, Gold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J37_towers_shoot_arrows_shells_and_magic_and_kills_pay_gold()
+	{
+		Play();
+		Build(1, "AT_1");
+		Build(2, "MT_1");
+		Phone.Click("site4");
+		Phone.Click("Btn_Open");
+		Build(4, "CT_1");
+		Assert.Equal(60, Gold);
+		bool arrow = false, shell = false, magic = false;
+		Assert.True(Phone.WaitFor(() =>
+		{
+			arrow |= Object.FindObjectsOfType<BltArrow>().Length > 0;
+			shell |= Object.FindObjectsOfType<BltBomb>().Length > 0;
+			magic |= Object.FindObjectsOfType<BltMagic>().Length > 0;
+			return KgGameLogic.s_isGameOver;
+		}, 60));
+		Assert.True(arrow && shell && magic);
+		int leaked = 20 - Logic.m_curGameLife;
+		Assert.Equal(60 + 10 * (6 - leaked), Gold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void Barracks_soldiers_block_a_monster_and_fight_it()
+	{
+		Play();
+		BarrackTower barracks = (BarrackTower)Build(2, "BT_1");
+		Phone.Wait(2);
+		Warrior[] soldiers = Object.FindObjectsOfType<Warrior>();
+		Assert.Equal(3, soldiers.Length);
+		Assert.Equal(new Vector3(0, -120), barracks.m_vStandByPos);
+		Assert.True(Phone.WaitFor(() => MonProc.s_listMonster.Any(m => m.m_opponents.Count == 1), 30));
+		MonProc blocked = MonProc.s_listMonster.First(m => m.m_opponents.Count == 1);
+		Warrior soldier = (Warrior)blocked.m_opponents[0];
+		Phone.Wait(3);
+		Assert.Equal(0f, blocked.get_move_speed());
+		Assert.True(soldier.m_hp < 50);
+		int gold = Gold;
+		Assert.True(Phone.WaitFor(() => blocked.is_dead(), 10));
+		Assert.True(Gold >= gold + 10);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J32_upgrade_then_pick_a_branch_the_level_allows()
+	{
+		Play();
+		Build(1, "AT_1");
+		Phone.Click("tower1");
+		Assert.Equal("110", Phone.Text("Btn_Upgrade0/price"));
+		Assert.Null(GameObject.Find("Btn_Upgrade1"));
+		Phone.Click("Btn_Upgrade0");
+		Assert.Equal(330, Gold);
+		Phone.Click("Btn_Upgrade0");
+		Assert.Equal("AT_2", Tower(1).m_strDataKey);
+		Assert.Equal(220, Gold);
+
+		// The level leaves AT_4 out, so of the two branches only AT_3 can be bought.
+		Phone.Click("tower1");
+		Assert.True(GameObject.Find("Btn_Upgrade1/lock").activeSelf);
+		Assert.False(GameObject.Find("Btn_Upgrade1").GetComponent<UnityEngine.UI.Button>().interactable);
+		Confirm("Btn_Upgrade0");
+		Assert.Equal("AT_3", Tower(1).m_strDataKey);
+		Assert.Equal(3, Tower(1).m_grade);
+		Assert.Equal(60, Gold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J33_a_tower_skill_takes_its_price_and_needs_the_gold()
+	{
+		Play();
+		Build(1, "AT_1");
+		Phone.Click("tower1");
+		Confirm("Btn_Upgrade0");
+		Phone.Click("tower1");
+		Confirm("Btn_Upgrade0");
+		Assert.Equal(60, Gold);
+
+		// refresh_ui never shows the skill buttons, so their handlers are called as the button would.
+		Phone.Click("tower1");
+		PopupTowerUpgrade ring = Phone.Find<PopupTowerUpgrade>();
+		ring.on_btn_skill_upgrade_1();
+		ring.on_btn_skill_upgrade_1();
+		Assert.Equal(10, Gold);
+		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
+		Assert.Equal(-1, TowerInfoLoader.instance().get_data("AT_3").info.arrOpenSkillLevel[0]);
+
+		Phone.Click("tower1");
+		ring.on_btn_skill_upgrade_1();
+		ring.on_btn_skill_upgrade_1();
+		Assert.Equal(10, Gold);
+		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J35_selling_refunds_the_price_before_the_first_wave_and_the_sell_price_after()
+	{
+		Play();
+		Build(1, "AT_1");
+		Phone.Click("tower1");
+		Assert.Equal("+70", Phone.Text("Btn_Sell/price"));
+		Confirm("Btn_Sell");
+		Phone.Wait(0.1f);
+		Assert.Null(Tower(1));
+		Assert.Equal(400, Gold);
+		Assert.True(GameObject.Find("site1").GetComponent<UnityEngine.UI.Button>().enabled);
+
+		Build(1, "AT_1");
+		WaitWave(1);
+		Phone.Click("tower1");
+		Confirm("Btn_Sell");
+		Assert.Equal(380, Gold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J36_the_rally_point_moves_where_the_map_is_touched_within_range()
+	{
+		Play();
+		BarrackTower barracks = (BarrackTower)Build(2, "BT_1");
+		Phone.Click("tower2");
+		Phone.Click("Btn_Patrol");
+		Phone.Wait(0.2f);
+		Assert.Equal(KgGameLogic.E_WAIT_TOUCH.EWAIT_RESET_BARRACK_POS, Logic.get_touch_mode());
+		Input.Tap(640 + 100, 360 - 60);
+		Phone.Wait(0.1f);
+		Assert.Equal(new Vector3(100, -60), barracks.m_vStandByPos);
+		Phone.Wait(3);
+		Assert.Contains(Object.FindObjectsOfType<Warrior>(), w => w.transform.localPosition == new Vector3(84, -52));
+
+		// A touch out of range calls the move off, as does the cancel button.
+		Phone.Click("tower2");
+		Phone.Click("Btn_Patrol");
+		Phone.Wait(0.2f);
+		Input.Tap(640 + 500, 360 + 300);
+		Phone.Wait(0.1f);
+		Assert.Equal(KgGameLogic.E_WAIT_TOUCH.EWAIT_NONE, Logic.get_touch_mode());
+		Phone.Click("tower2");
+		Phone.Click("Btn_Patrol");
+		Phone.Wait(0.2f);
+		Phone.Click("Btn_CancelRally");
+		Assert.Equal(KgGameLogic.E_WAIT_TOUCH.EWAIT_NONE, Logic.get_touch_mode());
+		Assert.Equal(new Vector3(100, -60), barracks.m_vStandByPos);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J34_the_infinity_level_up_of_a_final_tower_costs_the_price_it_shows()
+	{
+		Play("Btn_Infinity");
+		Assert.Equal("infinity", (string)Globals.instance().m_mode);
+		Assert.Equal(800, Gold);
+		Build(1, "MT_1");
+		Phone.Click("tower1");
+		Confirm("Btn_Upgrade0");
+		Assert.Equal(550, Gold);
+		Phone.Click("tower1");
+		Assert.Equal("150", Phone.Text("Btn_Infinity/price"));
+		Confirm("Btn_Infinity");
+		Assert.Equal(400, Gold);
+		Assert.Equal(1, (int)Tower(1).m_infinityLevel);
+		Phone.Click("tower1");
+		Assert.Equal("160", Phone.Text("Btn_Infinity/price"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J39_a_new_monster_goes_to_the_list_and_its_info_pauses_the_battle()
+	{
+		Play();
+		WaitWave(1);
+		Phone.Wait(0.5f);
+		Phone.Click("imgBG");
+		Assert.True(KgGameLogic.is_game_paused());
+		Assert.Equal("Goblin", Phone.Text("popupMonInfo/name"));
+		Assert.Equal("40", Phone.Text("popupMonInfo/hp"));
+		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
+		Phone.Wait(1);
+		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);
+		Phone.Click("popupMonInfo/Btn_Close");
+		Assert.False(KgGameLogic.is_game_paused());
+		Assert.Empty(Logic.m_newMonList.m_curMonList);
+		Phone.Wait(0.5f);
+		Assert.NotEqual(pos, MonProc.s_listMonster[0].transform.localPosition);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J40_kills_earn_spirit_points_that_summon_the_decks_spirit()
+	{
+		Play(_inLobby: () => Globals.instance().m_honSlotLimit = 1);
+		Build(1, "AT_1");
+		Build(2, "CT_1");
+		Build(3, "MT_1");
+		UnityEngine.UI.Button summon = GameObject.Find("Hon1/Btn_Summon").GetComponent<UnityEngine.UI.Button>();
+		Assert.False(summon.interactable);
+		Assert.True(Phone.WaitFor(() => Logic.m_honPoint >= 20, 40));
+		Assert.True(summon.interactable);
+		Phone.Click("Hon1/Btn_Summon");
+		Warrior spirit = Object.FindObjectsOfType<Warrior>().Single();
+		Assert.Equal("mon13", spirit.m_strDataKey);
+		Assert.Equal(new Vector3(640, 120), spirit.m_vGuardPos);
+		Assert.Equal("1", Phone.Text("Hon1/countBG/count"));
+
+		// The second slot is past the player's slot limit.
+		Phone.Click("Hon2/disable");
+		Assert.Contains("text \"Upgrade the spirit slot first.\"", Phone.Show());
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J41_a_bomb_bought_in_the_battle_shop_falls_where_the_map_is_touched()
+	{
+		Play();
+		Globals.instance().curGems = 15;
+		Phone.Click("Btn_Item1");
+		Assert.True(KgGameLogic.is_game_paused());
+		Phone.Click("Btn_Buy1");
+		Assert.Equal(5, (int)Globals.instance().curGems);
+		Assert.Equal("1", Phone.Text("Btn_Item1/count"));
+		Assert.False(GameObject.Find("Btn_Buy1").GetComponent<UnityEngine.UI.Button>().interactable);
+		Phone.Find<PopupInGameShop>().on_btn_buy_1();
+		Assert.Equal(5, (int)Globals.instance().curGems);
+		Assert.Contains("text \"Not enough gems.\"", Phone.Show());
+		Phone.Click("popupInGameShop/Btn_Close");
+		Assert.False(KgGameLogic.is_game_paused());
+
+		WaitWave(1);
+		Phone.Wait(2);
+		Phone.Click("Btn_Item1");
+		Assert.Equal(KgGameLogic.E_WAIT_TOUCH.EWAIT_USE_ITEM, Logic.get_touch_mode());
+		MonProc target = MonProc.s_listMonster[0];
+		Vector3 at = target.transform.localPosition + target.get_direction() * 80 * 0.55f;
+		Input.Tap(640 + at.x, 360 + at.y);
+		Assert.True(Phone.WaitFor(() => target.is_dead(), 2));
+		Assert.Equal(410, Gold);
+		Assert.Equal("0", Phone.Text("Btn_Item1/count"));
+
+		// A bomb with no five-pack in the shop is offered singly.
+		Phone.Click("Btn_Item2");
+		Assert.Null(GameObject.Find("Btn_Buy5"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J42_a_gold_pile_pays_once()
+	{
+		Play();
+		Phone.Click("farm1");
+		Assert.Equal(420, Gold);
+		Assert.Null(GameObject.Find("farm1"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J43_the_map_zooms_with_the_buttons_and_pans_with_a_drag()
+	{
+		Play();
+		Transform map = GameObject.Find("Map").transform;
+		Phone.Click("Btn_ZoomMax");
+		Assert.Equal(1.5f, map.localScale.x);
+		Phone.Click("Btn_ZoomMin");
+		Assert.Equal(0.8f, map.localScale.x, 3);
+		Phone.Click("Btn_Zoom1");
+		Assert.Equal(1f, map.localScale.x);
+
+		Phone.Click("site1");
+		Transform popup = GameObject.Find("popupBuild").transform;
+		Vector3 popupPos = popup.localPosition;
+		for (int i = 0; i < 6; ++i)
+		{
+			Input.Drag(600 + 10 * i, 360, 10, 0);
+			Engine.Step();
+		}
+		Engine.Step();
+		Assert.Equal(40, map.localPosition.x, 1);
+		Assert.Equal(popupPos.x + 40, popup.localPosition.x, 1);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J44_pause_freezes_the_battle_resume_goes_on_restart_and_quit_leave_it()
+	{
+		Play();
+		WaitWave(1);
+		Phone.Click("Btn_Pause");
+		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
+		Phone.Wait(1);
+		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);
+		Phone.Click("Btn_Resume");
+		Phone.Wait(0.5f);
+		Assert.NotEqual(pos, MonProc.s_listMonster[0].transform.localPosition);
+
+		KgGameLogic before = Logic;
+		Phone.Click("Btn_Pause");
+		Phone.Click("Btn_Restart");
+		Assert.True(Phone.WaitFor(() => Logic != null && Logic != before, 15));
+		Phone.Wait(0.5f);
+		Assert.Equal(UnitId.NONE, (int)Logic.m_idCurWave);
+		Assert.False(KgGameLogic.is_game_paused());
+
+		Phone.Click("Btn_Pause");
+		Phone.Click("Btn_Quit");
+		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 15));
+		Phone.NoErrors();
+	}
+
+	static void DefendStage1()
+	{
+		Build(1, "AT_1");
+		Build(2, "CT_1");
+		Build(3, "MT_1");
+	}
+
+	[Fact]
+	public void J45_a_win_grants_the_stars_and_rewards_and_next_opens_stage_2()
+	{
+		Play();
+		int lobbyGold = Globals.instance().curGold;
+		DefendStage1();
+		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 60));
+		Phone.Wait(0.1f);
+		Assert.True(GameObject.Find("popupWin") != null);
+		Assert.Equal(3, (int)Logic.m_cntClearStar);
+		Assert.Equal(3, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
+		Assert.InRange(Globals.instance().curGold - lobbyGold, 150, 179);
+
+		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
+		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Next").GetComponent<UnityEngine.UI.Button>().interactable, 5));
+		Assert.Equal(2, GameObject.Find("popupWin/body").GetComponentsInChildren<ItemCard>().Length);
+		Phone.Click("Btn_Next");
+		Assert.True(Phone.WaitFor(() => Logic != null && Logic.m_curLevelData.idLevel == 2, 20));
+		Phone.Wait(0.5f);
+		Assert.Equal(15, (int)Logic.m_curGameLife);
+		Phone.Click("site1");
+		Assert.Null(GameObject.Find("Btn_MT_1"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void Stars_come_from_the_lives_left()
+	{
+		Play();
+		Assert.True(Phone.WaitFor(() => Logic.m_curGameLife == 17, 40));
+		DefendStage1();
+		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 40));
+		Assert.InRange((int)Logic.m_curGameLife, 10, 17);
+		Assert.Equal(2, (int)Logic.m_cntClearStar);
+		Assert.Equal(2, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J46_at_zero_lives_a_continue_for_gems_refills_them_and_needs_the_gems()
+	{
+		Play("Btn_Infinity");
+		Assert.True(Phone.WaitFor(() => GameObject.Find("popupLose") != null, 60));
+		Assert.True(KgGameLogic.is_game_paused());
+		Assert.Equal("-30", Phone.Text("Btn_Continue/txtFee"));
+		Globals.instance().curGems = 20;
+		Phone.Click("Btn_Continue");
+		Assert.Equal(20, (int)Globals.instance().curGems);
+		Assert.Contains("text \"Not enough gems.\"", Phone.Show());
+		Assert.NotNull(GameObject.Find("popupLose"));
+
+		Globals.instance().curGems = 100;
+		Phone.Click("Btn_Continue");
+		Assert.Equal(70, (int)Globals.instance().curGems);
+		Assert.Equal(5, (int)Logic.m_curGameLife);
+		Assert.False(KgGameLogic.is_game_paused());
+		Assert.Null(GameObject.Find("popupLose"));
+		Assert.Equal(1, KgGameLogic.s_continueCount);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J47_the_first_start_of_stage_1_plays_its_story()
+	{
+		Play(_skipStory: false);
+		Assert.Null(GameObject.Find("txtGold"));
+		Assert.Equal("Monsters are coming down the road!", Phone.Text("Story/main/box/ment"));
+		Assert.Equal("Hero", Phone.Text("Story/main/box/name"));
+		Phone.Click("Btn_Next");
+		Phone.Wait(1);
+		Assert.Equal("Build towers beside the road and hold them off.", Phone.Text("Story/main/box/ment"));
+		Phone.Click("Btn_Next");
+		Phone.Wait(0.2f);
+		Assert.False(StoryTelling.instance().m_main.activeSelf);
+		Assert.NotNull(GameObject.Find("txtGold"));
+		WaitWave(1);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J48_the_tutorial_points_to_a_site_then_to_the_wave_call_once()
+	{
+		string save = Phone.NewSave();
+		Play(_save: save);
+		Assert.Equal("Touch a build site to build a tower.", Phone.Text("Tutorial/ment/text"));
+		Build(1, "AT_1");
+		Assert.Equal("Call the first wave when you are ready.", Phone.Text("Tutorial/ment/text"));
+		Phone.Click("Btn_CallWave");
+		Phone.Wait(0.1f);
+		Assert.Equal(1, (int)Logic.m_idCurWave);
+		Assert.Null(GameObject.Find("Tutorial/ment"));
+		Assert.Equal((int)TutorialProc.STEP.PNT_CALL_WAVE, PlayerPrefs.GetInt("TutStep"));
+
+		Play(_save: save);
+		Assert.False(StoryTelling.instance().m_main.activeSelf);
+		Assert.Null(GameObject.Find("Tutorial/ment"));
 		Phone.NoErrors();
 	}
 }
