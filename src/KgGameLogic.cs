@@ -80,7 +80,7 @@ public class KgGameLogic : MonoBehaviour
 		s_isPaused = false;
 		s_isGameOver = false;
 		s_continueCount = 0;
-		s_gameSpeed = 1f;
+		s_gameSpeed = Mathf.Max(1, Globals.instance().gameSpeed);
 		MonProc.s_listMonster.Clear();
 		KgUnit.s_listBullet.Clear();
 
@@ -101,6 +101,20 @@ public class KgGameLogic : MonoBehaviour
 	public static bool is_game_paused()
 	{
 		return s_isPaused;
+	}
+
+	/// <summary>
+	/// Runs the battle clock _speed times as fast; units, projectiles and pooled effects follow at
+	/// once, or on resume while paused.
+	/// </summary>
+	public void set_game_speed(float _speed)
+	{
+		s_gameSpeed = _speed;
+		if (s_isPaused)
+			return;
+		foreach (KgUnit unit in FindObjectsOfType<KgUnit>())
+			unit.update_speed(1f);
+		PrefabPool.instance().set_update_speed(s_gameSpeed);
 	}
 
 	/// <summary>
@@ -163,9 +177,9 @@ public class KgGameLogic : MonoBehaviour
 
 	/// <summary>
 	/// Builds the stage map under m_map from the prefab BundleManager.load_stage named. Its size is
-	/// the map's pixel size. Each PathEnd's m_id names the path that leads to it, from a PathLink
-	/// that no link points to, along each link's first m_to. A child named site&lt;N&gt; is build
-	/// site N.
+	/// the map's pixel size, which sets how far the map zooms out. Each PathEnd's m_id names the
+	/// path that leads to it, from a PathLink that no link points to, along each link's first m_to.
+	/// A child named site&lt;N&gt; is build site N.
 	/// </summary>
 	void load_map()
 	{
@@ -174,6 +188,7 @@ public class KgGameLogic : MonoBehaviour
 		GameObject map = BundleManager.instance().instantiate_resource<GameObject>(path.Substring(0, slash), path.Substring(slash + 1), "/");
 		map.transform.SetParent(m_map, false);
 		m_mapPixelSize = ((RectTransform)map.transform).sizeDelta;
+		m_map.GetComponent<PinchZoom>().on_update_min();
 
 		PathLink[] links = map.GetComponentsInChildren<PathLink>(true);
 		HashSet<Transform> linked = new HashSet<Transform>();

@@ -5,7 +5,7 @@ using TMPro;
 /// <summary>
 /// The play scene's UI behind KgGameLogic.m_scenePlay: the gold, lives and wave labels, the build
 /// menu of a site, a tower's upgrade ring, the spirit slots, the battle item bar, the battle's
-/// popups (children of the PopupManager) and the pause button.
+/// popups (children of the PopupManager), the speed and the pause buttons.
 /// </summary>
 public class ScenePlay : MonoBehaviour
 {
@@ -237,6 +237,15 @@ public class ScenePlay : MonoBehaviour
 			return;
 
 		show_popup("popupTowerUpgrade", false, false, true, _tower.gameObject).GetComponent<PopupTowerUpgrade>().init(_tower);
+	}
+
+	/// <summary>
+	/// Switches the battle between normal and double speed; the choice is kept for the next battle.
+	/// </summary>
+	public void on_btn_speed()
+	{
+		Globals.instance().gameSpeed = Globals.instance().gameSpeed == 2 ? 1 : 2;
+		KgGameLogic.instance().set_game_speed(Globals.instance().gameSpeed);
 	}
 
 	public void on_btn_pause()

@@ -53,7 +53,7 @@ public class BattleTests
 		Assert.Equal(100, (int)Logic.m_curLevelData.firstReward.subItem[0].count);
 		Assert.Contains("txtGold (-560, 320) text \"400\"", Phone.Show());
 		Assert.Contains("txtWave (-320, 320) text \"0/2\"", Phone.Show());
-		Assert.Equal(new Vector2(1600, 900), Logic.m_mapPixelSize);
+		Assert.Equal(new Vector2(1500, 900), Logic.m_mapPixelSize);
 		Assert.All(new[] { "site1", "site2", "site3", "site4" }, s => Assert.NotNull(GameObject.Find(s).GetComponent<UnityEngine.UI.Button>()));
 		Assert.Equal(new Vector3(0, -120), Logic.get_nearest_path_pos(new Vector3(0, -30)));
 		Phone.NoErrors();
@@ -370,7 +370,7 @@ public class BattleTests
 		Phone.Click("Btn_ZoomMax");
 		Assert.Equal(1.5f, map.localScale.x);
 		Phone.Click("Btn_ZoomMin");
-		Assert.Equal(0.8f, map.localScale.x, 3);
+		Assert.Equal(1280f / 1500f, map.localScale.x, 3);
 		Phone.Click("Btn_Zoom1");
 		Assert.Equal(1f, map.localScale.x);
 
@@ -518,6 +518,25 @@ public class BattleTests
 		Play(_save: save);
 		Assert.False(StoryTelling.instance().m_main.activeSelf);
 		Assert.Null(GameObject.Find("Tutorial/ment"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void The_speed_button_doubles_the_battle_clock_and_is_kept()
+	{
+		string save = Phone.NewSave();
+		Play(_save: save);
+		Phone.Click("Btn_Speed");
+		Assert.Equal(2f, KgGameLogic.get_game_speed());
+		Assert.True(Phone.WaitFor(() => Logic.m_idCurWave == 1, 2.6f));
+		Phone.Wait(0.2f);
+		Transform first = MonProc.s_listMonster[0].transform;
+		float x = first.localPosition.x;
+		Phone.Wait(1);
+		Assert.Equal(160, first.localPosition.x - x, 1);
+
+		Play(_save: save);
+		Assert.Equal(2f, KgGameLogic.get_game_speed());
 		Phone.NoErrors();
 	}
 }
