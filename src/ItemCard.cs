@@ -253,9 +253,8 @@ public class ItemCard : MonoBehaviour
 					// up arrow.
 					int needDpieceForLevelUp = ( int )PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
 					float gauge = ( int )hondpiece.cnt / ( float )needDpieceForLevelUp;
-					// Exactly enough pieces (gauge 1.0) stays on the blue branch; only a surplus
-					// shows the level-up cue.
-					if( gauge > 1.0f )
+					// Enough pieces for the next level (gauge 1.0 or more) show the level-up cue.
+					if( gauge >= 1.0f )
 					{
 						m_slider.value = 1.0f;
 						m_slider.fillRect.GetComponent< Image >().color = new Color( 255.0f / 255.0f, 125.0f / 255.0f, 47.0f / 255.0f );

@@ -1,0 +1,56 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class MapTests
+{
+	[Fact]
+	public void J14_an_open_gate_leads_through_the_map_select_to_the_stage()
+	{
+		Phone.StartInLobby();
+		Assert.False(Player.Click("Gate2/Body"));
+		Phone.Click("Gate1/Body");
+		PopupMapSelect select = Phone.Find<PopupMapSelect>();
+		Assert.Equal("1. Forest road", select.m_title.text);
+		Assert.False(select.m_toggleDifficulty[1].interactable);
+		Phone.Click("popupMapSelect/Btn_Start");
+		Assert.Equal(1, (int)Globals.instance().m_level);
+		Assert.Equal(Globals.DIFFICULTY.Story, Globals.instance().m_eDifficulty);
+		Assert.Equal("stage/stage1", BundleManager.instance().m_stagePath);
+		Assert.Equal("play", LoadScene.m_nextScene);
+		Assert.True(Phone.WaitFor(() => Engine.currentScene == "loading", 1));
+	}
+
+	[Fact]
+	public void Stars_on_a_map_open_the_next_gate_and_the_harder_difficulties()
+	{
+		Phone.StartInLobby();
+		Globals.instance().m_level = 1;
+		Globals.instance().save_star(3);
+		SceneLobby.instance().update_ui(true);
+		Assert.True(SceneLobby.instance().m_mapGates[1].m_btnBody.interactable);
+		Assert.Equal(1, (int)Globals.instance().curTrophy);
+
+		Phone.Click("Gate1/Body");
+		PopupMapSelect select = Phone.Find<PopupMapSelect>();
+		Assert.True(select.m_toggleDifficulty[1].interactable);
+		Assert.False(select.m_toggleDifficulty[2].interactable);
+		Phone.Click("Difficulty/Challenge");
+		Phone.Click("popupMapSelect/Btn_Start");
+		Assert.Equal(Globals.DIFFICULTY.Challenge, Globals.instance().m_eDifficulty);
+	}
+
+	[Fact]
+	public void The_mission_list_opens_only_maps_up_to_the_next_one()
+	{
+		Phone.StartInLobby();
+		Phone.Click("Menu/popupMission");
+		Assert.Equal("Chapter 1", Phone.Text("Chapter1/TMP_Title"));
+		Assert.Equal("2. Old bridge", Phone.Text("Map2/TMP_Name"));
+		Phone.Click("Map2/Btn_Go");
+		Assert.Equal("popupMission", PopupManager.instance().curPopup.name);
+		Phone.Click("Map1/Btn_Go");
+		Assert.Equal("popupMapSelect", PopupManager.instance().curPopup.name);
+		Phone.NoErrors();
+	}
+}

@@ -1,0 +1,82 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class RewardTests
+{
+	static PopupDailyReward OpenRewards()
+	{
+		Phone.Click("Menu/popupDailyReward");
+		Phone.Wait(0.5f);
+		return Phone.Find<PopupDailyReward>();
+	}
+
+	static void Close(PopupDailyReward popup)
+	{
+		while (PopupManager.instance().is_show_popup()) PopupManager.instance().on_close_one_popup();
+		Engine.Step();
+	}
+
+	[Fact]
+	public void J24_one_first_week_gift_a_day()
+	{
+		string save = Phone.StartInLobby();
+		PopupDailyReward popup = OpenRewards();
+		Assert.False(Player.Click("First7/Day2/Btn_Get"));
+		Phone.Click("First7/Day1/Btn_Get");
+		Assert.Equal(500, (int)Globals.instance().curGold);
+		Assert.Equal(1, (int)DataManager.instance().m_baseData.first7);
+		Assert.Equal("popupItemInfo", PopupManager.instance().curPopup.name);
+		Assert.False(Player.Click("First7/Day2/Btn_Get"));
+
+		// The next day the second gift is ready.
+		DataManager.instance().m_baseData.first7Time = int.Parse(DateTime.UtcNow.AddDays(-1).ToString("yyyyMMdd"));
+		DataManager.instance().save_user_data1(true);
+		Phone.StartInLobby(save);
+		OpenRewards();
+		Phone.Click("First7/Day2/Btn_Get");
+		Assert.Equal(20, (int)Globals.instance().curGems);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J25_daily_rewards_open_one_a_day_and_missed_days_can_be_taken()
+	{
+		Phone.StartInLobby();
+		PopupDailyReward popup = OpenRewards();
+		Phone.Click("Daily/Day1/Btn_Get");
+		Assert.Equal(6, (int)Globals.instance().curGems);
+		Assert.Equal("1", (string)DataManager.instance().m_userData.m_seure["daily_reward_0"]);
+		Assert.False(Player.Click("Daily/Day2/Btn_Get"));
+
+		Close(popup);
+		DataManager.instance().m_userData.m_seure["daily_time"] = DateTime.UtcNow.AddDays(-3).ToString("yyyyMMdd");
+		OpenRewards();
+		Assert.False(Player.Click("Daily/Day1/Btn_Get"));
+		Phone.Click("Daily/Day2/Btn_Get");
+		Phone.Click("Daily/Day3/Btn_Get");
+		Phone.Click("Daily/Day4/Btn_Get");
+		Assert.False(Player.Click("Daily/Day5/Btn_Get"));
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
+		Assert.Equal(260, (int)Globals.instance().curGold);
+		Assert.Equal(6 + 9, (int)Globals.instance().curGems);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J26_a_stage_achievement_is_claimed_once_when_reached()
+	{
+		Phone.StartInLobby();
+		DataManager.instance().m_userData.m_coupon["Achieve_story_5"] = "2";
+		PopupDailyReward popup = OpenRewards();
+		Transform story = popup.m_rewardAchieveStory.m_scrollContent;
+		Assert.True(story.GetChild(0).Find("Button_Get").gameObject.activeSelf);
+		Assert.False(story.GetChild(1).Find("Button_Get").gameObject.activeSelf);
+		Phone.Click("Story/Content/StoryItem(Clone)/Button_Get");
+		Assert.Equal(1000, (int)Globals.instance().curGold);
+		Assert.Equal("2", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_reward5"]);
+		Assert.False(popup.m_rewardAchieveStory.m_scrollContent.GetChild(0).Find("Button_Get").GetComponent<Button>().interactable);
+		Phone.NoErrors();
+	}
+}

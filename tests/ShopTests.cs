@@ -1,0 +1,201 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class ShopTests
+{
+	static PopupShop OpenShop()
+	{
+		Phone.Click("Menu/popupStore");
+		Phone.Wait(1.5f);
+		return PopupShop.instance();
+	}
+
+	/// <summary>Taps the chest once it can be tapped and closes it once its cards are dealt.</summary>
+	static void OpenChestBox()
+	{
+		Assert.True(Phone.WaitFor(() => Player.Click("popupOpenChest/Body/Box"), 3));
+		Assert.True(Phone.WaitFor(() => Player.Click("popupOpenChest/Btn_Close"), 6));
+		Engine.Step();
+	}
+
+	[Fact]
+	public void J15_the_shop_badges_go_when_their_tab_is_seen()
+	{
+		Phone.StartInLobby();
+		Globals.instance().on_add_shop_chest();
+		Assert.True(GameObject.Find("Menu/popupStore/Raw_New") != null);
+		PopupShop shop = OpenShop();
+		Assert.True(shop.m_newChest.activeSelf);
+		Assert.True(shop.m_newPackage.activeSelf);
+		Phone.Click("Tabs/Chest");
+		Assert.False(shop.m_newChest.activeSelf);
+		Phone.Click("Tabs/Package");
+		Assert.Equal(PopupShop.NEW_PACKAGE, PlayerPrefs.GetInt("new_package"));
+		Assert.False(shop.m_newPackage.activeSelf);
+		Assert.Null(GameObject.Find("Menu/popupStore/Raw_New"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void A_package_already_owned_cannot_be_bought_and_goes_to_the_end()
+	{
+		Phone.StartInLobby();
+		DataManager.instance().m_userData.add_item(new ItemUserData(3, "Hero", 1, 0));
+		PopupShop shop = OpenShop();
+		Transform list = shop.m_scrollRectPackage.transform.Find("ScrollContent");
+		Assert.False(list.Find("0/Buy/Button_Buy").GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.True(list.Find("1/Buy/Button_Buy").GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.False(list.Find("10").gameObject.activeSelf);
+		Assert.True(list.Find("0").localPosition.x > list.Find("9").localPosition.x);
+	}
+
+	[Fact]
+	public void J16_the_free_chest_opens_by_itself_and_then_waits_for_its_timer()
+	{
+		Phone.StartInLobby();
+		PopupShop shop = OpenShop();
+		Assert.True(shop.m_btnFreeChest.interactable);
+		Phone.Click("ScrollContent/0/Btn_Open");
+		Phone.Wait(1.5f);
+		Assert.True(Phone.WaitFor(() => Player.Click("popupOpenChest/Btn_Close"), 6));
+		Engine.Step();
+		Assert.InRange((int)Globals.instance().curGold, 100, 199);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
+		Assert.True(DataManager.instance().m_userData.m_seure.ContainsKey("FreeChestTime"));
+		Assert.False(shop.m_btnFreeChest.interactable);
+		Assert.True(shop.m_freeChestCover.activeSelf);
+
+		Phone.Wait(Globals.instance().m_timeFreeChest);
+		Assert.True(shop.m_btnFreeChest.interactable);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J17_a_silver_chest_costs_gold_rising_each_time_three_a_day()
+	{
+		Phone.StartInLobby();
+		PopupShop shop = OpenShop();
+		Phone.Click("ScrollContent/1/Btn_Open");
+		Phone.Click("moreGold/Btn_Ok");
+		Assert.True(shop.m_tglViewGold.isOn);
+
+		Globals.instance().curGold = 10000;
+		int[] prices = { 1000, 2000, 3000 };
+		int gold = 10000;
+		foreach (int price in prices)
+		{
+			Assert.Equal(price.ToString("n0"), shop.m_txtSilverChestPrice.text);
+			Phone.Click("ScrollContent/1/Btn_Open");
+			OpenChestBox();
+			gold -= price;
+			Assert.InRange((int)Globals.instance().curGold, gold + 300, gold + 499);
+			gold = Globals.instance().curGold;
+		}
+		Assert.Equal("Today 3/3", shop.m_txtSilverChestLimit.text);
+		Assert.False(shop.m_btnSilverChest.interactable);
+		Assert.Equal("3", (string)DataManager.instance().m_userData.m_seure["silverCount"]);
+
+		// A new day starts the count again.
+		DataManager.instance().m_userData.m_seure["silverTime"] = DateTime.Now.AddDays(-1).ToString("yyyyMMdd");
+		Phone.Click("popupStore/Root/Btn_Close");
+		OpenShop();
+		Assert.True(shop.m_btnSilverChest.interactable);
+		Assert.Equal("Today 0/3", shop.m_txtSilverChestLimit.text);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J17_gold_and_ghost_chests_cost_gems_and_the_info_tells_what_they_hold()
+	{
+		Phone.StartInLobby();
+		PopupShop shop = OpenShop();
+		Phone.Click("ScrollContent/2/Btn_Open");
+		Phone.Click("moreJade/Btn_Ok");
+		Assert.True(shop.m_tglViewGem.isOn);
+
+		Globals.instance().curGems = 500;
+		Phone.Click("ScrollContent/2/Btn_Open");
+		OpenChestBox();
+		Assert.InRange((int)Globals.instance().curGems, 500 - 90 + 20, 500 - 90 + 39);
+		// The first of the two spirit pieces unlocks the spirit.
+		Assert.Equal(1, (int)DataManager.instance().get_unit_user_data(14, "Hon").gLv);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(14, "HonPiece").cnt);
+		int gems = Globals.instance().curGems;
+		Phone.Click("ScrollContent/3/Btn_Open");
+		OpenChestBox();
+		Assert.Equal(gems - 300, (int)Globals.instance().curGems);
+
+		Phone.Click("ScrollContent/2/Btn_Info");
+		Assert.Equal(LocalTextLoader.instance().get_string("chest_info_3"), Phone.Text("popupChestInfo/Text"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J18_the_free_bomb_is_given_then_an_ad_plays_and_the_button_waits()
+	{
+		Phone.StartInLobby();
+		PopupShop shop = OpenShop();
+		Phone.Click("FreeBomb/Btn_Open");
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(7, "InGame").cnt);
+		Phone.Click("popupGetItem/Btn_Ok");
+		Assert.True(Phone.WaitFor(() => GoogleAdMob.instance().showInterstitial, 1));
+		Assert.True(Phone.WaitFor(() => !PopupShop.m_isOpenFreeBomb, 3));
+		Engine.Step();
+		Assert.False(shop.m_btnFreeBomb.interactable);
+		Assert.True(shop.m_freeBombCover.activeSelf);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J19_battle_items_are_bought_with_gems()
+	{
+		Phone.StartInLobby();
+		PopupShop shop = OpenShop();
+		Phone.Click("Tabs/InGame");
+		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
+		Phone.Click("moreJade/Btn_Ok");
+		Assert.Null(DataManager.instance().m_userData.find_item(1, "InGame"));
+
+		Globals.instance().curGems = 100;
+		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
+		Assert.Equal(90, (int)Globals.instance().curGems);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
+		Assert.Equal("popupItemBuy", PopupOkCancel.instance().curPopup().name);
+		Assert.Equal("Owned: 1", Phone.Text("Scroll_Item/Content/InGameItem(Clone)/Image_HaveCount/Text_Count"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J20_gold_is_bought_with_gems()
+	{
+		Phone.StartInLobby();
+		OpenShop();
+		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
+		Phone.Click("moreJade/Btn_Ok");
+		Assert.Equal(0, (int)Globals.instance().curGold);
+
+		Globals.instance().curGems = 25;
+		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
+		Assert.Equal(15, (int)Globals.instance().curGems);
+		Assert.Equal(1000, (int)Globals.instance().curGold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J23_a_hero_is_bought_with_gems()
+	{
+		Phone.StartInLobby();
+		OpenShop();
+		Phone.Click("HeroShop/Hero2/Buy");
+		Phone.Click("moreJade/Btn_Ok");
+		Assert.Null(DataManager.instance().get_unit_user_data(2, "Hero"));
+
+		Globals.instance().curGems = 500;
+		Phone.Click("HeroShop/Hero2/Buy");
+		Assert.Equal(300, (int)Globals.instance().curGems);
+		Assert.NotNull(DataManager.instance().get_unit_user_data(2, "Hero"));
+		Assert.Equal("popupHeroBuy", PopupOkCancel.instance().curPopup().name);
+		Phone.NoErrors();
+	}
+}
