@@ -57,6 +57,10 @@ public class SceneLobby : MonoBehaviour
 		// The lobby's map has a gate for every stage.
 		Globals.instance().m_stageMax = m_mapGates.Length;
 
+		// The ad and purchase plug-ins answer through this object, so it must exist before they are
+		// used.
+		GoogleAdMob.instance();
+
 		m_freeChestTime = gameObject.AddComponent<EventPeriodTime>();
 		m_freeBombTime = gameObject.AddComponent<EventPeriodTime>();
 	}

@@ -62,8 +62,9 @@ static class Phone
 		return v;
 	}
 
-	/// <summary>Launches and waits until the lobby is up, accepting the terms on a first run.</summary>
-	public static string StartInLobby(string save = null)
+	/// <summary>Launches and waits until the lobby is up, accepting the terms on a first run and
+	/// closing what the notice opens unless asked not to.</summary>
+	public static string StartInLobby(string save = null, bool dismiss = true)
 	{
 		save = Start(save);
 		Assert.True(WaitFor(() => SceneLobby.instance() != null, 15), "the lobby did not come up");
@@ -75,6 +76,11 @@ static class Phone
 			Click("Btn_Accept");
 		}
 		Wait(0.5f);
+		if (dismiss)
+		{
+			PopupManager.instance().on_close_all_popup();
+			Engine.Step();
+		}
 		return save;
 	}
 

@@ -60,7 +60,8 @@ public class ShopTests
 		Phone.Wait(1.5f);
 		Assert.True(Phone.WaitFor(() => Player.Click("popupOpenChest/Btn_Close"), 6));
 		Engine.Step();
-		Assert.InRange((int)Globals.instance().curGold, 100, 199);
+		int rate = Globals.instance().m_freeChestRate;
+		Assert.InRange((int)Globals.instance().curGold, 100 * rate, 199 * rate);
 		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
 		Assert.True(DataManager.instance().m_userData.m_seure.ContainsKey("FreeChestTime"));
 		Assert.False(shop.m_btnFreeChest.interactable);

@@ -1,0 +1,173 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ServiceTests
+{
+	const string NoticeUser = "1234-567890abcdef";
+
+	static void CloseAll()
+	{
+		PopupManager.instance().on_close_all_popup();
+		Engine.Step();
+	}
+
+	[Fact]
+	public void J4_a_cloud_save_then_a_load_brings_the_profile_back()
+	{
+		string save = Phone.StartInLobby();
+		Globals.instance().curGold = 777;
+		Phone.OpenOptions();
+		Phone.Click("Btn_CloudSave");
+		Phone.Click("waringLoad/Btn_Ok");
+		Assert.True(Phone.WaitFor(() => Player.Click("successSave/Btn_Ok"), 5));
+		Assert.True(File.Exists(Path.Combine(save, "cloud", "userData1")));
+
+		Globals.instance().curGold = 5;
+		Phone.Click("Btn_CloudLoad");
+		Phone.Click("waringLoad/Btn_Ok");
+		Assert.True(Phone.WaitFor(() => Player.Click("successLoad/Btn_Ok"), 5));
+		Assert.Equal(777, (int)Globals.instance().curGold);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void A_cloud_load_with_nothing_saved_says_so_and_a_cancelled_save_writes_nothing()
+	{
+		string save = Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_CloudSave");
+		Phone.Click("waringLoad/Btn_Cancel");
+		Phone.Wait(1);
+		Assert.False(File.Exists(Path.Combine(save, "cloud", "userData1")));
+
+		Phone.Click("Btn_CloudLoad");
+		Phone.Click("waringLoad/Btn_Ok");
+		Assert.True(Phone.WaitFor(() => Player.Click("failureLoad/Btn_Ok"), 5));
+	}
+
+	[Fact]
+	public void J7_the_options_extras_open_their_pages_and_the_play_games_screens()
+	{
+		Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_Help");
+		Assert.Equal(LocalTextLoader.instance().get_string("loading_ment_1"), Phone.Text("Tips/Content/TipItem(Clone)/Text"));
+		Assert.Equal(3, Phone.Find<PopupOption>().m_tipList.m_scrollContent.childCount);
+		Phone.Click("popupHelp/Btn_Close");
+		Phone.Click("Btn_Service");
+		Phone.Click("Btn_Facebook");
+		Assert.EndsWith("/en-us", Application.OpenedUrls[0]);
+		Assert.Equal(2, Application.OpenedUrls.Count);
+		Phone.Click("Btn_Achievement");
+		Phone.Click("Btn_Leaderboard");
+		Assert.Contains("Play Games: achievements UI", Engine.Log);
+		Assert.Contains("Play Games: leaderboards UI", Engine.Log);
+		Assert.Equal("ID: " + (string)DataManager.instance().m_secureData.name, Phone.Text("popupOption/Root/Text_ID"));
+
+		Globals.instance().selectedLanguage = (int)SystemLanguage.Korean;
+		Phone.Click("Btn_Service");
+		Assert.EndsWith("/ko", Application.OpenedUrls[2]);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J8_support_gems_come_from_the_reward_server()
+	{
+		Phone.StartInLobby();
+		Phone.OpenOptions();
+		Phone.Click("Btn_Reward");
+		Assert.True(Phone.WaitFor(() => Globals.instance().curGems == 30, 2));
+		Phone.Click("popupItemInfo/Root/Btn_Close");
+		CloseAll();
+
+		Phone.Click("Menu/Btn_Support");
+		Phone.Click("popupReward/Btn_Ok");
+		Assert.True(Phone.WaitFor(() => Globals.instance().curGems == 60, 2));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J11_the_notice_sets_the_chest_timer_asks_for_the_update_and_hands_out_rewards_once()
+	{
+		Phone.StartInLobby(dismiss: false);
+		Assert.Equal(300, (int)Globals.instance().m_timeFreeChest);
+		Assert.Equal(2, (int)Globals.instance().m_freeChestRate);
+		Assert.True(Globals.instance().m_showCouponMenu);
+		Assert.NotNull(GameObject.Find("Menu/Coupon"));
+		Phone.Click("popupUpdateApp/Root/Btn_Market");
+		Assert.StartsWith("market://details?id=", Application.OpenedUrls[0]);
+
+		DataManager.instance().m_secureData.name = NoticeUser;
+		Phone.OpenOptions();
+		Assert.Equal(50, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGold);
+		Assert.True(DataManager.instance().m_userData.m_coupon.ContainsKey("Reward_7"));
+		Phone.Click("popupItemInfo/Root/Btn_Close");
+		Assert.Equal("A", PopupCoupon.instance().m_eventCoupon["WELCOME"].group);
+		CloseAll();
+
+		Phone.OpenOptions();
+		Assert.Equal(50, (int)Globals.instance().curGems);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J21_gems_for_money_are_granted_only_when_the_store_answers_paid()
+	{
+		Phone.StartInLobby();
+		Phone.Click("Menu/popupStore");
+		Phone.Wait(1.5f);
+		Phone.Click("Scroll_Gem/Content/GemItem(Clone)/Buy");
+		Phone.Wait(1);
+		Assert.Equal(0, (int)Globals.instance().curGems);
+
+		AndroidPlugins.AnswerPaid(true);
+		Phone.Click("Scroll_Gem/Content/GemItem(Clone)/Buy");
+		Phone.Wait(1);
+		Assert.Equal(200, (int)Globals.instance().curGems);
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J22_a_paid_package_grants_its_contents_and_the_gem_package_costs_gems()
+	{
+		Phone.StartInLobby();
+		Phone.Click("Menu/popupStore");
+		Phone.Wait(1.5f);
+		AndroidPlugins.AnswerPaid(true);
+		Phone.Click("ScrollContent/0/Buy/Button_Buy");
+		Phone.Wait(1);
+		Assert.Equal(300, (int)Globals.instance().curGems);
+		Assert.Equal(10000, (int)Globals.instance().curGold);
+		Assert.Equal(3, (int)DataManager.instance().m_userData.find_item(15, "Food").cnt);
+		Assert.NotNull(DataManager.instance().get_unit_user_data(3, "Hero"));
+
+		Phone.Click("ScrollContent/7/Buy/Button_Buy");
+		Phone.Click("moreJade/Btn_Ok");
+		Assert.Null(DataManager.instance().get_unit_user_data(8, "Mercenary"));
+		Globals.instance().curGems = 600;
+		Phone.Click("ScrollContent/7/Buy/Button_Buy");
+		Assert.Equal(100, (int)Globals.instance().curGems);
+		Assert.Equal(30000, (int)Globals.instance().curGold);
+		Assert.NotNull(DataManager.instance().get_unit_user_data(8, "Mercenary"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
+	public void J49_ads_answer_through_the_ad_object_so_nothing_waits_forever()
+	{
+		Phone.StartInLobby();
+		Assert.False(GoogleAdMob.instance().isShow());
+		PopupManager.instance().on_add_popup("popupItemInfo");
+		PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key("t", "d", "Icon_Gem", null, true);
+		Phone.Click("popupItemInfo/Root/Btn_Close");
+		Assert.True(Phone.WaitFor(() => GoogleAdMob.instance().showInterstitial, 1));
+		Assert.True(Phone.WaitFor(() => !PopupManager.instance().is_show_popup(), 3));
+
+		GoogleAdMob.instance().ShowRewardBasedVideo();
+		Assert.True(Phone.WaitFor(() => GoogleAdMob.instance().enableReward && !GoogleAdMob.instance().showRewardVideo, 3));
+		Phone.NoErrors();
+	}
+}
