@@ -66,7 +66,7 @@ public static class Player
 		foreach (GameObject go in Engine.AllObjects(false))
 		{
 			string path = Engine.PathOf(go);
-			if (go.name != _name && !path.EndsWith("/" + _name)) continue;
+			if (go.name != _name && path != _name && !path.EndsWith("/" + _name)) continue;
 			Button b = go.GetComponent<Button>();
 			Toggle t = go.GetComponent<Toggle>();
 			try

@@ -18,6 +18,10 @@ public class HeroRoomTests
 		card.init_hon(hon);
 		Assert.True(card.m_slider.transform.Find("Raw_UP").gameObject.activeSelf);
 		Assert.Equal(1f, card.m_slider.value);
+		Phone.Click("ItemCard(Clone)/Tooltip");
+		Assert.Equal(LocalTextLoader.instance().get_string("how_get_hon_1"), Phone.Text("popupTooltip/Root/Text"));
+		Phone.Click("popupTooltip/Btn_Touch");
+		Assert.False(PopupManager.instance().is_show_popup());
 
 		Globals.instance().set_hon_index(1, 7);
 		Globals.instance().set_hon_index(2, 7);
