@@ -223,35 +223,47 @@ public class Agent : KgUnit
 	}
 
 	/// <summary>
-	/// The monsters inside the target's ellipse around _center (rx is the range, ry 0.75 rx), the
-	/// ones nearest to their path's end first, as many as the target's count (one when unset).
-	/// Flying monsters are taken only when the target says fly, ground ones unless it says fly
-	/// without ground.
+	/// The monsters inside the target's range around _center, the ones nearest to their path's end
+	/// first, as many as the target's count (one when unset). Flying monsters are taken only when
+	/// the target says fly, ground ones unless it says fly without ground.
 	/// </summary>
 	protected List<Agent> find_targets(ref _TargetParam _target, Vector3 _center)
 	{
-		float rx = get_range(ref _target);
+		bool fly = _target.isFly, ground = _target.isGround;
+		int count = 1;
+		if (_target.nCount != null)
+			count = _target.nCount[Mathf.Min(m_nLevel, _target.nCount.Length - 1)];
+		return find_monsters(_center, get_range(ref _target), count, mon => mon.m_unitInfo.isFlying ? fly : (ground || !fly));
+	}
+
+	/// <summary>
+	/// Up to _count attackable monsters that _fits accepts inside the range ellipse around _center,
+	/// the ones nearest to their path's end first.
+	/// </summary>
+	protected List<Agent> find_monsters(Vector3 _center, float _range, int _count, System.Predicate<MonProc> _fits)
+	{
 		List<Target> found = new List<Target>();
 		for (int i = 0; i < MonProc.s_listMonster.Count; ++i)
 		{
 			MonProc mon = MonProc.s_listMonster[i];
-			if (!is_valid(mon) || mon.m_isUnAttackable)
-				continue;
-			if (mon.m_unitInfo.isFlying ? !_target.isFly : (_target.isFly && !_target.isGround))
-				continue;
-			if (!check_area(_center, mon.transform.localPosition, rx * rx, rx * rx * 0.5625f))
-				continue;
-			found.Add(new Target(mon, mon.get_remain_distance()));
+			if (is_valid(mon) && !mon.m_isUnAttackable && _fits(mon) && in_range(_center, mon.transform.localPosition, _range))
+				found.Add(new Target(mon, mon.get_remain_distance()));
 		}
 		found.Sort();
 
-		int count = 1;
-		if (_target.nCount != null)
-			count = _target.nCount[Mathf.Min(m_nLevel, _target.nCount.Length - 1)];
-		List<Agent> targets = new List<Agent>();
-		for (int i = 0; i < found.Count && i < count; ++i)
-			targets.Add(found[i].m_agent);
-		return targets;
+		List<Agent> monsters = new List<Agent>();
+		for (int i = 0; i < found.Count && i < _count; ++i)
+			monsters.Add(found[i].m_agent);
+		return monsters;
+	}
+
+	/// <summary>
+	/// Whether _pos lies inside the ellipse around _center whose x radius is _range and y radius
+	/// 0.75 _range, as ranges are drawn on the slanted map.
+	/// </summary>
+	protected bool in_range(Vector3 _center, Vector3 _pos, float _range)
+	{
+		return check_area(_center, _pos, _range * _range, _range * _range * 0.5625f);
 	}
 
 	/// <summary>

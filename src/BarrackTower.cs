@@ -79,8 +79,7 @@ public class BarrackTower : Agent
 	/// </summary>
 	public bool is_in_range(Vector3 _pos)
 	{
-		float range = get_range(ref m_unitInfo.arrSkills[0].mainTarget);
-		return check_area(transform.localPosition, _pos, range * range, range * range * 0.5625f);
+		return in_range(transform.localPosition, _pos, get_range(ref m_unitInfo.arrSkills[0].mainTarget));
 	}
 
 	/// <summary>

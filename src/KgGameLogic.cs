@@ -735,16 +735,7 @@ public class KgGameLogic : MonoBehaviour
 			return;
 
 		_FuncParam func = _bomb.m_parent.get_func(ref _bomb.m_skill, _bomb.m_skill.bullet);
-		float radius = get_radius(ref func, _bomb.m_parent);
-		for (int i = MonProc.s_listMonster.Count - 1; i >= 0; --i)
-		{
-			MonProc monster = MonProc.s_listMonster[i];
-			if (!Agent.is_valid(monster) || monster.m_isUnAttackable || monster.m_unitInfo.isFlying)
-				continue;
-			float dist = Vector2.Distance(monster.transform.localPosition, _bomb.transform.localPosition);
-			if (dist < radius)
-				_bomb.m_parent.calc_damage(ref func, monster, false, _bomb.m_skill.growth, (radius - dist) / radius, _bomb.m_skill.isCritical, KgUnit.eTowerType.eTYPE_CANNON, null);
-		}
+		hit_around(_bomb.m_parent, ref func, ref _bomb.m_skill, _bomb.transform.localPosition, false, KgUnit.eTowerType.eTYPE_CANNON, null);
 	}
 
 	/// <summary>
@@ -758,22 +749,27 @@ public class KgGameLogic : MonoBehaviour
 			return;
 
 		_FuncParam func = _magic.m_parent.get_func(ref _magic.m_skill, _magic.m_skill.bullet);
-		if (!func.param.ContainsKey("radius"))
-		{
+		if (func.param.ContainsKey("radius"))
+			hit_around(_magic.m_parent, ref func, ref _magic.m_skill, target.transform.localPosition, true, KgUnit.eTowerType.eTYPE_MAGIC, _magic.gameObject);
+		else
 			_magic.m_parent.calc_damage(ref func, target, false, _magic.m_skill.growth, 1f, _magic.m_skill.isCritical, KgUnit.eTowerType.eTYPE_MAGIC, _magic.gameObject);
-			return;
-		}
+	}
 
-		float radius = get_radius(ref func, _magic.m_parent);
-		Vector3 center = target.transform.localPosition;
+	/// <summary>
+	/// _owner's func hits every monster (flying ones too with _withFlying) within the func's
+	/// radius of _center, from full at the centre to nothing at the edge.
+	/// </summary>
+	void hit_around(Agent _owner, ref _FuncParam _func, ref _AgentSkill _skill, Vector3 _center, bool _withFlying, KgUnit.eTowerType _type, GameObject _bullet)
+	{
+		float radius = get_radius(ref _func, _owner);
 		for (int i = MonProc.s_listMonster.Count - 1; i >= 0; --i)
 		{
 			MonProc monster = MonProc.s_listMonster[i];
-			if (!Agent.is_valid(monster) || monster.m_isUnAttackable)
+			if (!Agent.is_valid(monster) || monster.m_isUnAttackable || (monster.m_unitInfo.isFlying && !_withFlying))
 				continue;
-			float dist = Vector2.Distance(monster.transform.localPosition, center);
+			float dist = Vector2.Distance(monster.transform.localPosition, _center);
 			if (dist < radius)
-				_magic.m_parent.calc_damage(ref func, monster, false, _magic.m_skill.growth, (radius - dist) / radius, _magic.m_skill.isCritical, KgUnit.eTowerType.eTYPE_MAGIC, _magic.gameObject);
+				_owner.calc_damage(ref _func, monster, false, _skill.growth, (radius - dist) / radius, _skill.isCritical, _type, _bullet);
 		}
 	}
 

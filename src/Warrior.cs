@@ -59,26 +59,16 @@ public class Warrior : Agent
 	}
 
 	/// <summary>
-	/// Takes the monster nearest to its path's end among those in guard range that it already
-	/// blocks or that can take one more opponent.
+	/// Takes the ground monster nearest to its path's end among those in guard range that it
+	/// already blocks or that can take one more opponent.
 	/// </summary>
 	void find_target()
 	{
-		List<Target> found = new List<Target>();
-		for (int i = 0; i < MonProc.s_listMonster.Count; ++i)
-		{
-			MonProc mon = MonProc.s_listMonster[i];
-			if (!is_valid(mon) || mon.m_isUnAttackable || !(mon.m_opponents.Contains(this) || mon.can_block()))
-				continue;
-			if (!check_area(m_vGuardPos, mon.transform.localPosition, m_guardRange * m_guardRange, m_guardRange * m_guardRange * 0.5625f))
-				continue;
-			found.Add(new Target(mon, mon.get_remain_distance()));
-		}
+		List<Agent> found = find_monsters(m_vGuardPos, m_guardRange, 1, mon => mon.m_opponents.Contains(this) || mon.can_block());
 		if (found.Count == 0)
 			return;
 
-		found.Sort();
-		m_target = (MonProc)found[0].m_agent;
+		m_target = (MonProc)found[0];
 		if (!m_target.m_opponents.Contains(this))
 			m_target.m_opponents.Add(this);
 	}

@@ -539,4 +539,24 @@ public class BattleTests
 		Assert.Equal(2f, KgGameLogic.get_game_speed());
 		Phone.NoErrors();
 	}
+
+	[Fact]
+	public void Tower_research_cuts_the_price_and_widens_the_range_in_battle()
+	{
+		Play(_inLobby: () =>
+		{
+			DataManager.instance().add_upgrade_user_data(1, "Archer", 2);
+			DataManager.instance().add_upgrade_user_data(2, "Archer", 1);
+		});
+		Phone.Click("site1");
+		Assert.Equal("63", Phone.Text("Btn_AT_1/price"));
+		Assert.Equal("70", Phone.Text("Btn_BT_1/price"));
+		Phone.Click("Btn_AT_1");
+		Assert.Equal(337, Gold);
+		Phone.Click("tower1");
+		Assert.Equal("+63", Phone.Text("Btn_Sell/price"));
+		Phone.Click("Btn_Upgrade0");
+		Assert.Equal(240 * 1.1f / 200, GameObject.Find("range").transform.localScale.x, 3);
+		Phone.NoErrors();
+	}
 }
