@@ -435,9 +435,12 @@ public class BattleTests
 		Assert.Equal(3, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
 		Assert.InRange(Globals.instance().curGold - lobbyGold, 150, 179);
 
+		Assert.Equal(1, Logic.m_randomRewards.Count);
+		ItemUserData random = Logic.m_randomRewards[0];
+		Assert.Equal(random.type == "Cash" ? 5 : 1, (int)random.cnt);
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
 		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Next").GetComponent<UnityEngine.UI.Button>().interactable, 5));
-		Assert.Equal(2, GameObject.Find("popupWin/body").GetComponentsInChildren<ItemCard>().Length);
+		Assert.Equal(3, GameObject.Find("popupWin/body").GetComponentsInChildren<ItemCard>().Length);
 		Phone.Click("Btn_Next");
 		Assert.True(Phone.WaitFor(() => Logic != null && Logic.m_curLevelData.idLevel == 2, 20));
 		Phone.Wait(0.5f);
