@@ -283,11 +283,10 @@ public class KgGameLogic : MonoBehaviour
 	public bool open_site(Button _site)
 	{
 		int id = get_site_id(_site);
-		int price = get_closed_site_price(id);
-		if (!is_closed_site(id) || m_gold < price)
+		if (!is_closed_site(id) || m_gold < get_closed_site_price(id))
 			return false;
 
-		update_gold(m_gold - price);
+		update_gold(m_gold - get_closed_site_price(id));
 		m_closedSites.Remove(id);
 		_site.transform.Find("Par_Site").gameObject.SetActive(true);
 		return true;
@@ -348,8 +347,9 @@ public class KgGameLogic : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Puts the tower _id on its site at _pos (world); _standBy is a barracks' rally point and _old
-	/// the tower it replaces, if any (the caller pays and takes the old one away).
+	/// Puts the tower _id on its site at _pos (world); _standBy is a barracks' rally point. _old is
+	/// the tower it replaces, if any: the caller pays and takes it away, and the new tower shows a
+	/// level-up rather than a new build.
 	/// </summary>
 	public void build_tower(string _id, Vector3 _pos, Vector3 _standBy, Button _site, int _idSite, Agent _old)
 	{
@@ -363,7 +363,7 @@ public class KgGameLogic : MonoBehaviour
 		Transform mark = _site.transform.Find("Par_Site");
 		if (mark != null)
 			mark.gameObject.SetActive(false);
-		show_effect("Eff_Build", local_position(_pos), 1f);
+		show_effect(_old != null ? "EFF_LvUP_02" : "Eff_Build", local_position(_pos), 1f);
 
 		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.BUILD_TOWER)
 		{

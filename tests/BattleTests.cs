@@ -433,6 +433,7 @@ public class BattleTests
 		Assert.True(GameObject.Find("popupWin") != null);
 		Assert.Equal(3, (int)Logic.m_cntClearStar);
 		Assert.Equal(3, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
+		Assert.Equal("1", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_1"]);
 		Assert.InRange(Globals.instance().curGold - lobbyGold, 150, 179);
 
 		Assert.Equal(1, Logic.m_randomRewards.Count);
