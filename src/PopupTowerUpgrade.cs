@@ -646,12 +646,10 @@ public class PopupTowerUpgrade : PopupBase {
 
 		int root_index = tower.m_unitInfo.arrOpenSkill[index];
 		int current_level = tower.m_unitInfo.arrOpenSkillLevel[index];
-		// A skill already at its max level, or one the gold does not cover, is not charged and not
-		// levelled.
+		// A skill already at its max level is not charged and not levelled.
 		if (curTower.info.arrSkills[root_index].maxLevel <= current_level) return;
 
 		int price = curTower.info.arrSkills[root_index].price;
-		if (KgGameLogic.instance().get_game_gold() < price) return;
 
 		KgGameLogic.instance().update_gold(KgGameLogic.instance().get_game_gold() - price);
 

@@ -34,6 +34,10 @@ public class SceneLobby : MonoBehaviour
 	/// Seconds between two free bombs.
 	/// </summary>
 	public float m_freeBombPeriod = 3600f;
+	/// <summary>
+	/// Spirit slots open in the battle deck.
+	/// </summary>
+	public int m_honSlotLimit = 0;
 
 	[HideInInspector] public EventPeriodTime m_freeChestTime;
 	[HideInInspector] public EventPeriodTime m_freeBombTime;
@@ -56,6 +60,7 @@ public class SceneLobby : MonoBehaviour
 		Globals.instance().m_txtCurTrophy = m_txtTrophy;
 		// The lobby's map has a gate for every stage.
 		Globals.instance().m_stageMax = m_mapGates.Length;
+		Globals.instance().m_honSlotLimit = m_honSlotLimit;
 
 		// The ad and purchase plug-ins answer through this object, so it must exist before they are
 		// used.

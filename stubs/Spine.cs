@@ -1,6 +1,7 @@
 // Stand-in for the Spine runtime (Spine and Spine.Unity). Spine data is not shipped: a skeleton
-// knows the animations asked of it (plus "idle"), each with a nominal length of one second; the
-// animation state keeps the current animation per track and raises Complete when it ends.
+// knows a nominal set of animations (idle, walk, attack, hit, death) and any other asked of it, each
+// one second long; the animation state keeps the current animation per track and raises Complete
+// when it ends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,7 +137,7 @@ namespace Spine
         public string Name { get; }
         public ExposedList<Animation> Animations { get; } = new ExposedList<Animation>();
         public Skin DefaultSkin { get; } = new Skin("default");
-        public SkeletonData(string name) { Name = name; FindAnimation("idle"); }
+        public SkeletonData(string name) { Name = name; foreach (var a in new[] { "idle", "walk", "attack", "hit", "death" }) FindAnimation(a); }
         /// <summary>Any name is an animation of the stand-in skeleton, one second long.</summary>
         public Animation FindAnimation(string animationName)
         {

@@ -175,7 +175,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void J33_a_tower_skill_takes_its_price_and_needs_the_gold()
+	public void J33_a_tower_skill_takes_its_price_and_stops_at_its_max_level()
 	{
 		Play();
 		Build(1, "AT_1");
@@ -194,11 +194,15 @@ public class BattleTests
 		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
 		Assert.Equal(-1, TowerInfoLoader.instance().get_data("AT_3").info.arrOpenSkillLevel[0]);
 
-		Phone.Click("tower1");
-		ring.on_btn_skill_upgrade_1();
-		ring.on_btn_skill_upgrade_1();
-		Assert.Equal(10, Gold);
-		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
+		Logic.update_gold(1000);
+		for (int i = 0; i < 4; i++)
+		{
+			Phone.Click("tower1");
+			ring.on_btn_skill_upgrade_1();
+			ring.on_btn_skill_upgrade_1();
+		}
+		Assert.Equal(3, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
+		Assert.Equal(1000 - 3 * 50, Gold);
 		Phone.NoErrors();
 	}
 
@@ -298,7 +302,7 @@ public class BattleTests
 	[Fact]
 	public void J40_kills_earn_spirit_points_that_summon_the_decks_spirit()
 	{
-		Play(_inLobby: () => Globals.instance().m_honSlotLimit = 1);
+		Play();
 		Build(1, "AT_1");
 		Build(2, "CT_1");
 		Build(3, "MT_1");

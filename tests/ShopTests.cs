@@ -184,7 +184,7 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void J23_a_hero_is_bought_with_gems()
+	public void J23_a_hero_is_bought_with_gems_and_its_stats_shown()
 	{
 		Phone.StartInLobby();
 		OpenShop();
@@ -197,6 +197,17 @@ public class ShopTests
 		Assert.Equal(300, (int)Globals.instance().curGems);
 		Assert.NotNull(DataManager.instance().get_unit_user_data(2, "Hero"));
 		Assert.Equal("popupHeroBuy", PopupOkCancel.instance().curPopup().name);
+		Phone.Click("popupHeroBuy/Btn_Ok");
+
+		Phone.Click("HeroShop/Hero2/Info");
+		PopupShop shop = PopupShop.instance();
+		Assert.True(shop.m_heroInfo.activeSelf);
+		Assert.Equal("Ranger", shop.m_name.text);
+		Assert.Equal("220", shop.m_hp.text);
+		Assert.Equal("8~12", shop.m_attack.text);
+		Assert.Equal("6~9", shop.m_attackBow.text);
+		Assert.Equal("9%", shop.m_defence.text);
+		Phone.Click("HeroInfo/Avatar");
 		Phone.NoErrors();
 	}
 }
