@@ -40,6 +40,24 @@ public class LobbyPopupTests
 	}
 
 	[Fact]
+	public void J48_new_spirit_pieces_and_heroes_point_at_the_hero_room_once_the_popups_close()
+	{
+		// Closing all popups at once (as the start here does) points out the first spirit piece.
+		Phone.StartInLobby();
+		Assert.Equal(TutorialProc.TUTO.PNT_GET_HON, TutorialProc.instance().getCurTuto());
+		Assert.Equal(LocalTextLoader.instance().get_string("tuto_12"), Phone.Text("TutorialProc/MentBG/Text"));
+		Assert.Equal(2, PlayerPrefs.GetInt("tuto_get_hon"));
+
+		TutorialProc.instance().hide();
+		DataManager.instance().m_userData.add_item(new ItemUserData(2, "Hero", 1, 0));
+		Phone.OpenOptions();
+		Phone.Click("popupOption/Root/Btn_Close");
+		Assert.Equal(TutorialProc.TUTO.PNT_GET_HERO, TutorialProc.instance().getCurTuto());
+		Assert.Equal(2, PlayerPrefs.GetInt("tuto_get_hero"));
+		Phone.NoErrors();
+	}
+
+	[Fact]
 	public void J29_the_item_info_popup_shows_its_title_text_and_icon_and_closes()
 	{
 		Phone.StartInLobby();
