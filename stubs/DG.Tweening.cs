@@ -40,10 +40,6 @@ namespace DG.Tweening
         internal TweenCallback onComplete, onUpdate, onStart, onKill;
 
         internal float FullDuration => loops < 0 ? float.PositiveInfinity : duration * loops;
-        public bool IsActive() => !killed;
-        public bool IsPlaying() => !killed && !complete;
-        public bool IsComplete() => complete;
-        public float Duration(bool includeLoops = true) => includeLoops ? FullDuration : duration;
         public float ElapsedPercentage(bool includeLoops = true)
         {
             float pos = Math.Max(0, elapsed - delay);
@@ -208,24 +204,11 @@ namespace DG.Tweening
     {
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetId<T>(this T t, object id) where T : Tween { t.id = id; return t; }
-        public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
         public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; return t; }
         public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.relative = isRelative; return t; }
-        public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { t.unscaled = isIndependentUpdate; return t; }
-        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion = true) where T : Tween { t.autoKill = autoKillOnCompletion; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
         public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
-        public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
-        public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s.Add(s.duration, t); return s; }
-        public static Sequence Join(this Sequence s, Tween t) { s.Add(s.m_items.Count > 0 ? s.m_items[s.m_items.Count - 1].at : 0, t); return s; }
-        public static Sequence AppendInterval(this Sequence s, float interval) { s.duration += interval; return s; }
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback)
-        {
-            var t = new Tweener(null, 0, null, (a, b) => { }) { onComplete = callback };
-            s.Add(s.duration, t);
-            return s;
-        }
     }
 
     public static class ShortcutExtensions
@@ -244,18 +227,11 @@ namespace DG.Tweening
 
         public static Tweener DOLocalMove(this Transform tr, Vector3 endValue, float duration, bool snapping = false)
             => Vec(tr, duration, () => tr.localPosition, v => tr.localPosition = v, endValue);
-        public static Tweener DOMove(this Transform tr, Vector3 endValue, float duration, bool snapping = false)
-            => Vec(tr, duration, () => tr.position, v => tr.position = v, endValue);
         public static Tweener DOLocalMoveY(this Transform tr, float endValue, float duration, bool snapping = false)
             => Vec(tr, duration, () => tr.localPosition, v => tr.localPosition = new Vector3(tr.localPosition.x, v.y, tr.localPosition.z), new Vector3(0, endValue, 0),
                 (s, e, t, l) => new Vector3(0, s.y + (e.y - s.y) * (t + l), 0));
-        public static Tweener DOLocalMoveX(this Transform tr, float endValue, float duration, bool snapping = false)
-            => Vec(tr, duration, () => tr.localPosition, v => tr.localPosition = new Vector3(v.x, tr.localPosition.y, tr.localPosition.z), new Vector3(endValue, 0, 0),
-                (s, e, t, l) => new Vector3(s.x + (e.x - s.x) * (t + l), 0, 0));
         public static Tweener DOScale(this Transform tr, float endValue, float duration)
             => Vec(tr, duration, () => tr.localScale, v => tr.localScale = v, new Vector3(endValue, endValue, endValue));
-        public static Tweener DOScale(this Transform tr, Vector3 endValue, float duration)
-            => Vec(tr, duration, () => tr.localScale, v => tr.localScale = v, endValue);
         public static Tweener DOScaleX(this Transform tr, float endValue, float duration)
             => Vec(tr, duration, () => tr.localScale, v => tr.localScale = new Vector3(v.x, tr.localScale.y, tr.localScale.z), new Vector3(endValue, 0, 0),
                 (s, e, t, l) => new Vector3(s.x + (e.x - s.x) * (t + l), 0, 0));

@@ -23,7 +23,6 @@ namespace GooglePlayGames
         public ISavedGameClient SavedGame { get; } = new FolderSavedGameClient();
         public void ShowAchievementsUI() => Debug.Log("Play Games: achievements UI");
         public void ShowLeaderboardUI() => Debug.Log("Play Games: leaderboards UI");
-        public bool IsAuthenticated() => m_user.authenticated;
 
         class LocalPlayer : ILocalUser
         {

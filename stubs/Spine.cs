@@ -68,8 +68,6 @@ namespace Spine
             return e;
         }
         public TrackEntry GetCurrent(int trackIndex) => m_tracks.TryGetValue(trackIndex, out var e) ? e : null;
-        public void ClearTracks() { m_tracks.Clear(); m_queue.Clear(); }
-        public void ClearTrack(int trackIndex) { m_tracks.Remove(trackIndex); m_queue.Remove(trackIndex); }
 
         public void Update(float delta)
         {
@@ -174,7 +172,6 @@ namespace Spine.Unity
     public class SkeletonAnimation : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string AnimationName;
         public bool loop;
         public float timeScale = 1f;
         [NonSerialized] Spine.AnimationState m_state;
@@ -192,8 +189,6 @@ namespace Spine.Unity
     public class SkeletonGraphic : MaskableGraphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string startingAnimation;
-        public bool startingLoop;
         public float timeScale = 1f;
         [NonSerialized] Spine.AnimationState m_state;
         [NonSerialized] Skeleton m_skeleton;

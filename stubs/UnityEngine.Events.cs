@@ -28,7 +28,6 @@ namespace UnityEngine.Events
 
         public void AddPersistentListener(Object target, string method, object[] args)
             => m_PersistentCalls.Add(new PersistentCall { target = target, methodName = method, arguments = args });
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
         public void RemoveAllListeners() => m_listeners.Clear();
 
         protected void InvokeAll(object[] value)

@@ -27,7 +27,6 @@ namespace UnityEngine
         public bool isDone => m_answer.done;
         public string error => m_answer.done ? m_answer.error : null;
         public string text => m_answer.done ? m_answer.text ?? "" : "";
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
         public Dictionary<string, string> responseHeaders => m_answer.done ? m_answer.headers : new Dictionary<string, string>();
         public override bool keepWaiting => !m_answer.done;
         public void Dispose() { }
@@ -114,9 +113,7 @@ namespace UnityEngine.Networking
         public bool isDone => m_answer != null && m_answer.done;
         public bool isError => isNetworkError;
         public bool isNetworkError => m_answer != null && m_answer.done && m_answer.code == 0;
-        public bool isHttpError => m_answer != null && m_answer.done && m_answer.code >= 400;
         public string error => m_answer != null && m_answer.done ? m_answer.error : null;
-        public long responseCode => m_answer?.code ?? 0;
         public void Dispose() { }
 
         /// <summary>An operation that is done when the answer has come.</summary>

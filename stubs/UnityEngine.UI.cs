@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        public bool raycastTarget = true;
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual void SetNativeSize() { }
         public RectTransform rectTransform => (RectTransform)transform;
@@ -20,7 +19,6 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
         public float fillAmount = 1f;
-        public Material material;
         public override void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
     }
 
@@ -33,16 +31,13 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = "";
-        public int fontSize = 14;
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
-        public Graphic targetGraphic;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public bool IsInteractable() => m_Interactable;
     }
 
     public class Button : Selectable
@@ -115,18 +110,7 @@ namespace UnityEngine.UI
         public RectTransform content;
         public bool horizontal = true, vertical = true;
         public float horizontalNormalizedPosition, verticalNormalizedPosition;
-        public Vector2 normalizedPosition
-        {
-            get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition);
-            set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
-        }
     }
 
     public class GraphicRaycaster : UIBehaviour { }
-    public class Mask : UIBehaviour { }
-    public class CanvasScaler : UIBehaviour { }
-    public class LayoutGroup : UIBehaviour { }
-    public class HorizontalLayoutGroup : LayoutGroup { }
-    public class VerticalLayoutGroup : LayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { }
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object ob ? this == ob : o == null && IsNull(this);
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
         public override string ToString() => name;
-        public int GetInstanceID() => GetHashCode();
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t)
@@ -54,18 +53,14 @@ namespace UnityEngine
             }
             else obj.m_destroyed = true;
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go) go.transform.root.gameObject.m_dontDestroy = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, false, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Clone(original, parent, worldPositionStays, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, null, false, (position, rotation));
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, false, (position, rotation));
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.Clone(original, (position, rotation));
 
         /// <summary>Active objects only, as in Unity.</summary>
         public static T[] FindObjectsOfType<T>() where T : Object
@@ -83,15 +78,9 @@ namespace UnityEngine
         [NonSerialized] internal bool m_dontDestroy;
         [NonSerialized] internal Transform m_transform;
 
-        public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool root)
         {
             this.name = name;
@@ -113,7 +102,6 @@ namespace UnityEngine
                 return p == null ? !m_isAsset : p.gameObject.activeInHierarchy;
             }
         }
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -177,14 +165,11 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject?.m_transform;
         public override string name { get => m_gameObject != null ? m_gameObject.name : base.name; set { if (m_gameObject != null) m_gameObject.name = value; } }
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
-        public bool CompareTag(string t) => m_gameObject.tag == t;
         public Component GetComponent(Type t) => m_gameObject.GetComponent(t);
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
         public void SendMessage(string methodName, object value = null) => m_gameObject.SendMessage(methodName, value);
     }
 
@@ -245,15 +230,12 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.s_invokes.Add(new Engine.InvokeEntry { owner = this, method = methodName, time = Time.time + time, repeat = repeatRate });
         public void CancelInvoke() => Engine.s_invokes.RemoveAll(e => e.owner == this);
         public void CancelInvoke(string methodName) => Engine.s_invokes.RemoveAll(e => e.owner == this && e.method == methodName);
-        public bool IsInvoking(string methodName) => Engine.s_invokes.Any(e => e.owner == this && e.method == methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }
     public class CustomYieldInstruction : YieldInstruction { public virtual bool keepWaiting => false; }
     public sealed class WaitForSeconds : YieldInstruction { internal float m_seconds; public WaitForSeconds(float seconds) { m_seconds = seconds; } }
     public sealed class WaitForSecondsRealtime : YieldInstruction { internal float m_seconds; public WaitForSecondsRealtime(float time) { m_seconds = time; } }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> m_p; public WaitUntil(Func<bool> predicate) { m_p = predicate; } public override bool keepWaiting => !m_p(); }
     public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> m_p; public WaitWhile(Func<bool> predicate) { m_p = predicate; } public override bool keepWaiting => m_p(); }
 
@@ -697,7 +679,7 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- Instantiate
 
-        internal static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? at)
+        internal static Object Clone(Object original, (Vector3 pos, Quaternion rot)? at)
         {
             if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
@@ -712,9 +694,8 @@ namespace UnityEngine
             GameObject root = null;
             Build(() =>
             {
-                root = CloneInto(srcRoot, parent, map);
+                root = CloneInto(srcRoot, null, map);
                 root.name = srcRoot.name + "(Clone)";
-                if (parent != null && worldStays) root.m_transform.position = srcRoot.m_transform.position;
                 if (at.HasValue) { root.m_transform.position = at.Value.pos; root.m_transform.rotation = at.Value.rot; }
             }, false);
             return original is GameObject ? root : map[original];
@@ -732,7 +713,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Transform parent, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var go = new GameObject(src.name, parent == null) { tag = src.tag, layer = src.layer };
+            var go = new GameObject(src.name, parent == null);
             go.m_activeSelf = src.m_activeSelf;
             map[src] = go; map[src.m_transform] = go.m_transform;
             go.m_transform.CopyLocal(src.m_transform);
@@ -823,13 +804,8 @@ namespace UnityEngine
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount => m_children.Count;
         public Transform GetChild(int index) => m_children[index];
-        public int GetSiblingIndex() => m_parent != null ? m_parent.m_children.IndexOf(this) : 0;
-        public void SetSiblingIndex(int i) { if (m_parent == null) return; m_parent.m_children.Remove(this); m_parent.m_children.Insert(Math.Min(Math.Max(i, 0), m_parent.m_children.Count), this); }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void DetachChildren() { foreach (var c in m_children.ToArray()) c.SetParent(null, true); }
         public IEnumerator GetEnumerator() => m_children.ToList().GetEnumerator();
-        public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
 
         /// <summary>Direct children by name, a path with '/' going deeper; inactive ones included.</summary>
         public Transform Find(string n)
@@ -848,7 +824,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => m_localPosition; set => m_localPosition = value; }
         public Quaternion localRotation { get => m_localRotation; set => m_localRotation = value; }
         public Vector3 localScale { get => m_localScale; set => m_localScale = value; }
-        public Vector3 localEulerAngles { get => m_localRotation.eulerAngles; set => m_localRotation = Quaternion.Euler(value); }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -879,8 +854,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => localToWorldMatrix.inverse.MultiplyPoint3x4(p);
         public void LookAt(Vector3 worldPosition) { var d = worldPosition - position; if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d); }
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void Translate(Vector3 d) => position += rotation * d;
         public void Rotate(Vector3 euler) => m_localRotation = m_localRotation * Quaternion.Euler(euler);
     }
 
@@ -896,7 +869,6 @@ namespace UnityEngine
             base.CopyLocal(src);
             if (src is RectTransform r) { sizeDelta = r.sizeDelta; anchorMin = r.anchorMin; anchorMax = r.anchorMax; pivot = r.pivot; }
         }
-        public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
     }
 
@@ -908,7 +880,6 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
         public static int frameCount { get; private set; }
         internal static void Advance()
         {
@@ -937,14 +908,10 @@ namespace UnityEngine
     {
         static readonly List<Touch> s_touches = new List<Touch>();
         static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
-        static bool s_mouseDown;
         public static Vector3 mousePosition { get; private set; }
         public static int touchCount => s_touches.Count;
         public static Touch GetTouch(int i) => s_touches[i];
         public static bool GetKeyDown(KeyCode k) => s_keys.Contains(k);
-        public static bool GetMouseButtonDown(int b) => b == 0 && s_mouseDown;
-        public static bool GetMouseButton(int b) => b == 0 && s_mouseDown;
-        public static bool GetMouseButtonUp(int b) => false;
 
         /// <summary>Touches the screen at (x, y) for the next frame.</summary>
         public static void Tap(float x, float y)
@@ -952,7 +919,6 @@ namespace UnityEngine
             s_touches.Clear();
             s_touches.Add(new Touch { position = new Vector2(x, y), phase = TouchPhase.Began });
             mousePosition = new Vector3(x, y);
-            s_mouseDown = true;
         }
         /// <summary>Holds one finger at (x, y) for the next frame, moved by (dx, dy) since the frame
         /// before; a drag is one call a frame.</summary>
@@ -962,11 +928,11 @@ namespace UnityEngine
             s_touches.Add(new Touch { position = new Vector2(x, y), deltaPosition = new Vector2(dx, dy), phase = TouchPhase.Moved });
         }
         public static void PressKey(KeyCode k) => s_keys.Add(k);
-        internal static void EndFrame() { s_touches.Clear(); s_keys.Clear(); s_mouseDown = false; }
+        internal static void EndFrame() { s_touches.Clear(); s_keys.Clear(); }
         internal static void Clear() { EndFrame(); mousePosition = Vector3.zero; }
     }
 
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+    public static class SleepTimeout { public const int NeverSleep = -1; }
 
     public static class Screen
     {
@@ -1018,7 +984,6 @@ namespace UnityEngine
         public static void Log(object message) => Write("", message);
         public static void LogWarning(object message) => Write("warning: ", message);
         public static void LogError(object message) => Write("error: ", message);
-        public static void LogException(Exception e) => Write("error: ", e);
     }
 
     /// <summary>Kept in a plain file under persistentDataPath, written on Save and on quit.</summary>
@@ -1048,15 +1013,11 @@ namespace UnityEngine
         internal static void Unload() => s_prefs = null;
 
         public static void SetInt(string key, int value) => Prefs[key] = value;
-        public static void SetFloat(string key, float value) => Prefs[key] = value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static bool HasKey(string key) => Prefs.ContainsKey(key);
-        public static void DeleteKey(string key) => Prefs.Remove(key);
         public static void DeleteAll() => Prefs.Clear();
         public static void Save()
         {
@@ -1075,21 +1036,16 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { m_text = text; }
         public string text => m_text;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(m_text);
     }
     public class Texture : Object
     {
         public virtual int width => 100;
         public virtual int height => 100;
     }
-    public class Texture2D : Texture { }
     public class Sprite : Object
     {
-        public Texture2D texture => new Texture2D { name = name };
         public Rect rect => new Rect(0, 0, 100, 100);
     }
-    public class Material : Object { public Color color = Color.white; }
-    public class Mesh : Object { }
     public class AudioClip : Object
     {
         /// <summary>Sounds are not shipped: every clip has a nominal length of one second.</summary>
@@ -1101,7 +1057,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize = 5f;
-        public bool orthographic = true;
         public static Camera main => Engine.AllObjects(false).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         /// <summary>Screen pixels to world units for the orthographic camera.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 p)
@@ -1110,12 +1065,6 @@ namespace UnityEngine
             Vector3 c = transform.position;
             return new Vector3(c.x + (p.x - Screen.width / 2f) * unit, c.y + (p.y - Screen.height / 2f) * unit, p.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            float unit = 2f * orthographicSize / Screen.height;
-            Vector3 c = transform.position;
-            return new Vector3((p.x - c.x) / unit + Screen.width / 2f, (p.y - c.y) / unit + Screen.height / 2f, p.z);
-        }
     }
 
     public class AudioSource : Behaviour
@@ -1123,12 +1072,10 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool playOnAwake = true;
         [NonSerialized] float m_until = -1f;
         public bool isPlaying => clip != null && (loop ? m_until >= 0 : Time.time < m_until);
         public void Play() { m_until = Time.time + (clip != null ? clip.length : 0f); }
         public void Stop() { m_until = -1f; }
-        public void Pause() { m_until = -1f; }
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { }
@@ -1139,17 +1086,14 @@ namespace UnityEngine
         public bool enabled = true;
         public int sortingOrder;
         public string sortingLayerName = "Default";
-        public Material material = new Material();
-        public Material sharedMaterial;
     }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
     }
     public class MeshRenderer : Renderer { }
-    public class TrailRenderer : Renderer { public float time = 1f; public void Clear() { } }
+    public class TrailRenderer : Renderer { }
     public class LineRenderer : Renderer
     {
         public float startWidth = 1f, endWidth = 1f;
@@ -1165,9 +1109,7 @@ namespace UnityEngine
         [NonSerialized] bool m_playing = true;
         public bool isPlaying => m_playing && gameObject.activeInHierarchy;
         public void Play() { m_playing = true; }
-        public void Play(bool withChildren) { m_playing = true; }
         public void Stop() { m_playing = false; }
-        public void Stop(bool withChildren) { m_playing = false; }
         public void Clear() { }
     }
 
@@ -1175,20 +1117,10 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public bool Play() => true;
-        public bool Play(string name) => true;
-        public bool isPlaying => false;
-    }
-    public class Animator : Behaviour
-    {
-        public void Play(string state) { }
-        public void SetTrigger(string name) { }
-        public void SetBool(string name, bool value) { }
     }
 
     public class Collider : Component { public bool enabled = true; }
     public class Collider2D : Component { public bool enabled = true; }
-    public class BoxCollider2D : Collider2D { public Vector2 size = Vector2.one; }
-    public class CircleCollider2D : Collider2D { public float radius = 0.5f; }
 
     /// <summary>Moves its object by its velocity every frame (no forces or collisions).</summary>
     public class Rigidbody2D : Component
@@ -1198,7 +1130,6 @@ namespace UnityEngine
         [NonSerialized] bool m_hooked;
         public Vector2 velocity { get => m_velocity; set { m_velocity = value; Hook(); } }
         public float angularVelocity { get => m_angular; set { m_angular = value; Hook(); } }
-        public float gravityScale;
         void Hook()
         {
             if (m_hooked) return;
