@@ -72,8 +72,7 @@ public class SceneLobby : MonoBehaviour
 
 	void Start()
 	{
-		m_freeChestPeriod = Globals.instance().m_timeFreeChest;
-		m_freeChestTime.init(m_freeChestPeriod, "FreeChestTime", m_popupShop.m_txtFreeChestTime, LocalTextLoader.instance().get_string("ui_get_free"));
+		init_free_chest_time();
 		m_freeBombTime.init(m_freeBombPeriod, "FreeBombTime");
 
 		Globals.instance().m_isBattle = false;
@@ -150,6 +149,15 @@ public class SceneLobby : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Counts the free chest's period, from the time saved when it was last opened.
+	/// </summary>
+	void init_free_chest_time()
+	{
+		m_freeChestPeriod = Globals.instance().m_timeFreeChest;
+		m_freeChestTime.init(m_freeChestPeriod, "FreeChestTime", m_popupShop.m_txtFreeChestTime, LocalTextLoader.instance().get_string("ui_get_free"));
+	}
+
+	/// <summary>
 	/// Opens the free chest; its rewards are multiplied by the free chest rate of the notice.
 	/// </summary>
 	public void on_btn_free_chest()
@@ -189,8 +197,7 @@ public class SceneLobby : MonoBehaviour
 		// A new free chest period from the notice restarts the countdown from the saved time.
 		if (m_freeChestPeriod != Globals.instance().m_timeFreeChest)
 		{
-			m_freeChestPeriod = Globals.instance().m_timeFreeChest;
-			m_freeChestTime.init(m_freeChestPeriod, "FreeChestTime", m_popupShop.m_txtFreeChestTime, LocalTextLoader.instance().get_string("ui_get_free"));
+			init_free_chest_time();
 		}
 
 		Globals.instance().show_new_shop();
