@@ -440,8 +440,7 @@ public class BattleTests
 		Assert.Equal("1", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_1"]);
 		Assert.InRange(Globals.instance().curGold - lobbyGold, 150, 179);
 
-		Assert.Equal(1, Logic.m_randomRewards.Count);
-		ItemUserData random = Logic.m_randomRewards[0];
+		ItemUserData random = Assert.Single(Logic.m_randomRewards);
 		Assert.Equal(random.type == "Cash" ? 5 : 1, (int)random.cnt);
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
 		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Next").GetComponent<UnityEngine.UI.Button>().interactable, 5));
