@@ -33,7 +33,7 @@ public class PopupLanguage : MonoBehaviour
             }
             break;
             
-            case SystemLanguage.ChineseTraditional:
+            case SystemLanguage.ChineseSimplified:
             {
                 m_toggleChinese.isOn = true;
                 

@@ -20,9 +20,9 @@ public class OptionsTests
 	}
 
 	[Fact]
-	public void A_language_without_its_own_texts_falls_back_to_English_and_a_toggle_turning_off_changes_nothing()
+	public void A_language_without_its_own_texts_falls_back_to_English_a_toggle_turning_off_changes_nothing_and_the_list_reopens_on_the_choice()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		Phone.OpenOptions();
 		Phone.Click("Btn_Language");
 		Phone.Click("German");
@@ -30,6 +30,12 @@ public class OptionsTests
 		Assert.Equal((int)SystemLanguage.French, Globals.instance().selectedLanguage);
 		Assert.Equal("en", LocalTextLoader.instance().m_language);
 		Assert.Equal("Options", Phone.Text("popupOption/Root/Title"));
+
+		Phone.Click("Chinese");
+		Phone.StartInLobby(save);
+		Phone.OpenOptions();
+		Phone.Click("Btn_Language");
+		Assert.Contains("popupLanguage/Chinese (0, 0) toggle on", Phone.Show());
 	}
 
 	[Fact]
