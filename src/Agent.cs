@@ -211,6 +211,16 @@ public class Agent : KgUnit
 	}
 
 	/// <summary>
+	/// _opponent alone, once it stands in reach; null for none.
+	/// </summary>
+	protected List<Agent> in_reach(Agent _opponent)
+	{
+		if (_opponent == null || Vector3.Distance(transform.localPosition, _opponent.transform.localPosition) > c_reach)
+			return null;
+		return new List<Agent>() { _opponent };
+	}
+
+	/// <summary>
 	/// The attack range of a target at this unit's level, with the range buffs: a base of 200 with
 	/// +10% and +20 gives 240.
 	/// </summary>
@@ -319,7 +329,7 @@ public class Agent : KgUnit
 
 		float[] grow;
 		if (_growth != null && _growth.TryGetValue(key, out grow))
-			value += grow[Mathf.Min(m_nLevel, grow.Length - 1)];
+			value += stat_of(grow);
 		value += value * m_statRate.fAttackP + m_statRate.fAttack;
 		if (_isCritical)
 			value *= m_curStat.fCritical != null ? stat_of(m_curStat.fCritical) : 2f;
@@ -338,7 +348,7 @@ public class Agent : KgUnit
 	/// <summary>
 	/// A func parameter at this unit's level, or _default when the func has none.
 	/// </summary>
-	float param_of(ref _FuncParam _func, string _name, float _default)
+	public float param_of(ref _FuncParam _func, string _name, float _default)
 	{
 		string[] values;
 		if (_func.param == null || !_func.param.TryGetValue(_name, out values))

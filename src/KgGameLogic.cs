@@ -761,7 +761,8 @@ public class KgGameLogic : MonoBehaviour
 	/// </summary>
 	void hit_around(Agent _owner, ref _FuncParam _func, ref _AgentSkill _skill, Vector3 _center, bool _withFlying, KgUnit.eTowerType _type, GameObject _bullet)
 	{
-		float radius = get_radius(ref _func, _owner);
+		// A func without a radius hits within 100 pixels.
+		float radius = _owner.param_of(ref _func, "radius", 100f);
 		for (int i = MonProc.s_listMonster.Count - 1; i >= 0; --i)
 		{
 			MonProc monster = MonProc.s_listMonster[i];
@@ -771,16 +772,5 @@ public class KgGameLogic : MonoBehaviour
 			if (dist < radius)
 				_owner.calc_damage(ref _func, monster, false, _skill.growth, (radius - dist) / radius, _skill.isCritical, _type, _bullet);
 		}
-	}
-
-	/// <summary>
-	/// A func's "radius" at the owner's level (the last one past its end); 100 without one.
-	/// </summary>
-	float get_radius(ref _FuncParam _func, Agent _owner)
-	{
-		string[] radius;
-		if (!_func.param.TryGetValue("radius", out radius))
-			return 100f;
-		return float.Parse(radius[Mathf.Min(_owner.m_nLevel, radius.Length - 1)]);
 	}
 }

@@ -88,9 +88,7 @@ public class MonProc : Agent
 	/// </summary>
 	protected override List<Agent> get_melee_targets()
 	{
-		if (m_opponents.Count == 0 || Vector3.Distance(transform.localPosition, m_opponents[0].transform.localPosition) > c_reach)
-			return null;
-		return new List<Agent>() { m_opponents[0] };
+		return in_reach(m_opponents.Count > 0 ? m_opponents[0] : null);
 	}
 
 	/// <summary>

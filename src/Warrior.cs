@@ -75,9 +75,7 @@ public class Warrior : Agent
 
 	protected override List<Agent> get_melee_targets()
 	{
-		if (m_target == null || Vector3.Distance(transform.localPosition, m_target.transform.localPosition) > c_reach)
-			return null;
-		return new List<Agent>() { m_target };
+		return in_reach(m_target);
 	}
 
 	/// <summary>
