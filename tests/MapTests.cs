@@ -38,6 +38,10 @@ public class MapTests
 		Phone.Click("Difficulty/Challenge");
 		Phone.Click("popupMapSelect/Btn_Start");
 		Assert.Equal(Globals.DIFFICULTY.Challenge, Globals.instance().m_eDifficulty);
+		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && Engine.currentScene == "play", 20));
+		Phone.Wait(0.2f);
+		Assert.Equal(10, (int)KgGameLogic.instance().m_curGameLife);
+		Phone.NoErrors();
 	}
 
 	[Fact]
