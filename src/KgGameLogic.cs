@@ -169,7 +169,7 @@ public class KgGameLogic : MonoBehaviour
 				yield return null;
 			TutorialProc.instance().next(TutorialProc.STEP.STORY_1);
 		}
-		if (m_sites.Count > 0)
+		if (m_sites.Count > 0 && TutorialProc.instance().getCurStep() == TutorialProc.STEP.STORY_1)
 			TutorialProc.instance().point(m_sites[0].transform.position, TutorialProc.STEP.BUILD_TOWER, false, false);
 
 		StartCoroutine(co_wave());
@@ -365,7 +365,7 @@ public class KgGameLogic : MonoBehaviour
 			mark.gameObject.SetActive(false);
 		show_effect(_old != null ? "EFF_LvUP_02" : "Eff_Build", local_position(_pos), 1f);
 
-		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.BUILD_TOWER)
+		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.BUILD_TOWER && m_isWaitingWave)
 		{
 			TutorialProc.instance().hide();
 			TutorialProc.instance().point(m_scenePlay.m_btnCallWave.transform.position, TutorialProc.STEP.PNT_CALL_WAVE, false, false);
@@ -404,6 +404,8 @@ public class KgGameLogic : MonoBehaviour
 			}
 			m_isWaitingWave = false;
 			m_scenePlay.m_btnCallWave.gameObject.SetActive(false);
+			if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.PNT_CALL_WAVE)
+				TutorialProc.instance().hide();
 
 			m_idCurWave = i + 1;
 			m_scenePlay.update_ui();
@@ -454,8 +456,6 @@ public class KgGameLogic : MonoBehaviour
 			return;
 
 		m_callWave = true;
-		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.PNT_CALL_WAVE)
-			TutorialProc.instance().hide();
 	}
 
 	public void on_monster_arrived(MonProc _monster)
@@ -564,12 +564,14 @@ public class KgGameLogic : MonoBehaviour
 	}
 
 	/// <summary>
-	/// After a continue: the lose popup closed itself, so the popup stack is emptied a frame later.
+	/// After a continue: the lose popup closed itself, so the popup stack is emptied a frame later
+	/// and the refilled lives are shown.
 	/// </summary>
 	public IEnumerator co_continue_game()
 	{
 		yield return null;
 		PopupManager.instance().on_close_all_popup();
+		m_scenePlay.update_ui();
 	}
 
 	/// <summary>

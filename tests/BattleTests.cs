@@ -288,6 +288,9 @@ public class BattleTests
 		Assert.True(KgGameLogic.is_game_paused());
 		Assert.Equal("Goblin", Phone.Text("popupMonInfo/name"));
 		Assert.Equal("40", Phone.Text("popupMonInfo/hp"));
+		Assert.Contains("popupMonInfo/spine (0, 0) spine idle", Phone.Show());
+		Phone.Click("popupMonInfo/spine");
+		Assert.DoesNotContain("popupMonInfo/spine (0, 0) spine idle", Phone.Show());
 		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
 		Phone.Wait(1);
 		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);
@@ -487,6 +490,8 @@ public class BattleTests
 		Assert.False(KgGameLogic.is_game_paused());
 		Assert.Null(GameObject.Find("popupLose"));
 		Assert.Equal(1, KgGameLogic.s_continueCount);
+		Phone.Wait(0.1f);
+		Assert.Equal("5", Phone.Text("txtLife"));
 		Phone.NoErrors();
 	}
 
@@ -512,14 +517,19 @@ public class BattleTests
 	public void J48_the_tutorial_points_to_a_site_then_to_the_wave_call_once()
 	{
 		string save = Phone.NewSave();
-		Play(_save: save);
+		Play("Btn_Infinity", _save: save);
+		Assert.Null(GameObject.Find("Tutorial/ment"));
+
+		Play(_skipStory: false, _save: save);
+		Phone.Click("Btn_Skip");
 		Assert.Equal("Touch a build site to build a tower.", Phone.Text("Tutorial/ment/text"));
 		Build(1, "AT_1");
 		Assert.Equal("Call the first wave when you are ready.", Phone.Text("Tutorial/ment/text"));
+		WaitWave(1);
+		Assert.Null(GameObject.Find("Tutorial/ment"));
 		Phone.Click("Btn_CallWave");
 		Phone.Wait(0.1f);
-		Assert.Equal(1, (int)Logic.m_idCurWave);
-		Assert.Null(GameObject.Find("Tutorial/ment"));
+		Assert.Equal(2, (int)Logic.m_idCurWave);
 		Assert.Equal((int)TutorialProc.STEP.PNT_CALL_WAVE, PlayerPrefs.GetInt("TutStep"));
 
 		Play(_save: save);
