@@ -42,6 +42,7 @@ public class OptionsTests
 	public void J6_sound_and_music_switches_are_saved_with_the_profile()
 	{
 		string save = Phone.StartInLobby();
+		Assert.True(Camera.main.GetComponent<AudioSource>().isPlaying);
 		Phone.OpenOptions();
 		Phone.Click("Tgl_Music");
 		Phone.Click("Tgl_Sound");
@@ -52,6 +53,7 @@ public class OptionsTests
 		Phone.StartInLobby(save);
 		Assert.False(Globals.instance().musicOn);
 		Assert.False(Globals.instance().soundOn);
+		Assert.False(Camera.main.GetComponent<AudioSource>().isPlaying);
 		Phone.OpenOptions();
 		Assert.Contains("popupOption/Root/Tgl_Music (0, 0) toggle off", Phone.Show());
 		Phone.Click("Tgl_Music");
