@@ -603,25 +603,12 @@ public class IapManager : StaticObject, IStoreListener
 	static string kProductNameGooglePlaySubscription =	"com.unity3d.subscription.original"; 
 
 	/// <summary>
-	/// The purchase plug-in's answer for a paid product. The store knows a product by the last part
-	/// of its id ("pid.dia200" for "x.y.dia200"), so the grant is the one ProcessPurchase makes for
-	/// our id that ends the same way.
+	/// The purchase plug-in's answer for a paid product: the grant ProcessPurchase makes for it.
 	/// </summary>
 	public void OnIapSuccess(string para)
 	{
-		string[] pids = { PID_DIA_200, PID_DIA_500, PID_DIA_1000, PID_DIA_3000, PID_DIA_5000, PID_DIA_10000,
-			PID_PACK_1, PID_PACK_2, PID_PACK_3, PID_PACK_4, PID_PACK_5, PID_PACK_6, PID_PACK_7, PID_PACK_9, PID_PACK_10, PID_PACK_11, PID_PACK_12 };
-		string name = para.Substring(para.LastIndexOf('.') + 1);
-		foreach (string pid in pids)
-		{
-			if (pid.EndsWith("." + name))
-			{
-				decimal price = s_productInfo.ContainsKey(para) ? (int)s_productInfo[para].nPrice : 0;
-				ProcessPurchase(new PurchaseEventArgs(new Product(pid, price, "CNY")));
-				return;
-			}
-		}
-		Debug.Log("OnIapSuccess: unknown product " + para);
+		decimal price = s_productInfo.ContainsKey(para) ? (int)s_productInfo[para].nPrice : 0;
+		ProcessPurchase(new PurchaseEventArgs(new Product(para, price, "CNY")));
 	}
 
 	#region IAP_Fail_Alert

@@ -127,6 +127,7 @@ public class ServiceTests
 		Phone.Click("Scroll_Gem/Content/GemItem(Clone)/Buy");
 		Phone.Wait(1);
 		Assert.Equal(200, (int)Globals.instance().curGems);
+		Assert.Contains("Purchase complete.", Phone.Show());
 		Phone.NoErrors();
 	}
 
@@ -136,6 +137,7 @@ public class ServiceTests
 		Phone.StartInLobby();
 		Phone.Click("Menu/popupStore");
 		Phone.Wait(1.5f);
+		Assert.Equal("14.9 元", Phone.Text("ScrollContent/2/Image_PriceBG(Clone)/TMP_Price"));
 		AndroidPlugins.AnswerPaid(true);
 		Phone.Click("ScrollContent/0/Buy/Button_Buy");
 		Phone.Wait(1);
