@@ -558,6 +558,7 @@ public class KgGameLogic : MonoBehaviour
 			ObscuredString count;
 			int cleared = DataManager.instance().m_userData.m_coupon.TryGetValue(key, out count) ? int.Parse(count) : 0;
 			DataManager.instance().m_userData.m_coupon[key] = (cleared + 1).ToString();
+			DataManager.instance().save_etc_data4(true);
 		}
 		globals.m_isWinBattle = true;
 		DataManager.instance().save_etc();
@@ -588,7 +589,7 @@ public class KgGameLogic : MonoBehaviour
 		if (DataManager.instance().m_userData.m_seure.TryGetValue(key, out best) && int.Parse(best) >= m_idCurWave)
 			return;
 		DataManager.instance().m_userData.m_seure[key] = ((int)m_idCurWave).ToString();
-		DataManager.instance().save_etc();
+		DataManager.instance().save_etc_data3(true);
 	}
 
 	/// <summary>

@@ -44,6 +44,7 @@ public class SceneLobby : MonoBehaviour
 	[HideInInspector] public int m_silverChestCount = 0;
 
 	int m_freeChestPeriod = 0;
+	bool m_freeChestReady = false;
 
 	public static SceneLobby instance()
 	{
@@ -132,6 +133,14 @@ public class SceneLobby : MonoBehaviour
 				PopupManager.instance().on_add_popup("popupQuit");
 			}
 		}
+
+		// A free chest coming ready is news for the shop's chest tab.
+		bool chestReady = m_freeChestTime.get_left_time() <= 0f;
+		if (chestReady && !m_freeChestReady)
+		{
+			Globals.instance().on_add_shop_chest();
+		}
+		m_freeChestReady = chestReady;
 
 		// The free bomb waits for its own timer; the shop only locks the button while it runs.
 		if (m_popupShop && !PopupShop.m_isOpenFreeBomb)

@@ -432,7 +432,8 @@ public class BattleTests
 	[Fact]
 	public void J45_a_win_grants_the_stars_and_rewards_and_next_opens_stage_2()
 	{
-		Play();
+		string save = Phone.NewSave();
+		Play(_save: save);
 		int lobbyGold = Globals.instance().curGold;
 		DefendStage1();
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 60));
@@ -455,6 +456,9 @@ public class BattleTests
 		Phone.Click("site1");
 		Assert.Null(GameObject.Find("Btn_MT_1"));
 		Phone.NoErrors();
+
+		Phone.StartInLobby(save);
+		Assert.Equal("1", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_1"]);
 	}
 
 	[Fact]

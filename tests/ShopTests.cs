@@ -23,7 +23,7 @@ public class ShopTests
 	public void J15_the_shop_badges_go_when_their_tab_is_seen()
 	{
 		Phone.StartInLobby();
-		Globals.instance().on_add_shop_chest();
+		Assert.True(Globals.instance().newCountChest > 0);
 		Assert.True(GameObject.Find("Menu/popupStore/Raw_New") != null);
 		PopupShop shop = OpenShop();
 		Assert.True(shop.m_newChest.activeSelf);
