@@ -8,8 +8,8 @@ using System.Collections.Generic;
 public class MonProc : Agent
 {
 	/// <summary>
-	/// The monsters on the field; a dead one leaves it at once, one that reached the end when it
-	/// goes back to its pool.
+	/// The monsters on the field, the dead ones too until they go back to their pool, as the
+	/// projectiles' splash loops walk it forwards while they kill.
 	/// </summary>
 	public static List<MonProc> s_listMonster = new List<MonProc>();
 
@@ -133,7 +133,6 @@ public class MonProc : Agent
 	/// </summary>
 	protected override void on_die(Agent _attacker, eTowerType _type)
 	{
-		s_listMonster.Remove(this);
 		m_opponents.Clear();
 
 		string effect = "EFF_Blood";

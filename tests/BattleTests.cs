@@ -353,6 +353,15 @@ public class BattleTests
 		Assert.Equal(410, Gold);
 		Assert.Equal("0", Phone.Text("Btn_Item1/count"));
 
+		// A blast that kills a monster still reaches the one behind it.
+		DataManager.instance().m_userData.add_item(new ItemUserData(3, "InGame", 1, 0));
+		Phone.Wait(1.5f);
+		Phone.Click("Btn_Item3");
+		MonProc[] two = MonProc.s_listMonster.Where(m => !m.is_dead()).Take(2).ToArray();
+		at = (two[0].transform.localPosition + two[1].transform.localPosition) / 2;
+		Input.Tap(640 + at.x, 360 + at.y);
+		Assert.True(Phone.WaitFor(() => two[0].is_dead() && two[1].is_dead(), 2));
+
 		// A bomb with no five-pack in the shop is offered singly.
 		Phone.Click("Btn_Item2");
 		Assert.Null(GameObject.Find("Btn_Buy5"));
