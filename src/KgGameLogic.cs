@@ -88,9 +88,13 @@ public class KgGameLogic : MonoBehaviour
 		Globals.instance().m_newHeight = 1280 * Screen.height / Screen.width;
 	}
 
+	/// <summary>
+	/// A battle left while paused (a loss goes to the lobby from its pause) leaves no pause behind.
+	/// </summary>
 	void OnDestroy()
 	{
 		if (s_instance == this) s_instance = null;
+		s_isPaused = false;
 	}
 
 	public static float get_game_speed()

@@ -505,6 +505,12 @@ public class BattleTests
 		Assert.Equal(1, KgGameLogic.s_continueCount);
 		Phone.Wait(0.1f);
 		Assert.Equal("5", Phone.Text("txtLife"));
+
+		Play("Btn_Infinity");
+		Assert.True(Phone.WaitFor(() => GameObject.Find("popupLose") != null, 60));
+		Phone.Click("popupLose/Btn_Quit");
+		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 15));
+		Assert.False(KgGameLogic.is_game_paused());
 		Phone.NoErrors();
 	}
 
