@@ -108,11 +108,11 @@ public class BattleTests
 	public void J37_towers_shoot_arrows_shells_and_magic_and_kills_pay_gold()
 	{
 		Play();
-		Build(1, "AT_1");
+		Build(1, "CT_1");
 		Build(2, "MT_1");
 		Phone.Click("site4");
 		Phone.Click("Btn_Open");
-		Build(4, "CT_1");
+		Build(4, "AT_1");
 		Assert.Equal(60, Gold);
 		bool arrow = false, shell = false, magic = false;
 		Assert.True(Phone.WaitFor(() =>
