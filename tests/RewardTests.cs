@@ -45,6 +45,7 @@ public class RewardTests
 	{
 		Phone.StartInLobby();
 		PopupDailyReward popup = OpenRewards();
+		Phone.Click("Tabs/Daily");
 		Phone.Click("Daily/Day1/Btn_Get");
 		Assert.Equal(6, (int)Globals.instance().curGems);
 		Assert.Equal("1", (string)DataManager.instance().m_userData.m_seure["daily_reward_0"]);
@@ -70,6 +71,7 @@ public class RewardTests
 		Phone.StartInLobby();
 		DataManager.instance().m_userData.m_coupon["Achieve_story_5"] = "2";
 		PopupDailyReward popup = OpenRewards();
+		Phone.Click("Tabs/Achieve");
 		Transform story = popup.m_rewardAchieveStory.m_scrollContent;
 		Assert.True(story.GetChild(0).Find("Button_Get").gameObject.activeSelf);
 		Assert.False(story.GetChild(1).Find("Button_Get").gameObject.activeSelf);

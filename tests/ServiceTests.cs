@@ -119,6 +119,7 @@ public class ServiceTests
 		Phone.StartInLobby();
 		Phone.Click("Menu/popupStore");
 		Phone.Wait(1.5f);
+		Phone.Click("Tabs/Gem");
 		Phone.Click("Scroll_Gem/Content/GemItem(Clone)/Buy");
 		Phone.Wait(1);
 		Assert.Equal(0, (int)Globals.instance().curGems);
@@ -137,6 +138,7 @@ public class ServiceTests
 		Phone.StartInLobby();
 		Phone.Click("Menu/popupStore");
 		Phone.Wait(1.5f);
+		Phone.Click("Tabs/Package");
 		Assert.Equal("14.9 元", Phone.Text("ScrollContent/2/Image_PriceBG(Clone)/TMP_Price"));
 		AndroidPlugins.AnswerPaid(true);
 		Phone.Click("ScrollContent/0/Buy/Button_Buy");
@@ -149,6 +151,7 @@ public class ServiceTests
 		Phone.Click("ScrollContent/7/Buy/Button_Buy");
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.Null(DataManager.instance().get_unit_user_data(8, "Mercenary"));
+		Phone.Click("Tabs/Package");
 		Globals.instance().curGems = 600;
 		Phone.Click("ScrollContent/7/Buy/Button_Buy");
 		Assert.Equal(100, (int)Globals.instance().curGems);

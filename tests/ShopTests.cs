@@ -28,11 +28,13 @@ public class ShopTests
 		PopupShop shop = OpenShop();
 		Assert.True(shop.m_newChest.activeSelf);
 		Assert.True(shop.m_newPackage.activeSelf);
-		Phone.Click("Tabs/Chest");
-		Assert.False(shop.m_newChest.activeSelf);
 		Phone.Click("Tabs/Package");
 		Assert.Equal(PopupShop.NEW_PACKAGE, PlayerPrefs.GetInt("new_package"));
 		Assert.False(shop.m_newPackage.activeSelf);
+		Assert.Null(GameObject.Find("Scroll_Chest"));
+		Assert.NotNull(GameObject.Find("Scroll_Package"));
+		Phone.Click("Tabs/Chest");
+		Assert.False(shop.m_newChest.activeSelf);
 		Assert.Null(GameObject.Find("Menu/popupStore/Raw_New"));
 		Phone.NoErrors();
 	}
@@ -80,6 +82,7 @@ public class ShopTests
 		Phone.Click("ScrollContent/1/Btn_Open");
 		Phone.Click("moreGold/Btn_Ok");
 		Assert.True(shop.m_tglViewGold.isOn);
+		Phone.Click("Tabs/Chest");
 
 		Globals.instance().curGold = 10000;
 		int[] prices = { 1000, 2000, 3000 };
@@ -114,6 +117,7 @@ public class ShopTests
 		Phone.Click("ScrollContent/2/Btn_Open");
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.True(shop.m_tglViewGem.isOn);
+		Phone.Click("Tabs/Chest");
 
 		Globals.instance().curGems = 500;
 		Phone.Click("ScrollContent/2/Btn_Open");
@@ -157,6 +161,7 @@ public class ShopTests
 		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.Null(DataManager.instance().m_userData.find_item(1, "InGame"));
+		Phone.Click("Tabs/InGame");
 
 		Globals.instance().curGems = 100;
 		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
@@ -172,9 +177,11 @@ public class ShopTests
 	{
 		Phone.StartInLobby();
 		OpenShop();
+		Phone.Click("Tabs/Gold");
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.Equal(0, (int)Globals.instance().curGold);
+		Phone.Click("Tabs/Gold");
 
 		Globals.instance().curGems = 25;
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
