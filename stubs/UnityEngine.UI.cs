@@ -74,11 +74,12 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-        /// <summary>What a touch on the toggle does: a grouped toggle that is on stays on.</summary>
+        /// <summary>What a touch on the toggle does: a grouped toggle that is on stays on, and says so
+        /// again.</summary>
         public void Press()
         {
             if (!isActiveAndEnabled || !interactable) return;
-            if (group != null && m_IsOn && !group.allowSwitchOff) return;
+            if (group != null && m_IsOn && !group.allowSwitchOff) { onValueChanged.Invoke(true); return; }
             isOn = !isOn;
         }
     }

@@ -248,6 +248,8 @@ namespace UnityEngine
         internal int m_yieldFrame;
         internal float m_resume;
         internal bool m_done;
+        /// <summary>The coroutine that waits for this one; it goes on in the frame this one ends.</summary>
+        internal Coroutine m_waiter;
     }
 
     public class AsyncOperation : YieldInstruction
@@ -505,9 +507,17 @@ namespace UnityEngine
             bool more;
             try { more = c.m_routine.MoveNext(); }
             catch (Exception e) { Report(e, c.m_owner.GetType().Name + " coroutine"); more = false; }
-            if (!more || c.m_done) { c.m_done = true; return; }
+            if (!more || c.m_done)
+            {
+                c.m_done = true;
+                Coroutine waiter = c.m_waiter;
+                if (waiter != null && !waiter.m_done && waiter.m_wait == c && waiter.m_yieldFrame < Time.frameCount
+                    && !waiter.m_owner.m_destroyed && waiter.m_owner.gameObject.activeInHierarchy) Advance(waiter);
+                return;
+            }
             object y = c.m_routine.Current;
             if (y is IEnumerator nested) y = StartCoroutine(c.m_owner, nested);
+            if (y is Coroutine child && !child.m_done) child.m_waiter = c;
             c.m_wait = y;
             c.m_yieldFrame = Time.frameCount;
             if (y is WaitForSeconds w) c.m_resume = Time.time + w.m_seconds;
