@@ -134,6 +134,14 @@ public class DataManager : StaticObject
 
 		// A new profile starts from the values it saved, as a loaded one does, not from the ones
 		// Globals is created with.
+		apply_base_data();
+    }
+
+	/// <summary>
+	/// Hands the profile's money, switches and deck to Globals without saving them again.
+	/// </summary>
+	void apply_base_data()
+	{
 		Globals.instance().Set_curGold(m_baseData.gold);
 		Globals.instance().Set_curGems(m_baseData.gem);
 		Globals.instance().Set_curStar(m_baseData.star);
@@ -154,7 +162,7 @@ public class DataManager : StaticObject
 		Globals.instance().Set_thirdHonIndex(m_baseData.thirdHon);
 		
 		Globals.instance().Set_firstMercenaryIndex(m_baseData.firstMercenary);
-    }
+	}
 	
 	void OnDestroy()
 	{
@@ -1286,26 +1294,7 @@ public class DataManager : StaticObject
 			m_baseData = new UserBaseData();
 		}
 		
-		Globals.instance().Set_curGold(m_baseData.gold);
-		Globals.instance().Set_curGems(m_baseData.gem);
-		Globals.instance().Set_curStar(m_baseData.star);
-		Globals.instance().Set_curTrophy(m_baseData.trophy);
-		Globals.instance().Set_curTrophyOpenCount(m_baseData.trophyOpen);
-		
-		Globals.instance().Set_soundOn(m_baseData.soundOn);
-		Globals.instance().Set_musicOn(m_baseData.musicOn);
-		Globals.instance().Set_tutorialStep(m_baseData.tutorialStep);
-		
-		Globals.instance().Set_firstHeroIndex(m_baseData.firstHero);
-		Globals.instance().Set_secondHeroIndex(m_baseData.secondHero);
-		
-		Globals.instance().Set_firstPetIndex(m_baseData.firstPet);
-
-		Globals.instance().Set_firstHonIndex(m_baseData.firstHon);
-		Globals.instance().Set_secondHonIndex(m_baseData.secondHon);
-		Globals.instance().Set_thirdHonIndex(m_baseData.thirdHon);
-		
-		Globals.instance().Set_firstMercenaryIndex(m_baseData.firstMercenary);
+		apply_base_data();
 	}
 	
 	public void on_load_data1_from_cloud(byte[] byteArray)

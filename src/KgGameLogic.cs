@@ -562,7 +562,7 @@ public class KgGameLogic : MonoBehaviour
 			ObscuredString count;
 			int cleared = DataManager.instance().m_userData.m_coupon.TryGetValue(key, out count) ? int.Parse(count) : 0;
 			DataManager.instance().m_userData.m_coupon[key] = (cleared + 1).ToString();
-			DataManager.instance().save_etc_data4(true);
+			DataManager.instance().m_userData.m_dirty4 = true;
 		}
 		globals.m_isWinBattle = true;
 		DataManager.instance().save_etc();

@@ -511,8 +511,7 @@ namespace UnityEngine
             {
                 c.m_done = true;
                 Coroutine waiter = c.m_waiter;
-                if (waiter != null && !waiter.m_done && waiter.m_wait == c && waiter.m_yieldFrame < Time.frameCount
-                    && !waiter.m_owner.m_destroyed && waiter.m_owner.gameObject.activeInHierarchy) Advance(waiter);
+                if (waiter != null && !waiter.m_done && !Stopped(waiter) && Ready(waiter)) Advance(waiter);
                 return;
             }
             object y = c.m_routine.Current;
@@ -523,6 +522,9 @@ namespace UnityEngine
             if (y is WaitForSeconds w) c.m_resume = Time.time + w.m_seconds;
             else if (y is WaitForSecondsRealtime r) c.m_resume = Time.realtimeSinceStartup + r.m_seconds;
         }
+
+        /// <summary>Its owner is gone or inactive, so it runs no more.</summary>
+        static bool Stopped(Coroutine c) => c.m_owner.m_destroyed || !c.m_owner.gameObject.activeInHierarchy;
 
         static bool Ready(Coroutine c)
         {
@@ -566,7 +568,7 @@ namespace UnityEngine
             foreach (var c in s_coroutines.ToArray())
             {
                 if (c.m_done) continue;
-                if (c.m_owner.m_destroyed || !c.m_owner.gameObject.activeInHierarchy) { c.m_done = true; continue; }
+                if (Stopped(c)) { c.m_done = true; continue; }
                 if (Ready(c)) Advance(c);
             }
             s_coroutines.RemoveAll(c => c.m_done);
