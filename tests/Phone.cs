@@ -16,9 +16,20 @@ using Xunit;
 /// </summary>
 static class Phone
 {
+	static string s_root;
+
+	/// <summary>A save folder of the test's own, in a folder of this test run; a new run first
+	/// removes the folders of runs that have ended.</summary>
 	public static string NewSave()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		if (s_root == null)
+		{
+			foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "game-tests-*"))
+				if (!int.TryParse(Path.GetFileName(old).Substring(11), out int pid) || !System.Diagnostics.Process.GetProcesses().Any(p => p.Id == pid))
+					Directory.Delete(old, true);
+			s_root = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
+		}
+		string dir = Path.Combine(s_root, Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
 	}
