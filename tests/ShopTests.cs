@@ -207,14 +207,15 @@ public class ShopTests
 		Phone.Click("popupHeroBuy/Btn_Ok");
 
 		Phone.Click("HeroShop/Hero2/Info");
-		PopupShop shop = PopupShop.instance();
-		Assert.True(shop.m_heroInfo.activeSelf);
-		Assert.Equal("Ranger", shop.m_name.text);
-		Assert.Equal("220", shop.m_hp.text);
-		Assert.Equal("8~12", shop.m_attack.text);
-		Assert.Equal("6~9", shop.m_attackBow.text);
-		Assert.Equal("9%", shop.m_defence.text);
+		Assert.Equal("Ranger", Phone.Text("HeroInfo/m_name"));
+		Assert.Equal("220", Phone.Text("HeroInfo/m_hp"));
+		Assert.Equal("8~12", Phone.Text("HeroInfo/m_attack"));
+		Assert.Equal("6~9", Phone.Text("HeroInfo/m_bow/m_attackBow"));
+		Assert.Equal("9%", Phone.Text("HeroInfo/m_defence"));
 		Phone.Click("HeroInfo/Avatar");
+		// The stats are part of the info panel and go with it.
+		Phone.Click("HeroInfo/Btn_Close");
+		Assert.DoesNotContain("220", Phone.Show());
 		Phone.NoErrors();
 	}
 }
