@@ -864,7 +864,14 @@ namespace UnityEngine
         public Vector3 up => rotation * Vector3.up;
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
-        public Vector3 InverseTransformPoint(Vector3 p) => localToWorldMatrix.inverse.MultiplyPoint3x4(p);
+        /// <summary>Undoes each level in turn; an axis scaled to 0 (a 2D scale's z) gives 0, as in Unity.</summary>
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            if (m_parent != null) p = m_parent.InverseTransformPoint(p);
+            p = Quaternion.Inverse(m_localRotation) * (p - m_localPosition);
+            return new Vector3(Unscale(p.x, m_localScale.x), Unscale(p.y, m_localScale.y), Unscale(p.z, m_localScale.z));
+        }
+        static float Unscale(float v, float s) => s == 0 ? 0 : v / s;
         public void LookAt(Vector3 worldPosition) { var d = worldPosition - position; if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d); }
         public void Rotate(Vector3 euler) => m_localRotation = m_localRotation * Quaternion.Euler(euler);
     }

@@ -401,6 +401,13 @@ public class BattleTests
 		Engine.Step();
 		Assert.Equal(40, map.localPosition.x, 1);
 		Assert.Equal(popupPos.x + 40, popup.localPosition.x, 1);
+
+		// A zoomed map still puts a tower on the site that was touched.
+		Phone.Click("Btn_ZoomMax");
+		Vector3 site = GameObject.Find("site2").transform.position;
+		Vector3 tower = Build(2, "AT_1").transform.position;
+		Assert.Equal(site.x, tower.x, 1);
+		Assert.Equal(site.y, tower.y, 1);
 		Phone.NoErrors();
 	}
 
