@@ -101,9 +101,10 @@ public class Agent : KgUnit
 	}
 
 	/// <summary>
-	/// Sums what changes this unit's stats: the research buffs of its weapon that name no skill,
-	/// the "buff" funcs of its learned passive skills at their level, and 2% attack per infinity
-	/// level. Also picks the skills the unit uses: the main one and the learned active open skills.
+	/// Sums what changes this unit's stats: the research buffs that name no skill of its weapon (a
+	/// soldier's are its barracks'), the "buff" funcs of its learned passive skills at their level,
+	/// and 2% attack per infinity level. Also picks the skills the unit uses: the main one and the
+	/// learned active open skills.
 	/// </summary>
 	public void update_stat_rate()
 	{
@@ -113,12 +114,13 @@ public class Agent : KgUnit
 			m_skills.Add(0);
 
 		List<_UpgradeBuff> buffs;
-		if (m_unitInfo.weapon != null && KgGameLogic.instance().m_dicUpgradeBuff.TryGetValue(m_unitInfo.weapon, out buffs))
+		Agent researched = research_unit();
+		if (researched.m_unitInfo.weapon != null && KgGameLogic.instance().m_dicUpgradeBuff.TryGetValue(researched.m_unitInfo.weapon, out buffs))
 		{
 			for (int i = 0; i < buffs.Count; ++i)
 			{
 				if (buffs[i].skill < 0)
-					m_statRate.update_buff(buffs[i], m_strDataKey);
+					m_statRate.update_buff(buffs[i], researched.m_strDataKey);
 			}
 		}
 
@@ -159,6 +161,14 @@ public class Agent : KgUnit
 	/// Counts the skills' cool times down by _dt (this unit's time) and uses each skill that is
 	/// ready.
 	/// </summary>
+	/// <summary>
+	/// The unit whose research applies to this one: itself, or for a soldier its barracks.
+	/// </summary>
+	protected virtual Agent research_unit()
+	{
+		return this;
+	}
+
 	protected virtual void update_agent(float _dt)
 	{
 		for (int i = 0; i < m_skills.Count; ++i)

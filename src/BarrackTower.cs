@@ -50,7 +50,11 @@ public class BarrackTower : Agent
 	{
 		Warrior soldier = PrefabPool.instance().pop_unit("war1", "avatar", "/Warrior/").GetComponent<Warrior>();
 		soldier.gameObject.SetActive(true);
-		Vector3 guard = m_vStandByPos + s_offsets[m_soldiers.Count % s_offsets.Length];
+		// A new soldier takes the first post around the rally point that no living one holds.
+		int post = 0;
+		while (post < s_offsets.Length - 1 && m_soldiers.Exists(s => s.m_vGuardPos == m_vStandByPos + s_offsets[post]))
+			++post;
+		Vector3 guard = m_vStandByPos + s_offsets[post];
 		soldier.init("war" + m_grade, transform.localPosition, guard, get_range(ref m_unitInfo.arrSkills[0].mainTarget), this);
 		m_soldiers.Add(soldier);
 	}

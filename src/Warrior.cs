@@ -73,6 +73,11 @@ public class Warrior : Agent
 			m_target.m_opponents.Add(this);
 	}
 
+	protected override Agent research_unit()
+	{
+		return m_owner ? m_owner : this;
+	}
+
 	protected override List<Agent> get_melee_targets()
 	{
 		return in_reach(m_target);

@@ -129,7 +129,7 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void Barracks_soldiers_block_a_monster_and_fight_it()
+	public void Barracks_soldiers_block_a_monster_and_fight_it_and_a_fallen_one_comes_back_to_its_post()
 	{
 		Play();
 		BarrackTower barracks = (BarrackTower)Build(2, "BT_1");
@@ -137,6 +137,10 @@ public class BattleTests
 		Warrior[] soldiers = Object.FindObjectsOfType<Warrior>();
 		Assert.Equal(3, soldiers.Length);
 		Assert.Equal(new Vector3(0, -120), barracks.m_vStandByPos);
+		float[] posts = soldiers.Select(w => w.m_vGuardPos.x).OrderBy(x => x).ToArray();
+		soldiers.First(w => w.m_vGuardPos.x == posts[0]).damage(null, 1000f);
+		Phone.Wait(11);
+		Assert.Equal(posts, Object.FindObjectsOfType<Warrior>().Select(w => w.m_vGuardPos.x).OrderBy(x => x));
 		Assert.True(Phone.WaitFor(() => MonProc.s_listMonster.Any(m => m.m_opponents.Count == 1), 30));
 		MonProc blocked = MonProc.s_listMonster.First(m => m.m_opponents.Count == 1);
 		Warrior soldier = (Warrior)blocked.m_opponents[0];
@@ -584,12 +588,13 @@ public class BattleTests
 	}
 
 	[Fact]
-	public void Tower_research_cuts_the_price_and_widens_the_range_in_battle()
+	public void Tower_research_cuts_the_price_and_widens_the_range_in_battle_and_arms_the_soldiers()
 	{
 		Play(_inLobby: () =>
 		{
 			DataManager.instance().add_upgrade_user_data(1, "Archer", 2);
 			DataManager.instance().add_upgrade_user_data(2, "Archer", 1);
+			DataManager.instance().add_upgrade_user_data(3, "Barrack", 1);
 		});
 		Phone.Click("site1");
 		Assert.Equal("63", Phone.Text("Btn_AT_1/price"));
@@ -600,6 +605,11 @@ public class BattleTests
 		Assert.Equal("+63", Phone.Text("Btn_Sell/price"));
 		Phone.Click("Btn_Upgrade0");
 		Assert.Equal(240 * 1.1f / 200, GameObject.Find("range").transform.localScale.x, 3);
+
+		// The barracks' attack research is its soldiers' attack.
+		Build(2, "BT_1");
+		var statRate = typeof(Agent).GetField("m_statRate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Assert.All(Object.FindObjectsOfType<Warrior>(), w => Assert.Equal(0.1f, ((_UnitCurStatRate)statRate.GetValue(w)).fAttackP, 3));
 		Phone.NoErrors();
 	}
 }
