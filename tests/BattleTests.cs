@@ -205,8 +205,9 @@ public class BattleTests
 			ring.on_btn_skill_upgrade_1();
 			ring.on_btn_skill_upgrade_1();
 		}
-		Assert.Equal(3, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
-		Assert.Equal(1000 - 3 * 50, Gold);
+		// Levels 0 to 2, one for each of the skill's three values.
+		Assert.Equal(2, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
+		Assert.Equal(1000 - 2 * 50, Gold);
 		Phone.NoErrors();
 	}
 
