@@ -259,12 +259,13 @@ public class ScenePlay : MonoBehaviour
 
 	/// <summary>
 	/// The rally point's cancel button shows while the map waits for it. The back key closes the
-	/// top popup, or opens the pause menu when none is up.
+	/// top popup, or opens the pause menu when none is up; once the battle is over, the win or
+	/// lose popup's own buttons lead on.
 	/// </summary>
 	void Update()
 	{
 		m_btnCancelRally.gameObject.SetActive(KgGameLogic.instance().get_touch_mode() == KgGameLogic.E_WAIT_TOUCH.EWAIT_RESET_BARRACK_POS);
-		if (!Input.GetKeyDown(KeyCode.Escape) || m_escFrame == Time.frameCount)
+		if (!Input.GetKeyDown(KeyCode.Escape) || m_escFrame == Time.frameCount || KgGameLogic.s_isGameOver)
 			return;
 
 		if (PopupManager.instance().is_show_popup())

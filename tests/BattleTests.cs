@@ -502,6 +502,9 @@ public class BattleTests
 		Assert.True(Phone.WaitFor(() => GameObject.Find("popupLose") != null, 60));
 		Assert.True(KgGameLogic.is_game_paused());
 		Assert.Equal("-30", Phone.Text("Btn_Continue/txtFee"));
+		Input.PressKey(KeyCode.Escape);
+		Engine.Step();
+		Assert.NotNull(GameObject.Find("popupLose"));
 		Globals.instance().curGems = 20;
 		Phone.Click("Btn_Continue");
 		Assert.Equal(20, (int)Globals.instance().curGems);
