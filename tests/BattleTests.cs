@@ -468,6 +468,7 @@ public class BattleTests
 		ItemUserData random = Assert.Single(Logic.m_randomRewards);
 		Assert.Equal(random.type == "Cash" ? 5 : 1, (int)random.cnt);
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
+		Assert.Equal(3, Phone.Show().Split('\n').Count(l => l.Contains("sprite UI_Star")));
 		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Next").GetComponent<UnityEngine.UI.Button>().interactable, 5));
 		Assert.Equal(3, GameObject.Find("popupWin/body").GetComponentsInChildren<ItemCard>().Length);
 		Phone.Click("Btn_Next");
