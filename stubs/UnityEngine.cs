@@ -516,7 +516,12 @@ namespace UnityEngine
             }
             object y = c.m_routine.Current;
             if (y is IEnumerator nested) y = StartCoroutine(c.m_owner, nested);
-            if (y is Coroutine child && !child.m_done) child.m_waiter = c;
+            if (y is Coroutine child)
+            {
+                // A coroutine that ended without yielding is waited for in no time, as in Unity.
+                if (child.m_done) { Advance(c); return; }
+                child.m_waiter = c;
+            }
             c.m_wait = y;
             c.m_yieldFrame = Time.frameCount;
             if (y is WaitForSeconds w) c.m_resume = Time.time + w.m_seconds;
