@@ -18,6 +18,23 @@ public class RewardTests
 		Engine.Step();
 	}
 
+	/// <summary>Plays a story stage from its gate and leaves its win for the lobby; the stages
+	/// are won without towers.</summary>
+	static void WinStage(int _stage)
+	{
+		Phone.Click("Gate" + _stage + "/Body");
+		Phone.Click("popupMapSelect/Btn_Start");
+		Assert.True(Phone.WaitFor(() => Engine.currentScene == "play" && KgGameLogic.instance() != null, 20));
+		Phone.Wait(0.2f);
+		if (StoryTelling.instance().m_main.activeSelf)
+			Phone.Click("Btn_Skip");
+		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 120), "stage " + _stage + " did not end");
+		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
+		Assert.True(Phone.WaitFor(() => Player.Click("popupWin/body/Btn_Quit"), 6));
+		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 20));
+		Phone.Wait(0.5f);
+	}
+
 	[Fact]
 	public void J24_one_first_week_gift_a_day()
 	{
@@ -69,14 +86,18 @@ public class RewardTests
 	public void J26_a_stage_achievement_is_claimed_once_when_reached()
 	{
 		Phone.StartInLobby();
-		DataManager.instance().m_userData.m_coupon["Achieve_story_5"] = "2";
+		// Stage 5 cleared twice, each gate opening the next.
+		foreach (int stage in new[] { 1, 2, 3, 4, 5, 5 })
+			WinStage(stage);
+		Assert.Equal("2", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_5"]);
+		int gold = Globals.instance().curGold;
 		PopupDailyReward popup = OpenRewards();
 		Phone.Click("Tabs/Achieve");
 		Transform story = popup.m_rewardAchieveStory.m_scrollContent;
 		Assert.True(story.GetChild(0).Find("Button_Get").gameObject.activeSelf);
 		Assert.False(story.GetChild(1).Find("Button_Get").gameObject.activeSelf);
 		Phone.Click("Story/Content/StoryItem(Clone)/Button_Get");
-		Assert.Equal(1000, (int)Globals.instance().curGold);
+		Assert.Equal(gold + 1000, (int)Globals.instance().curGold);
 		Assert.Equal("2", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_reward5"]);
 		Assert.False(popup.m_rewardAchieveStory.m_scrollContent.GetChild(0).Find("Button_Get").GetComponent<Button>().interactable);
 		Phone.NoErrors();
