@@ -23,11 +23,12 @@ public class PopupMapSelect : PopupBase
 		m_title.text = string.Format(LocalTextLoader.instance().get_string("ui_map_info_title"), _mapID, LocalTextLoader.instance().get_string("map_title_" + _mapID));
 
 		int clearState = Globals.instance().get_clear_state_star(_mapID);
+		// Each toggle is set, as the popup is still hidden and its group does not switch the others.
 		for (int i = 0; i < m_toggleDifficulty.Length; i++)
 		{
 			m_toggleDifficulty[i].interactable = (i == 0 || clearState >= i + 2);
+			m_toggleDifficulty[i].isOn = i == 0;
 		}
-		m_toggleDifficulty[0].isOn = true;
 	}
 
 	/// <summary>

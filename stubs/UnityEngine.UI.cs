@@ -68,11 +68,20 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                if (value && group != null)
-                    foreach (var t in group.transform.root.GetComponentsInChildren<Toggle>(true))
-                        if (t != this && t.group == group && t.m_IsOn) { t.m_IsOn = false; t.onValueChanged.Invoke(false); }
+                if (value) NotifyGroup();
                 onValueChanged.Invoke(value);
             }
+        }
+        bool m_registered;
+        void OnEnable() { m_registered = true; if (m_IsOn) NotifyGroup(); }
+        void OnDisable() => m_registered = false;
+        /// <summary>As in uGUI, a toggle that is on turns off the others of its group that are enabled,
+        /// while it and its group are enabled; it does so again as it becomes enabled itself.</summary>
+        void NotifyGroup()
+        {
+            if (group == null || !group.isActiveAndEnabled || !m_registered) return;
+            foreach (var t in group.transform.root.GetComponentsInChildren<Toggle>(true))
+                if (t != this && t.group == group && t.m_registered && t.m_IsOn) { t.m_IsOn = false; t.onValueChanged.Invoke(false); }
         }
         /// <summary>What a touch on the toggle does: a grouped toggle that is on stays on, and says so
         /// again.</summary>

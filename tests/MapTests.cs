@@ -36,6 +36,12 @@ public class MapTests
 		Assert.True(select.m_toggleDifficulty[1].interactable);
 		Assert.False(select.m_toggleDifficulty[2].interactable);
 		Phone.Click("Difficulty/Challenge");
+		// Reopened, the map select starts again at Story.
+		Phone.Click("popupMapSelect/Btn_Close");
+		Phone.Click("Gate1/Body");
+		Assert.True(select.m_toggleDifficulty[0].isOn);
+		Assert.False(select.m_toggleDifficulty[1].isOn);
+		Phone.Click("Difficulty/Challenge");
 		Phone.Click("popupMapSelect/Btn_Start");
 		Assert.Equal(Globals.DIFFICULTY.Challenge, Globals.instance().m_eDifficulty);
 		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && Engine.currentScene == "play", 20));
