@@ -16,6 +16,15 @@ using Xunit;
 /// </summary>
 static class Phone
 {
+	/// <summary>The tests' phone is outside the EU whatever the machine's locale; a test that needs
+	/// another sets LANG itself.</summary>
+	[ModuleInitializer]
+	internal static void UseTestLocale()
+	{
+		Environment.SetEnvironmentVariable("LC_ALL", null);
+		Environment.SetEnvironmentVariable("LANG", "en_US.UTF-8");
+	}
+
 	static string s_root;
 
 	/// <summary>A save folder of the test's own, in a folder of this test run; a new run first
@@ -26,7 +35,7 @@ static class Phone
 		{
 			foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "game-tests-*"))
 				if (!int.TryParse(Path.GetFileName(old).Substring(11), out int pid) || !System.Diagnostics.Process.GetProcesses().Any(p => p.Id == pid))
-					Directory.Delete(old, true);
+					try { Directory.Delete(old, true); } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
 			s_root = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 		}
 		string dir = Path.Combine(s_root, Guid.NewGuid().ToString("N"));
