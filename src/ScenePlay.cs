@@ -60,6 +60,11 @@ public class ScenePlay : MonoBehaviour
 		m_txtHonPoint.text = logic.m_honPoint.ToString();
 		for (int i = 0; i < m_honSlots.Length; ++i)
 			m_honSlots[i].update_cost(logic.m_honPoint);
+
+		// After the wave call, the tutorial points to the first spirit the points can summon.
+		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.PNT_CALL_WAVE && m_honSlots.Length > 0
+			&& m_honSlots[0].gameObject.activeSelf && m_honSlots[0].m_button.interactable)
+			TutorialProc.instance().point(m_honSlots[0].m_button.transform.position, TutorialProc.STEP.PNT_HON_SUMMON, false, false);
 	}
 
 	/// <summary>
@@ -108,6 +113,11 @@ public class ScenePlay : MonoBehaviour
 		logic.m_honPoint -= slot.m_honCost;
 		logic.summon_hon(slot.m_hon);
 		slot.on_summon();
+		if (TutorialProc.instance().getCurStep() == TutorialProc.STEP.PNT_HON_SUMMON)
+		{
+			TutorialProc.instance().hide();
+			TutorialProc.instance().fin();
+		}
 		update_ui();
 	}
 

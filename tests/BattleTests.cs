@@ -318,7 +318,11 @@ public class BattleTests
 		Assert.False(summon.interactable);
 		Assert.True(Phone.WaitFor(() => Logic.m_honPoint >= 20, 40));
 		Assert.True(summon.interactable);
+		// The tutorial's last pointer, then its end.
+		Assert.Equal("Your kills earned spirit points: summon a spirit.", Phone.Text("Tutorial/ment/text"));
 		Phone.Click("Hon1/Btn_Summon");
+		Assert.Equal((int)TutorialProc.STEP.FIN, PlayerPrefs.GetInt("TutStep"));
+		Assert.Null(GameObject.Find("Tutorial/ment"));
 		Warrior spirit = Object.FindObjectsOfType<Warrior>().Single();
 		Assert.Equal("mon13", spirit.m_strDataKey);
 		Assert.Equal(new Vector3(640, 120), spirit.m_vGuardPos);
