@@ -121,10 +121,16 @@ public class SceneLobby : MonoBehaviour
 	void Update()
 	{
 		// The back key closes the top popup, or asks to quit when none is open. The terms popup takes
-		// the key itself.
+		// the key itself; a chest is left only through its own close button, while that shows.
 		if (Input.GetKeyDown(KeyCode.Escape) && !m_popupAcceptTerms.gameObject.activeSelf)
 		{
-			if (PopupManager.instance().is_show_popup())
+			PopupOpenChest chest = PopupManager.instance().curPopup ? PopupManager.instance().curPopup.GetComponent<PopupOpenChest>() : null;
+			if (chest)
+			{
+				if (chest.m_btnClose.activeSelf)
+					chest.on_btn_close();
+			}
+			else if (PopupManager.instance().is_show_popup())
 			{
 				PopupManager.instance().on_close_one_popup(true);
 			}

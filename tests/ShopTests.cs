@@ -58,6 +58,13 @@ public class ShopTests
 		Phone.StartInLobby();
 		PopupShop shop = OpenShop();
 		Assert.True(shop.m_btnFreeChest.interactable);
+		// The back key before the chest opens leaves it as its close button does: still free.
+		Phone.Click("ScrollContent/0/Btn_Open");
+		Input.PressKey(KeyCode.Escape);
+		Engine.Step();
+		Engine.Step();
+		Assert.Equal("popupStore", PopupManager.instance().curPopup.name);
+		Assert.True(shop.m_btnFreeChest.interactable);
 		Phone.Click("ScrollContent/0/Btn_Open");
 		Phone.Wait(1.5f);
 		Assert.True(Phone.WaitFor(() => Player.Click("popupOpenChest/Btn_Close"), 6));
