@@ -57,7 +57,7 @@ public class PopupOkCancel : MonoBehaviour
 
 	void show(string _msg, GameObject _caller, bool _cancel, string _name, Transform _parent, Action _onOk, Action _onCancel)
 	{
-		if (isOn()) on_hide_popup();
+		if (isOn()) close();
 
 		m_caller = _caller;
 		m_onOk = _onOk;

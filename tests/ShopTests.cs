@@ -86,8 +86,11 @@ public class ShopTests
 	{
 		Phone.StartInLobby();
 		PopupShop shop = OpenShop();
+		// A second touch while the message is up shows it again, not twice.
+		Phone.Click("ScrollContent/1/Btn_Open");
 		Phone.Click("ScrollContent/1/Btn_Open");
 		Phone.Click("moreGold/Btn_Ok");
+		Assert.Equal("popupStore", PopupManager.instance().curPopup.name);
 		Assert.True(shop.m_tglViewGold.isOn);
 		Phone.Click("Tabs/Chest");
 
