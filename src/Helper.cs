@@ -128,15 +128,15 @@ public static class Helper
 	}
 
 	/// <summary>
-	/// The device's region as a lower-case ISO code from its locale ("de_DE.UTF-8" gives "de"), or an
-	/// empty string when the locale names none.
+	/// The device's region as a lower-case ISO code from its locale ("de_DE.UTF-8" or "de_DE@euro"
+	/// give "de"), or an empty string when the locale names none.
 	/// </summary>
 	public static string get_country_code()
 	{
 		string locale = Environment.GetEnvironmentVariable("LC_ALL");
 		if (string.IsNullOrEmpty(locale)) locale = Environment.GetEnvironmentVariable("LANG");
 		if (string.IsNullOrEmpty(locale)) return string.Empty;
-		int dot = locale.IndexOf('.');
+		int dot = locale.IndexOfAny(new char[] { '.', '@' });
 		if (dot >= 0) locale = locale.Substring(0, dot);
 		int sep = locale.IndexOfAny(new char[] { '_', '-' });
 		return sep >= 0 && locale.Length - sep == 3 ? locale.Substring(sep + 1).ToLower() : string.Empty;

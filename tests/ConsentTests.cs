@@ -15,7 +15,7 @@ public class ConsentTests
 	[Fact]
 	public void J9_an_EU_player_is_asked_for_consent_and_can_withdraw_it_which_quits()
 	{
-		WithLocale("de_DE.UTF-8", () =>
+		WithLocale("de_DE@euro", () =>
 		{
 			Phone.StartInLobby();
 			Assert.True(PopupGDPR1.instance().isShow);
