@@ -41,7 +41,8 @@ public static class Player
 		switch (parts[0])
 		{
 			case "wait":
-				Engine.Run(float.Parse(arg, CultureInfo.InvariantCulture));
+				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds)) return false;
+				Engine.Run(seconds);
 				return true;
 			case "click":
 				if (!Click(arg)) _out.WriteLine("nothing to click: " + arg);
@@ -49,7 +50,9 @@ public static class Player
 				return true;
 			case "tap":
 				string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-				Input.Tap(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+				if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
+					|| !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) return false;
+				Input.Tap(x, y);
 				Engine.Step();
 				return true;
 			case "show":
