@@ -49,10 +49,13 @@ public class Agent : KgUnit
 	}
 
 	/// <summary>
-	/// Takes a unit's data. The info is copied, so learning a skill changes this unit only.
+	/// Takes a unit's data. The info is copied, so learning a skill changes this unit only. The unit
+	/// stands idle, as one back from the pool may still show its death.
 	/// </summary>
 	protected void set_data(string _key, _UnitInfo _info, _UnitStat _stat)
 	{
+		if (m_skeletonUnit)
+			m_skeletonUnit.state.SetAnimation(0, "idle", true);
 		m_strDataKey = _key;
 		m_unitInfo = _info;
 		m_unitInfo.arrSkills = (_AgentSkill[])_info.arrSkills.Clone();

@@ -114,15 +114,18 @@ public class BattleTests
 		Phone.Click("Btn_Open");
 		Build(4, "AT_1");
 		Assert.Equal(60, Gold);
-		bool arrow = false, shell = false, magic = false;
+		bool arrow = false, shell = false, magic = false, deadWalking = false;
 		Assert.True(Phone.WaitFor(() =>
 		{
 			arrow |= Object.FindObjectsOfType<BltArrow>().Length > 0;
 			shell |= Object.FindObjectsOfType<BltBomb>().Length > 0;
 			magic |= Object.FindObjectsOfType<BltMagic>().Length > 0;
+			// A monster back from the pool walks again, not in its death.
+			deadWalking |= MonProc.s_listMonster.Any(m => !m.is_dead() && m.m_skeletonUnit.state.GetCurrent(0)?.ToString() == "death");
 			return KgGameLogic.s_isGameOver;
 		}, 60));
 		Assert.True(arrow && shell && magic);
+		Assert.False(deadWalking);
 		int leaked = 20 - Logic.m_curGameLife;
 		Assert.Equal(60 + 10 * (6 - leaked), Gold);
 		Phone.NoErrors();
