@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Security.Cryptography;
@@ -160,7 +161,10 @@ public static class Helper
 	/// </summary>
 	public static void tween_time_scale(int _tag, float _timeScale, bool _withFinished = false)
 	{
-		foreach (Tween t in DOTween.TweensById(_tag, !_withFinished))
+		List<Tween> tweens = DOTween.TweensById(_tag, !_withFinished);
+		if (tweens == null)
+			return;
+		foreach (Tween t in tweens)
 		{
 			t.timeScale = _timeScale;
 		}

@@ -174,8 +174,12 @@ namespace DG.Tweening
                 if (!t.killed && (Equals(t.id, targetOrId) || Equals(t.target, targetOrId))) { t.Kill(complete); n++; }
             return n;
         }
+        /// <summary>The live tweens with the id, or null when there are none, as DOTween answers.</summary>
         public static List<Tween> TweensById(object id, bool playingOnly = false)
-            => s_tweens.Where(t => !t.killed && Equals(t.id, id) && (!playingOnly || !t.complete)).ToList();
+        {
+            var found = s_tweens.Where(t => !t.killed && Equals(t.id, id) && (!playingOnly || !t.complete)).ToList();
+            return found.Count > 0 ? found : null;
+        }
         public static Sequence Sequence() => Add(new Sequence());
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
