@@ -504,8 +504,8 @@ public class KgGameLogic : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs every second: lives at zero lose the battle; all waves sent and no monster left wins
-	/// it.
+	/// Runs every second: lives at zero lose the battle (a mode stage keeps the wave it reached);
+	/// all waves sent and no monster left wins it.
 	/// </summary>
 	void check_game_end()
 	{
@@ -516,6 +516,7 @@ public class KgGameLogic : MonoBehaviour
 		{
 			s_isGameOver = true;
 			CancelInvoke("check_game_end");
+			record_wave();
 			pause();
 			m_scenePlay.show_popup("popupLose", false, true, true, null);
 			return;

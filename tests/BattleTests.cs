@@ -509,6 +509,7 @@ public class BattleTests
 		Play("Btn_Infinity");
 		Assert.True(Phone.WaitFor(() => GameObject.Find("popupLose") != null, 60));
 		Assert.True(KgGameLogic.is_game_paused());
+		Assert.Equal(Logic.m_idCurWave.ToString(), (string)DataManager.instance().m_userData.m_seure["wave_infinity"]);
 		Assert.Equal("-30", Phone.Text("Btn_Continue/txtFee"));
 		Input.PressKey(KeyCode.Escape);
 		Engine.Step();
