@@ -70,4 +70,22 @@ public class LobbyPopupTests
 		Assert.False(PopupManager.instance().is_show_popup());
 		Phone.NoErrors();
 	}
+
+	[Fact]
+	public void A_menu_tab_opens_its_popup_over_the_open_one_and_every_tab_is_off_once_all_are_closed()
+	{
+		Phone.StartInLobby();
+		Phone.Click("Menu/popupStore");
+		Phone.Click("Hero2/Info");
+		Phone.Click("Menu/popupDailyReward");
+		Assert.Equal("popupDailyReward", PopupManager.instance().curPopup.name);
+		for (int i = 0; i < 2; i++)
+		{
+			Input.PressKey(KeyCode.Escape);
+			Engine.Step();
+		}
+		Assert.False(PopupManager.instance().is_show_popup());
+		Assert.DoesNotContain("toggle on", Phone.Show());
+		Phone.NoErrors();
+	}
 }
