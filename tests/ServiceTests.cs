@@ -108,6 +108,8 @@ public class ServiceTests
 		Assert.Equal("A", PopupCoupon.instance().m_eventCoupon["WELCOME"].group);
 		CloseAll();
 
+		// Read again (as after a newer update code), the notice gives no reward twice.
+		PlayerPrefs.SetInt("WD_UpdateInfo", 0);
 		Phone.OpenOptions();
 		Assert.Equal(50, (int)Globals.instance().curGems);
 		Phone.NoErrors();
@@ -129,6 +131,11 @@ public class ServiceTests
 		Phone.Wait(1);
 		Assert.Equal(200, (int)Globals.instance().curGems);
 		Assert.Contains("Purchase complete.", Phone.Show());
+		Phone.Click("popupGemBuy/Btn_Ok");
+		// The second pack gives its gems and its bonus.
+		GameObject.Find("Scroll_Gem/Content").transform.GetChild(1).Find("Buy").GetComponent<UnityEngine.UI.Button>().Press();
+		Phone.Wait(1);
+		Assert.Equal(200 + 1050, (int)Globals.instance().curGems);
 		Phone.NoErrors();
 	}
 
@@ -152,9 +159,9 @@ public class ServiceTests
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.Null(DataManager.instance().get_unit_user_data(8, "Mercenary"));
 		Phone.Click("Tabs/Package");
-		Globals.instance().curGems = 600;
+		Globals.instance().curGems = 500;
 		Phone.Click("ScrollContent/7/Buy/Button_Buy");
-		Assert.Equal(100, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(30000, (int)Globals.instance().curGold);
 		Assert.NotNull(DataManager.instance().get_unit_user_data(8, "Mercenary"));
 		Phone.NoErrors();

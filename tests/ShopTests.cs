@@ -84,7 +84,7 @@ public class ShopTests
 	[Fact]
 	public void J17_a_silver_chest_costs_gold_rising_each_time_three_a_day()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		PopupShop shop = OpenShop();
 		// A second touch while the message is up shows it again, not twice.
 		Phone.Click("ScrollContent/1/Btn_Open");
@@ -94,9 +94,10 @@ public class ShopTests
 		Assert.True(shop.m_tglViewGold.isOn);
 		Phone.Click("Tabs/Chest");
 
-		Globals.instance().curGold = 10000;
+		// Exactly the price of the first is enough.
+		Globals.instance().curGold = 1000;
 		int[] prices = { 1000, 2000, 3000 };
-		int gold = 10000;
+		int gold = 1000;
 		foreach (int price in prices)
 		{
 			Assert.Equal(price.ToString("n0"), shop.m_txtSilverChestPrice.text);
@@ -104,13 +105,20 @@ public class ShopTests
 			OpenChestBox();
 			gold -= price;
 			Assert.InRange((int)Globals.instance().curGold, gold + 300, gold + 499);
-			gold = Globals.instance().curGold;
+			gold = Globals.instance().curGold += 10000;
 		}
 		Assert.Equal("Today 3/3", shop.m_txtSilverChestLimit.text);
 		Assert.False(shop.m_btnSilverChest.interactable);
 		Assert.Equal("3", (string)DataManager.instance().m_userData.m_seure["silverCount"]);
+		Phone.Click("popupStore/Root/Btn_Close");
+		shop = OpenShop();
+		Assert.False(shop.m_btnSilverChest.interactable);
 
-		// A new day starts the count again.
+		// The count and the chests' gold are kept on a later start; a new day starts the count again.
+		Phone.StartInLobby(save);
+		Assert.Equal(gold, (int)Globals.instance().curGold);
+		shop = OpenShop();
+		Assert.False(shop.m_btnSilverChest.interactable);
 		DataManager.instance().m_userData.m_seure["silverTime"] = DateTime.Now.AddDays(-1).ToString("yyyyMMdd");
 		Phone.Click("popupStore/Root/Btn_Close");
 		OpenShop();
@@ -129,14 +137,14 @@ public class ShopTests
 		Assert.True(shop.m_tglViewGem.isOn);
 		Phone.Click("Tabs/Chest");
 
-		Globals.instance().curGems = 500;
+		Globals.instance().curGems = 90;
 		Phone.Click("ScrollContent/2/Btn_Open");
 		OpenChestBox();
-		Assert.InRange((int)Globals.instance().curGems, 500 - 90 + 20, 500 - 90 + 39);
+		Assert.InRange((int)Globals.instance().curGems, 20, 39);
 		// The first of the two spirit pieces unlocks the spirit.
 		Assert.Equal(1, (int)DataManager.instance().get_unit_user_data(14, "Hon").gLv);
 		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(14, "HonPiece").cnt);
-		int gems = Globals.instance().curGems;
+		int gems = Globals.instance().curGems += 300;
 		Phone.Click("ScrollContent/3/Btn_Open");
 		OpenChestBox();
 		Assert.Equal(gems - 300, (int)Globals.instance().curGems);
@@ -165,7 +173,7 @@ public class ShopTests
 	[Fact]
 	public void J19_battle_items_are_bought_with_gems()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		PopupShop shop = OpenShop();
 		Phone.Click("Tabs/InGame");
 		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
@@ -173,19 +181,22 @@ public class ShopTests
 		Assert.Null(DataManager.instance().m_userData.find_item(1, "InGame"));
 		Phone.Click("Tabs/InGame");
 
-		Globals.instance().curGems = 100;
+		Globals.instance().curGems = 10;
 		Phone.Click("Scroll_Item/Content/InGameItem(Clone)/Buy");
-		Assert.Equal(90, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
 		Assert.Equal("popupItemBuy", PopupOkCancel.instance().curPopup().name);
 		Assert.Equal("Owned: 1", Phone.Text("Scroll_Item/Content/InGameItem(Clone)/Image_HaveCount/Text_Count"));
 		Phone.NoErrors();
+
+		Phone.StartInLobby(save);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
 	}
 
 	[Fact]
 	public void J20_gold_is_bought_with_gems()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		OpenShop();
 		Phone.Click("Tabs/Gold");
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
@@ -193,11 +204,14 @@ public class ShopTests
 		Assert.Equal(0, (int)Globals.instance().curGold);
 		Phone.Click("Tabs/Gold");
 
-		Globals.instance().curGems = 25;
+		Globals.instance().curGems = 10;
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
-		Assert.Equal(15, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(1000, (int)Globals.instance().curGold);
 		Phone.NoErrors();
+
+		Phone.StartInLobby(save);
+		Assert.Equal(1000, (int)Globals.instance().curGold);
 	}
 
 	[Fact]
@@ -209,9 +223,9 @@ public class ShopTests
 		Phone.Click("moreJade/Btn_Ok");
 		Assert.Null(DataManager.instance().get_unit_user_data(2, "Hero"));
 
-		Globals.instance().curGems = 500;
+		Globals.instance().curGems = 200;
 		Phone.Click("HeroShop/Hero2/Buy");
-		Assert.Equal(300, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.NotNull(DataManager.instance().get_unit_user_data(2, "Hero"));
 		Assert.Equal("popupHeroBuy", PopupOkCancel.instance().curPopup().name);
 		Phone.Click("popupHeroBuy/Btn_Ok");
