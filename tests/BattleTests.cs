@@ -101,6 +101,11 @@ public class BattleTests
 		Logic.m_scenePlay.on_btn_build("CT_1");
 		Assert.Null(Tower(4));
 		Assert.Equal(110, Gold);
+		// Exactly its price is enough.
+		Logic.update_gold(120);
+		Logic.m_scenePlay.on_btn_build("CT_1");
+		Assert.NotNull(Tower(4));
+		Assert.Equal(0, Gold);
 		Phone.NoErrors();
 	}
 
@@ -278,8 +283,9 @@ public class BattleTests
 		Assert.Equal(550, Gold);
 		Phone.Click("tower1");
 		Assert.Equal("150", Phone.Text("Btn_Infinity/price"));
+		Logic.update_gold(150);
 		Confirm("Btn_Infinity");
-		Assert.Equal(400, Gold);
+		Assert.Equal(0, Gold);
 		Assert.Equal(1, (int)Tower(1).m_infinityLevel);
 		Phone.Click("tower1");
 		Assert.Equal("160", Phone.Text("Btn_Infinity/price"));
@@ -323,7 +329,9 @@ public class BattleTests
 		Assert.True(summon.interactable);
 		// The tutorial's last pointer, then its end.
 		Assert.Equal("Your kills earned spirit points: summon a spirit.", Phone.Text("Tutorial/ment/text"));
+		int points = Logic.m_honPoint;
 		Phone.Click("Hon1/Btn_Summon");
+		Assert.Equal(points - 20, Logic.m_honPoint);
 		Assert.Equal((int)TutorialProc.STEP.FIN, PlayerPrefs.GetInt("TutStep"));
 		Assert.Null(GameObject.Find("Tutorial/ment"));
 		Warrior spirit = Object.FindObjectsOfType<Warrior>().Single();
@@ -373,6 +381,14 @@ public class BattleTests
 		at = (two[0].transform.localPosition + two[1].transform.localPosition) / 2;
 		Input.Tap(640 + at.x, 360 + at.y);
 		Assert.True(Phone.WaitFor(() => two[0].is_dead() && two[1].is_dead(), 2));
+
+		// With none left the button opens the shop again; its five-pack gives five.
+		Globals.instance().curGems = 40;
+		Phone.Click("Btn_Item1");
+		Phone.Click("Btn_Buy5");
+		Assert.Equal(0, (int)Globals.instance().curGems);
+		Assert.Equal("5", Phone.Text("Btn_Item1/count"));
+		Phone.Click("popupInGameShop/Btn_Close");
 
 		// A bomb with no five-pack in the shop is offered singly.
 		Phone.Click("Btn_Item2");
@@ -488,6 +504,7 @@ public class BattleTests
 
 		Phone.StartInLobby(save);
 		Assert.Equal("1", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_1"]);
+		Assert.Equal(3, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
 	}
 
 	[Fact]
@@ -520,9 +537,9 @@ public class BattleTests
 		Assert.Contains("text \"Not enough gems.\"", Phone.Show());
 		Assert.NotNull(GameObject.Find("popupLose"));
 
-		Globals.instance().curGems = 100;
+		Globals.instance().curGems = 30;
 		Phone.Click("Btn_Continue");
-		Assert.Equal(70, (int)Globals.instance().curGems);
+		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(5, (int)Logic.m_curGameLife);
 		Assert.False(KgGameLogic.is_game_paused());
 		Assert.Null(GameObject.Find("popupLose"));
@@ -530,8 +547,16 @@ public class BattleTests
 		Phone.Wait(0.1f);
 		Assert.Equal("5", Phone.Text("txtLife"));
 
-		Play("Btn_Infinity");
+		// Restarted, the battle's first continue costs the first fee again; a shorter run keeps the
+		// best wave.
+		KgGameLogic first = Logic;
+		Phone.Click("Btn_Pause");
+		Phone.Click("popupPause/Btn_Restart");
+		Assert.True(Phone.WaitFor(() => Logic != null && Logic != first, 20));
+		DataManager.instance().m_userData.m_seure["wave_infinity"] = "99";
 		Assert.True(Phone.WaitFor(() => GameObject.Find("popupLose") != null, 60));
+		Assert.Equal("-30", Phone.Text("Btn_Continue/txtFee"));
+		Assert.Equal("99", (string)DataManager.instance().m_userData.m_seure["wave_infinity"]);
 		Phone.Click("popupLose/Btn_Quit");
 		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 15));
 		Assert.False(KgGameLogic.is_game_paused());

@@ -27,6 +27,9 @@ public class HeroRoomTests
 		Globals.instance().set_hon_index(2, 7);
 		Assert.Equal(7, Globals.instance().thirdHonIndex);
 		Assert.Equal(0, Globals.instance().secondHonIndex);
+		Globals.instance().set_hon_index(0, 7);
+		Assert.Equal(0, Globals.instance().thirdHonIndex);
+		Globals.instance().set_hon_index(2, 7);
 		Phone.StartInLobby(save);
 		Assert.Equal(7, Globals.instance().thirdHonIndex);
 		Phone.NoErrors();

@@ -26,6 +26,8 @@ public class MapTests
 	{
 		Phone.StartInLobby();
 		Globals.instance().m_level = 1;
+		Globals.instance().save_star(2);
+		Assert.Equal(0, (int)Globals.instance().curTrophy);
 		Globals.instance().save_star(3);
 		SceneLobby.instance().update_ui(true);
 		Assert.True(SceneLobby.instance().m_mapGates[1].m_btnBody.interactable);

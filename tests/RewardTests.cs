@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,9 +19,9 @@ public class RewardTests
 		Engine.Step();
 	}
 
-	/// <summary>Plays a story stage from its gate and leaves its win for the lobby; the stages
-	/// are won without towers.</summary>
-	static void WinStage(int _stage)
+	/// <summary>Plays a story stage from its gate and leaves its win for the lobby (the stages are
+	/// won without towers); whether the win brought the first clear's reward.</summary>
+	static bool WinStage(int _stage)
 	{
 		Phone.Click("Gate" + _stage + "/Body");
 		Phone.Click("popupMapSelect/Btn_Start");
@@ -29,10 +30,12 @@ public class RewardTests
 		if (StoryTelling.instance().m_main.activeSelf)
 			Phone.Click("Btn_Skip");
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 120), "stage " + _stage + " did not end");
+		bool first = KgGameLogic.instance().m_firstRewards != null;
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
 		Assert.True(Phone.WaitFor(() => Player.Click("popupWin/body/Btn_Quit"), 6));
 		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 20));
 		Phone.Wait(0.5f);
+		return first;
 	}
 
 	[Fact]
@@ -60,7 +63,7 @@ public class RewardTests
 	[Fact]
 	public void J25_daily_rewards_open_one_a_day_and_missed_days_can_be_taken()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		PopupDailyReward popup = OpenRewards();
 		Phone.Click("Tabs/Daily");
 		Phone.Click("Daily/Day1/Btn_Get");
@@ -68,6 +71,11 @@ public class RewardTests
 		Assert.Equal("1", (string)DataManager.instance().m_userData.m_seure["daily_reward_0"]);
 		Assert.False(Player.Click("Daily/Day2/Btn_Get"));
 
+		// Claimed, it stays claimed on a later start.
+		Phone.StartInLobby(save);
+		popup = OpenRewards();
+		Phone.Click("Tabs/Daily");
+		Assert.False(Player.Click("Daily/Day1/Btn_Get"));
 		Close(popup);
 		DataManager.instance().m_userData.m_seure["daily_time"] = DateTime.UtcNow.AddDays(-3).ToString("yyyyMMdd");
 		OpenRewards();
@@ -87,8 +95,8 @@ public class RewardTests
 	{
 		Phone.StartInLobby();
 		// Stage 5 cleared twice, each gate opening the next.
-		foreach (int stage in new[] { 1, 2, 3, 4, 5, 5 })
-			WinStage(stage);
+		// The first clear's reward comes with the first win only.
+		Assert.Equal(new[] { true, true, true, true, true, false }, new[] { 1, 2, 3, 4, 5, 5 }.Select(WinStage));
 		Assert.Equal("2", (string)DataManager.instance().m_userData.m_coupon["Achieve_story_5"]);
 		int gold = Globals.instance().curGold;
 		PopupDailyReward popup = OpenRewards();
