@@ -55,7 +55,7 @@ public class ShopTests
 	[Fact]
 	public void J16_the_free_chest_opens_by_itself_and_then_waits_for_its_timer()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		PopupShop shop = OpenShop();
 		Assert.True(shop.m_btnFreeChest.interactable);
 		// The back key before the chest opens leaves it as its close button does: still free.
@@ -79,6 +79,9 @@ public class ShopTests
 		Phone.Wait(Globals.instance().m_timeFreeChest);
 		Assert.True(shop.m_btnFreeChest.interactable);
 		Phone.NoErrors();
+
+		Phone.StartInLobby(save);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(1, "InGame").cnt);
 	}
 
 	[Fact]
