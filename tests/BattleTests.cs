@@ -71,6 +71,8 @@ public class BattleTests
 		Assert.Equal(120, first.transform.localPosition.y, 1);
 		Assert.InRange(first.transform.localPosition.x, -640 + 80 * 0.4f, -640 + 80 * 0.7f);
 		Assert.Equal(Vector3.right, first.get_direction());
+		// At Story the monsters have three quarters of their hit points.
+		Assert.Equal(30f, first.m_hp, 1);
 
 		Assert.True(Phone.WaitFor(() => Logic.m_curGameLife < 20, 30));
 		Assert.Equal(new Vector3(640, 120), first.transform.localPosition);
@@ -249,6 +251,7 @@ public class BattleTests
 		Phone.Click("Btn_Patrol");
 		Phone.Wait(0.2f);
 		Assert.Equal(KgGameLogic.E_WAIT_TOUCH.EWAIT_RESET_BARRACK_POS, Logic.get_touch_mode());
+		Assert.True(barracks.m_area.activeSelf);
 		Input.Tap(640 + 100, 360 - 60);
 		Phone.Wait(0.1f);
 		Assert.Equal(new Vector3(100, -60), barracks.m_vStandByPos);
@@ -313,6 +316,9 @@ public class BattleTests
 		Assert.Empty(Logic.m_newMonList.m_curMonList);
 		Phone.Wait(0.5f);
 		Assert.NotEqual(pos, MonProc.s_listMonster[0].transform.localPosition);
+		// A monster seen once is not new again.
+		Phone.Wait(3);
+		Assert.Empty(Logic.m_newMonList.m_curMonList);
 		Phone.NoErrors();
 	}
 
@@ -429,6 +435,14 @@ public class BattleTests
 		Engine.Step();
 		Assert.Equal(40, map.localPosition.x, 1);
 		Assert.Equal(popupPos.x + 40, popup.localPosition.x, 1);
+		// The map stops at the edge of its pan range (160 at this scale).
+		for (int i = 0; i < 30; ++i)
+		{
+			Input.Drag(660 + 10 * i, 360, 10, 0);
+			Engine.Step();
+		}
+		Engine.Step();
+		Assert.InRange(map.localPosition.x, 150f, 160f);
 
 		// A zoomed map still puts a tower on the site that was touched.
 		Phone.Click("Btn_ZoomMax");
@@ -445,6 +459,7 @@ public class BattleTests
 		Play();
 		WaitWave(1);
 		Phone.Click("Btn_Pause");
+		Assert.Contains("Android Ads.ShowInteractionAd()", Engine.Log);
 		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
 		Phone.Wait(1);
 		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);

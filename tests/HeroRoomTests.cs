@@ -47,6 +47,7 @@ public class HeroRoomTests
 		Assert.Equal("ArrowCost", level.buffs[0].target[0]);
 		Assert.Equal(-1, level.buffs[0].skill);
 		Assert.Equal(0, up.find_level_by_id(9, 1, "Archer").level);
+		Assert.Equal(3, up.find_level_by_id(3, 1, "Archer").level);
 		Assert.Equal(14, up.find_level_by_id(1, 3, "Cannon").needItems[0].id);
 		Assert.Equal(500, up.find_unit_level_by_id(1, "Hero").money);
 

@@ -66,6 +66,7 @@ public class LobbyPopupTests
 		string shown = Phone.Show();
 		Assert.Contains("popupItemInfo/Root/TMP_Title (0, 0) text \"Reward\"", shown);
 		Assert.Contains("popupItemInfo/Root/Raw_Icon (0, 0) image Icon_Gem", shown);
+		Assert.Contains("text \"Gems x5\"", shown);
 		Phone.Click("popupItemInfo/Root/Btn_Close");
 		Assert.False(PopupManager.instance().is_show_popup());
 		Phone.NoErrors();

@@ -31,6 +31,8 @@ public class MapTests
 		Globals.instance().save_star(3);
 		SceneLobby.instance().update_ui(true);
 		Assert.True(SceneLobby.instance().m_mapGates[1].m_btnBody.interactable);
+		Assert.True(SceneLobby.instance().m_mapGates[0].m_gateStones[2].activeSelf);
+		Assert.False(SceneLobby.instance().m_mapGates[0].m_gateStones[3].activeSelf);
 		Assert.Equal(1, (int)Globals.instance().curTrophy);
 
 		Phone.Click("Gate1/Body");

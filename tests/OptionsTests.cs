@@ -16,6 +16,9 @@ public class OptionsTests
 		Phone.StartInLobby(save);
 		Assert.Equal("de", LocalTextLoader.instance().m_language);
 		Assert.Equal("Baue Türme neben die Straße.", LocalTextLoader.instance().get_string("loading_ment_1"));
+		Phone.OpenOptions();
+		Phone.Click("Btn_Language");
+		Assert.Contains("popupLanguage/German (0, 0) toggle on", Phone.Show());
 		Phone.NoErrors();
 	}
 
@@ -59,6 +62,7 @@ public class OptionsTests
 		Phone.Click("Tgl_Music");
 		Assert.True(Globals.instance().musicOn);
 		Assert.True(Camera.main.GetComponent<AudioSource>().isPlaying);
+		Assert.Equal(Color.white, GameObject.Find("Tgl_Music/Icon_Music").GetComponent<UnityEngine.UI.RawImage>().color);
 		Phone.NoErrors();
 	}
 }

@@ -18,6 +18,8 @@ public class ServiceTests
 	{
 		string save = Phone.StartInLobby();
 		Globals.instance().curGold = 777;
+		DataManager.instance().m_userData.add_item(new ItemUserData(7, "InGame", 2, 0));
+		DataManager.instance().save_etc();
 		Phone.OpenOptions();
 		Phone.Click("Btn_CloudSave");
 		Phone.Click("waringLoad/Btn_Ok");
@@ -25,11 +27,17 @@ public class ServiceTests
 		Assert.True(File.Exists(Path.Combine(save, "cloud", "userData1")));
 
 		Globals.instance().curGold = 5;
+		DataManager.instance().m_userData.add_item(new ItemUserData(7, "InGame", 1, 0));
 		Phone.Click("Btn_CloudLoad");
 		Phone.Click("waringLoad/Btn_Ok");
 		Assert.True(Phone.WaitFor(() => Player.Click("successLoad/Btn_Ok"), 5));
 		Assert.Equal(777, (int)Globals.instance().curGold);
+		Assert.Equal(2, (int)DataManager.instance().m_userData.find_item(7, "InGame").cnt);
 		Phone.NoErrors();
+
+		// The loaded profile is the one saved on the phone.
+		Phone.StartInLobby(save);
+		Assert.Equal(777, (int)Globals.instance().curGold);
 	}
 
 	[Fact]

@@ -160,7 +160,7 @@ public class ShopTests
 	[Fact]
 	public void J18_the_free_bomb_is_given_then_an_ad_plays_and_the_button_waits()
 	{
-		Phone.StartInLobby();
+		string save = Phone.StartInLobby();
 		PopupShop shop = OpenShop();
 		Phone.Click("FreeBomb/Btn_Open");
 		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(7, "InGame").cnt);
@@ -171,6 +171,9 @@ public class ShopTests
 		Assert.False(shop.m_btnFreeBomb.interactable);
 		Assert.True(shop.m_freeBombCover.activeSelf);
 		Phone.NoErrors();
+
+		Phone.StartInLobby(save);
+		Assert.Equal(1, (int)DataManager.instance().m_userData.find_item(7, "InGame").cnt);
 	}
 
 	[Fact]
