@@ -457,12 +457,16 @@ public class BattleTests
 	public void J44_pause_freezes_the_battle_resume_goes_on_restart_and_quit_leave_it()
 	{
 		Play();
-		WaitWave(1);
+		Build(1, "AT_1");
+		Assert.True(Phone.WaitFor(() => Object.FindObjectsOfType<BltArrow>().Length > 0, 20));
 		Phone.Click("Btn_Pause");
 		Assert.Contains("Android Ads.ShowInteractionAd()", Engine.Log);
 		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
+		Transform arrow = Object.FindObjectsOfType<BltArrow>()[0].transform;
+		Vector3 arrowPos = arrow.localPosition;
 		Phone.Wait(1);
 		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);
+		Assert.Equal(arrowPos, arrow.localPosition);
 		Phone.Click("Btn_Resume");
 		Phone.Wait(0.5f);
 		Assert.NotEqual(pos, MonProc.s_listMonster[0].transform.localPosition);

@@ -51,6 +51,13 @@ public class MapTests
 		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && Engine.currentScene == "play", 20));
 		Phone.Wait(0.2f);
 		Assert.Equal(10, (int)KgGameLogic.instance().m_curGameLife);
+
+		// The next stage (as Next after a win starts it) has no stars yet: the loading scene
+		// brings it back to Story.
+		Globals.instance().m_level = 2;
+		LoadScene.instance().on_play_scene();
+		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && KgGameLogic.instance().m_curLevelData.idLevel == 2, 20));
+		Assert.Equal(Globals.DIFFICULTY.Story, Globals.instance().m_eDifficulty);
 		Phone.NoErrors();
 	}
 
