@@ -161,10 +161,6 @@ public class Agent : KgUnit
 	}
 
 	/// <summary>
-	/// Counts the skills' cool times down by _dt (this unit's time) and uses each skill that is
-	/// ready.
-	/// </summary>
-	/// <summary>
 	/// The unit whose research applies to this one: itself, or for a soldier its barracks.
 	/// </summary>
 	protected virtual Agent research_unit()
@@ -172,6 +168,10 @@ public class Agent : KgUnit
 		return this;
 	}
 
+	/// <summary>
+	/// Counts the skills' cool times down by _dt (this unit's time) and uses each skill that is
+	/// ready.
+	/// </summary>
 	protected virtual void update_agent(float _dt)
 	{
 		for (int i = 0; i < m_skills.Count; ++i)

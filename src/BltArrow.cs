@@ -158,8 +158,8 @@ public class BltArrow : KgUnit
 
 	IEnumerator co_fire( Vector3 _ptFrom, Vector3 _ptTo )
 	{
-		// Waits a frame so that the SetActive and position set in fire take effect before the
-		// tween starts.
+		// Waits only while the battle is paused (or the arrow neutralized); otherwise the tween
+		// starts in the frame the arrow is fired.
 		yield return StartCoroutine( this.co_wait_for_time( 0 ) );
 		_fire_arch( _ptFrom, _ptTo, m_fFlyTime );
 	}

@@ -245,7 +245,7 @@ public class ShopTests
 		Phone.Click("HeroInfo/Avatar");
 		// The stats are part of the info panel and go with it.
 		Phone.Click("HeroInfo/Btn_Close");
-		Assert.DoesNotContain("220", Phone.Show());
+		Assert.DoesNotContain("HeroInfo/m_hp", Phone.Show());
 		Phone.NoErrors();
 	}
 }
