@@ -593,8 +593,7 @@ public class UserData
     }	
     
     /// <summary>
-    /// Overwrites the level of an existing entry without setting m_dirty6; only a new entry raises
-    /// that flag.
+    /// Overwrites the level of an existing entry or adds a new one; either marks m_dirty6.
     /// </summary>
     public void add_upgrade_user_data(int _id, string _type, int _level)
     {
@@ -606,7 +605,7 @@ public class UserData
         else
         {
             m_upgrades.Add(new UpgradeUserData(_id, _type, _level));
-            m_dirty6 = true;
         }
+        m_dirty6 = true;
     }
 }

@@ -55,5 +55,11 @@ public class HeroRoomTests
 		DataManager.instance().save_etc();
 		Phone.StartInLobby(save);
 		Assert.Equal(2, (int)DataManager.instance().get_upgrade_user_data(1, "Archer").lv);
+
+		// A level raised again is saved too.
+		DataManager.instance().add_upgrade_user_data(1, "Archer", 3);
+		DataManager.instance().save_etc();
+		Phone.StartInLobby(save);
+		Assert.Equal(3, (int)DataManager.instance().get_upgrade_user_data(1, "Archer").lv);
 	}
 }
