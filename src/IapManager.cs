@@ -522,6 +522,8 @@ public class IapManager : StaticObject, IStoreListener
 				DataManager.instance().m_userData.add_item(new ItemUserData(5, "Hero", 1, 0));
 				DataManager.instance().save_etc();
 			}
+
+			PopupShop.instance().refresh_hero_list(0);
 		}
 		else if (String.Equals(args.purchasedProduct.definition.id, PID_PACK_11, StringComparison.Ordinal))
 		{

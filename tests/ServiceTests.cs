@@ -172,6 +172,10 @@ public class ServiceTests
 		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(30000, (int)Globals.instance().curGold);
 		Assert.NotNull(DataManager.instance().get_unit_user_data(8, "Mercenary"));
+		Phone.Click("ScrollContent/9/Buy/Button_Buy");
+		Phone.Wait(1);
+		Assert.NotNull(DataManager.instance().get_unit_user_data(5, "Hero"));
+		Assert.False(Player.Click("ScrollContent/9/Buy/Button_Buy"), "an owned hero's package is locked");
 		Phone.NoErrors();
 	}
 
