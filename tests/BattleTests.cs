@@ -149,7 +149,9 @@ public class BattleTests
 		Assert.Equal(new Vector3(0, -120), barracks.m_vStandByPos);
 		float[] posts = soldiers.Select(w => w.m_vGuardPos.x).OrderBy(x => x).ToArray();
 		soldiers.First(w => w.m_vGuardPos.x == posts[0]).damage(null, 1000f);
-		Phone.Wait(11);
+		Phone.Wait(2);
+		Assert.Equal(2, Object.FindObjectsOfType<Warrior>().Length);
+		Phone.Wait(9);
 		Assert.Equal(posts, Object.FindObjectsOfType<Warrior>().Select(w => w.m_vGuardPos.x).OrderBy(x => x));
 		Assert.True(Phone.WaitFor(() => MonProc.s_listMonster.Any(m => m.m_opponents.Count == 1), 30));
 		MonProc blocked = MonProc.s_listMonster.First(m => m.m_opponents.Count == 1);

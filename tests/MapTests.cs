@@ -52,10 +52,20 @@ public class MapTests
 		Phone.Wait(0.2f);
 		Assert.Equal(10, (int)KgGameLogic.instance().m_curGameLife);
 
-		// The next stage (as Next after a win starts it) has no stars yet: the loading scene
-		// brings it back to Story.
-		Globals.instance().m_level = 2;
-		LoadScene.instance().on_play_scene();
+		// Whatever lives are left, a Challenge clear counts 4 stars, which opens Hard.
+		if (StoryTelling.instance().m_main.activeSelf)
+			Phone.Click("Btn_Skip");
+		foreach (string build in new[] { "1 AT_1", "2 CT_1", "3 MT_1" })
+		{
+			Phone.Click("site" + build.Split(' ')[0]);
+			Phone.Click("Btn_" + build.Split(' ')[1]);
+		}
+		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 90));
+		Assert.Equal(4, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
+
+		// The next stage has no stars yet: the loading scene brings it back to Story.
+		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
+		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Next"), 6));
 		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && KgGameLogic.instance().m_curLevelData.idLevel == 2, 20));
 		Assert.Equal(Globals.DIFFICULTY.Story, Globals.instance().m_eDifficulty);
 		Phone.NoErrors();

@@ -32,7 +32,10 @@ public class RewardTests
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 120), "stage " + _stage + " did not end");
 		bool first = KgGameLogic.instance().m_firstRewards != null;
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
-		Assert.True(Phone.WaitFor(() => Player.Click("popupWin/body/Btn_Quit"), 6));
+		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Quit").GetComponent<Button>().interactable, 6));
+		// Stage 5 is the last map, so it offers no next stage.
+		Assert.Equal(_stage < 5, GameObject.Find("Btn_Next").GetComponent<Button>().interactable);
+		Phone.Click("popupWin/body/Btn_Quit");
 		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 20));
 		Phone.Wait(0.5f);
 		return first;
