@@ -487,7 +487,7 @@ public class BattleTests
 		Phone.NoErrors();
 	}
 
-	static void DefendStage1()
+	internal static void DefendStage1()
 	{
 		Build(1, "AT_1");
 		Build(2, "CT_1");

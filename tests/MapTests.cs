@@ -55,11 +55,7 @@ public class MapTests
 		// Whatever lives are left, a Challenge clear counts 4 stars, which opens Hard.
 		if (StoryTelling.instance().m_main.activeSelf)
 			Phone.Click("Btn_Skip");
-		foreach (string build in new[] { "1 AT_1", "2 CT_1", "3 MT_1" })
-		{
-			Phone.Click("site" + build.Split(' ')[0]);
-			Phone.Click("Btn_" + build.Split(' ')[1]);
-		}
+		BattleTests.DefendStage1();
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 90));
 		Assert.Equal(4, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);
 
