@@ -11,13 +11,20 @@ public class BattleTests
 	static KgGameLogic Logic => KgGameLogic.instance();
 	static int Gold => Logic.get_game_gold();
 
-	/// <summary>Map gate 1, then Start (or the infinity mode); the first start's story is skipped
-	/// unless asked for. _inLobby runs in the lobby first.</summary>
-	static void Play(string _button = "Btn_Start", bool _skipStory = true, string _save = null, System.Action _inLobby = null)
+	/// <summary>Map gate 1, then Start (or the infinity mode) into the battle. _inLobby runs in the
+	/// lobby first.</summary>
+	static void Play(string _button = "popupMapSelect/Btn_Start", bool _skipStory = true, string _save = null, System.Action _inLobby = null)
 	{
 		Phone.StartInLobby(_save);
 		_inLobby?.Invoke();
 		Phone.Click("Gate1/Body");
+		Enter(_button, _skipStory);
+	}
+
+	/// <summary>The open map select's start button, through the loading scene into the battle; the
+	/// first start's story is skipped unless asked for.</summary>
+	internal static void Enter(string _button = "popupMapSelect/Btn_Start", bool _skipStory = true)
+	{
 		Phone.Click(_button);
 		Assert.True(Phone.WaitFor(() => Logic != null && Engine.currentScene == "play", 20), "no battle");
 		Phone.Wait(0.2f);

@@ -46,15 +46,11 @@ public class MapTests
 		Assert.True(select.m_toggleDifficulty[0].isOn);
 		Assert.False(select.m_toggleDifficulty[1].isOn);
 		Phone.Click("Difficulty/Challenge");
-		Phone.Click("popupMapSelect/Btn_Start");
+		BattleTests.Enter();
 		Assert.Equal(Globals.DIFFICULTY.Challenge, Globals.instance().m_eDifficulty);
-		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && Engine.currentScene == "play", 20));
-		Phone.Wait(0.2f);
 		Assert.Equal(10, (int)KgGameLogic.instance().m_curGameLife);
 
 		// Whatever lives are left, a Challenge clear counts 4 stars, which opens Hard.
-		if (StoryTelling.instance().m_main.activeSelf)
-			Phone.Click("Btn_Skip");
 		BattleTests.DefendStage1();
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 90));
 		Assert.Equal(4, (int)DataManager.instance().m_userData.m_listClearedStage[0].cnt);

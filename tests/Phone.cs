@@ -33,8 +33,9 @@ static class Phone
 	{
 		if (s_root == null)
 		{
+			HashSet<int> running = System.Diagnostics.Process.GetProcesses().Select(p => p.Id).ToHashSet();
 			foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "game-tests-*"))
-				if (!int.TryParse(Path.GetFileName(old).Substring(11), out int pid) || !System.Diagnostics.Process.GetProcesses().Any(p => p.Id == pid))
+				if (!int.TryParse(Path.GetFileName(old).Substring(11), out int pid) || !running.Contains(pid))
 					try { Directory.Delete(old, true); } catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
 			s_root = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId);
 		}

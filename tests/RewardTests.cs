@@ -24,11 +24,7 @@ public class RewardTests
 	static bool WinStage(int _stage)
 	{
 		Phone.Click("Gate" + _stage + "/Body");
-		Phone.Click("popupMapSelect/Btn_Start");
-		Assert.True(Phone.WaitFor(() => Engine.currentScene == "play" && KgGameLogic.instance() != null, 20));
-		Phone.Wait(0.2f);
-		if (StoryTelling.instance().m_main.activeSelf)
-			Phone.Click("Btn_Skip");
+		BattleTests.Enter();
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 120), "stage " + _stage + " did not end");
 		bool first = KgGameLogic.instance().m_firstRewards != null;
 		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
