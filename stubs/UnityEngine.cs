@@ -1096,12 +1096,13 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        [NonSerialized] float m_until = -1f;
-        public bool isPlaying => clip != null && (loop ? m_until >= 0 : Time.time < m_until);
+        [NonSerialized] float m_until = -1f, m_oneShotUntil = -1f;
+        /// <summary>True while its clip plays, or a one-shot clip.</summary>
+        public bool isPlaying => clip != null && (loop ? m_until >= 0 : Time.time < m_until) || Time.time < m_oneShotUntil;
         public void Play() { m_until = Time.time + (clip != null ? clip.length : 0f); }
-        public void Stop() { m_until = -1f; }
-        public void PlayOneShot(AudioClip c) { }
-        public void PlayOneShot(AudioClip c, float volumeScale) { }
+        public void Stop() { m_until = m_oneShotUntil = -1f; }
+        public void PlayOneShot(AudioClip c) { if (c != null) m_oneShotUntil = Math.Max(m_oneShotUntil, Time.time + c.length); }
+        public void PlayOneShot(AudioClip c, float volumeScale) => PlayOneShot(c);
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { }
     }
 

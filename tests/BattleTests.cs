@@ -564,6 +564,9 @@ public class BattleTests
 		Assert.Equal(20, (int)Globals.instance().curGems);
 		Assert.Contains("text \"Not enough gems.\"", Phone.Show());
 		Assert.NotNull(GameObject.Find("popupLose"));
+		KgGameLogic lost = Logic;
+		Phone.Click("popupLose/Btn_Retry");
+		Assert.True(Phone.WaitFor(() => Logic != null && Logic != lost && GameObject.Find("popupLose") != null, 80));
 
 		Globals.instance().curGems = 30;
 		Phone.Click("Btn_Continue");

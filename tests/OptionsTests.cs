@@ -48,10 +48,12 @@ public class OptionsTests
 		Assert.True(Camera.main.GetComponent<AudioSource>().isPlaying);
 		Phone.OpenOptions();
 		Phone.Click("Tgl_Music");
+		Phone.Wait(1.1f);
 		Phone.Click("Tgl_Sound");
 		Assert.False(Globals.instance().musicOn);
 		Assert.False(Globals.instance().soundOn);
 		Assert.False(Camera.main.GetComponent<AudioSource>().isPlaying);
+		Assert.False(SoundPool.instance().m_source2D.isPlaying, "a click sound played with the sound off");
 
 		Phone.StartInLobby(save);
 		Assert.False(Globals.instance().musicOn);
@@ -62,6 +64,8 @@ public class OptionsTests
 		Phone.Click("Tgl_Music");
 		Assert.True(Globals.instance().musicOn);
 		Assert.True(Camera.main.GetComponent<AudioSource>().isPlaying);
+		Phone.Click("Tgl_Sound");
+		Assert.True(SoundPool.instance().m_source2D.isPlaying);
 		Assert.Equal(Color.white, GameObject.Find("Tgl_Music/Icon_Music").GetComponent<UnityEngine.UI.RawImage>().color);
 		Phone.NoErrors();
 	}

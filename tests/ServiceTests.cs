@@ -180,18 +180,21 @@ public class ServiceTests
 	}
 
 	[Fact]
-	public void J49_ads_answer_through_the_ad_object_so_nothing_waits_forever()
+	public void J49_once_stage_1_has_a_star_a_video_plays_before_the_battle_restarts()
 	{
 		Phone.StartInLobby();
+		Phone.Click("Gate1/Body");
+		BattleTests.Enter();
 		Assert.False(GoogleAdMob.instance().isShow());
-		PopupManager.instance().on_add_popup("popupItemInfo");
-		PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key("t", "d", "Icon_Gem", null, true);
-		Phone.Click("popupItemInfo/Root/Btn_Close");
+		BattleTests.DefendStage1();
+		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 60));
+		Assert.True(Phone.WaitFor(() => Player.Click("Btn_Box"), 6));
+		Assert.True(Phone.WaitFor(() => Player.Click("popupWin/body/Btn_Retry"), 5));
+		KgGameLogic won = KgGameLogic.instance();
 		Assert.True(Phone.WaitFor(() => GoogleAdMob.instance().showInterstitial, 1));
-		Assert.True(Phone.WaitFor(() => !PopupManager.instance().is_show_popup(), 3));
-
-		GoogleAdMob.instance().ShowRewardBasedVideo();
-		Assert.True(Phone.WaitFor(() => GoogleAdMob.instance().enableReward && !GoogleAdMob.instance().showRewardVideo, 3));
+		Assert.Same(won, KgGameLogic.instance());
+		Assert.True(Phone.WaitFor(() => KgGameLogic.instance() != null && KgGameLogic.instance() != won, 20));
+		Assert.False(GoogleAdMob.instance().showInterstitial);
 		Phone.NoErrors();
 	}
 }

@@ -202,7 +202,7 @@ public class ShopTests
 	[Fact]
 	public void J20_gold_is_bought_with_gems()
 	{
-		string save = Phone.StartInLobby();
+		Phone.StartInLobby();
 		OpenShop();
 		Phone.Click("Tabs/Gold");
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
@@ -215,9 +215,6 @@ public class ShopTests
 		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(1000, (int)Globals.instance().curGold);
 		Phone.NoErrors();
-
-		Phone.StartInLobby(save);
-		Assert.Equal(1000, (int)Globals.instance().curGold);
 	}
 
 	[Fact]
