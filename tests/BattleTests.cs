@@ -13,7 +13,7 @@ public class BattleTests
 
 	/// <summary>Map gate 1, then Start (or the infinity mode) into the battle. _inLobby runs in the
 	/// lobby first.</summary>
-	static void Play(string _button = "popupMapSelect/Btn_Start", bool _skipStory = true, string _save = null, System.Action _inLobby = null)
+	internal static void Play(string _button = "popupMapSelect/Btn_Start", bool _skipStory = true, string _save = null, System.Action _inLobby = null)
 	{
 		Phone.StartInLobby(_save);
 		_inLobby?.Invoke();

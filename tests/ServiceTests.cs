@@ -182,9 +182,7 @@ public class ServiceTests
 	[Fact]
 	public void J49_once_stage_1_has_a_star_a_video_plays_before_the_battle_restarts()
 	{
-		Phone.StartInLobby();
-		Phone.Click("Gate1/Body");
-		BattleTests.Enter();
+		BattleTests.Play();
 		Assert.False(GoogleAdMob.instance().isShow());
 		BattleTests.DefendStage1();
 		Assert.True(Phone.WaitFor(() => KgGameLogic.s_isGameOver, 60));
