@@ -556,8 +556,7 @@ public class BattleTests
 		Assert.True(KgGameLogic.is_game_paused());
 		Assert.Equal(Logic.m_idCurWave.ToString(), (string)DataManager.instance().m_userData.m_seure["wave_infinity"]);
 		Assert.Equal("-30", Phone.Text("Btn_Continue/txtFee"));
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
+		Phone.Back();
 		Assert.NotNull(GameObject.Find("popupLose"));
 		Globals.instance().curGems = 20;
 		Phone.Click("Btn_Continue");

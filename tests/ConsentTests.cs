@@ -81,13 +81,11 @@ public class ConsentTests
 		Phone.Start();
 		Assert.True(Phone.WaitFor(() => SceneLobby.instance() != null, 15));
 		Phone.Wait(0.5f);
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
+		Phone.Back();
 		Phone.Click("QuitAsk/Btn_Cancel");
 		Assert.False(Application.isQuitting);
 		Assert.True(Phone.Find<PopupAcceptTerms>().gameObject.activeSelf);
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
+		Phone.Back();
 		Phone.Click("QuitAsk/Btn_Quit");
 		Assert.True(Application.isQuitting);
 	}

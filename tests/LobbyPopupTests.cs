@@ -25,8 +25,7 @@ public class LobbyPopupTests
 	public void J13_the_quit_popup_opens_from_the_menu_or_the_back_key_and_quits()
 	{
 		Phone.StartInLobby();
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
+		Phone.Back();
 		Assert.Equal("popupQuit", PopupManager.instance().curPopup.name);
 		Phone.Click("popupQuit/Btn_Close");
 		Assert.False(PopupManager.instance().is_show_popup());
@@ -80,11 +79,8 @@ public class LobbyPopupTests
 		Phone.Click("Hero2/Info");
 		Phone.Click("Menu/popupDailyReward");
 		Assert.Equal("popupDailyReward", PopupManager.instance().curPopup.name);
-		for (int i = 0; i < 2; i++)
-		{
-			Input.PressKey(KeyCode.Escape);
-			Engine.Step();
-		}
+		Phone.Back();
+		Phone.Back();
 		Assert.False(PopupManager.instance().is_show_popup());
 		Assert.DoesNotContain("toggle on", Phone.Show());
 		Phone.NoErrors();

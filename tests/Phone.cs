@@ -137,6 +137,13 @@ static class Phone
 		Engine.Step();
 	}
 
+	/// <summary>The phone's back key, for one frame.</summary>
+	public static void Back()
+	{
+		Input.PressKey(KeyCode.Escape);
+		Engine.Step();
+	}
+
 	public static string Show()
 	{
 		var w = new StringWriter();

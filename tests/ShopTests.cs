@@ -60,8 +60,7 @@ public class ShopTests
 		Assert.True(shop.m_btnFreeChest.interactable);
 		// The back key before the chest opens leaves it as its close button does: still free.
 		Phone.Click("ScrollContent/0/Btn_Open");
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
+		Phone.Back();
 		Engine.Step();
 		Assert.Equal("popupStore", PopupManager.instance().curPopup.name);
 		Assert.True(shop.m_btnFreeChest.interactable);
