@@ -242,6 +242,10 @@ public class ShopTests
 		// The stats are part of the info panel and go with it.
 		Phone.Click("HeroInfo/Btn_Close");
 		Assert.DoesNotContain("HeroInfo/m_hp", Phone.Show());
+		// A hero whose second skill fires no arrows has no bow line.
+		Phone.Click("HeroShop/Hero3/Info");
+		Assert.Equal("Lancer", Phone.Text("HeroInfo/m_name"));
+		Assert.DoesNotContain("HeroInfo/m_bow", Phone.Show());
 		Phone.NoErrors();
 	}
 }
