@@ -697,14 +697,13 @@ public class KgGameLogic : MonoBehaviour
 
 
 	/// <summary>
-	/// An arrow landed: it hits its target if the target is still there and near, the bullet func
-	/// of the skill deciding how hard.
+	/// An arrow landed: it hits its target if the target is still there and can be hit, as the
+	/// gun and big shots do; the bullet func of the skill decides how hard.
 	/// </summary>
 	public IEnumerator co_finalize_archer(BltArrow _arrow)
 	{
 		Agent target = _arrow.m_target;
-		if (_arrow.m_parent && Agent.is_valid(target) && !target.m_isUnAttackable
-			&& Vector3.Distance(_arrow.transform.localPosition, target.transform.localPosition + target.get_damage_pos()) <= Agent.c_reach)
+		if (_arrow.m_parent && Agent.is_valid(target) && !target.m_isUnAttackable)
 		{
 			SoundPool.instance().play_sound(_arrow.m_audioHit, _arrow.transform, 1f);
 			show_effect("Eff_Hit_Arrow", target.transform.localPosition + target.get_damage_pos(), 1f);

@@ -146,6 +146,23 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void An_arrow_led_ahead_of_a_monster_that_stops_still_hits_it()
+	{
+		Play();
+		Agent archer = Build(1, "AT_1");
+		Assert.True(Phone.WaitFor(() => Object.FindObjectsOfType<BltArrow>().Length > 0, 30));
+		BltArrow arrow = Object.FindObjectsOfType<BltArrow>()[0];
+		MonProc target = (MonProc)arrow.m_target;
+		float hp = target.m_hp;
+		// Once the arrow has aimed ahead of it, the monster is blocked as a soldier blocks it.
+		Phone.Wait(0.1f);
+		target.m_opponents.Add(archer);
+		Assert.True(Phone.WaitFor(() => !arrow.gameObject.activeSelf, 5));
+		Assert.True(target.m_hp < hp || target.is_dead());
+		Phone.NoErrors();
+	}
+
+	[Fact]
 	public void Barracks_soldiers_block_a_monster_and_fight_it_and_a_fallen_one_comes_back_to_its_post()
 	{
 		Play();
