@@ -55,6 +55,16 @@ public static class Player
 				Input.Tap(x, y);
 				Engine.Step();
 				return true;
+			case "drag":
+				float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+					.Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
+				if (d.Length != 4 || d.Any(float.IsNaN)) return false;
+				Drag(d[0], d[1], d[2], d[3]);
+				return true;
+			case "back":
+				Input.PressKey(KeyCode.Escape);
+				Engine.Step();
+				return true;
 			case "show":
 				Show(_out);
 				return true;
@@ -62,14 +72,30 @@ public static class Player
 		return false;
 	}
 
+	/// <summary>A finger that touches (x, y), moves by (dx, dy) at most 10 pixels a frame, and lifts.</summary>
+	static void Drag(float x, float y, float dx, float dy)
+	{
+		int steps = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(dx), Math.Abs(dy)) / 10f));
+		for (int i = 0; i <= steps; ++i)
+		{
+			Input.Drag(x + dx * i / steps, y + dy * i / steps, i == 0 ? 0f : dx / steps, i == 0 ? 0f : dy / steps);
+			Engine.Step();
+		}
+		Engine.Step();
+	}
+
 	/// <summary>Presses the active, interactable Button or Toggle on the object at _name (a name or
-	/// the end of a path).</summary>
+	/// the end of a path); _name#N takes the Nth active object of that name, in the order show lists them.</summary>
 	public static bool Click(string _name)
 	{
+		int nth = 0;
+		int mark = _name.LastIndexOf('#');
+		if (mark > 0 && int.TryParse(_name.Substring(mark + 1), out nth)) _name = _name.Substring(0, mark);
 		foreach (GameObject go in Engine.AllObjects(false))
 		{
 			string path = Engine.PathOf(go);
 			if (go.name != _name && path != _name && !path.EndsWith("/" + _name)) continue;
+			if (nth > 1) { --nth; continue; }
 			Button b = go.GetComponent<Button>();
 			Toggle t = go.GetComponent<Toggle>();
 			try

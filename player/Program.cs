@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// dotnet run --project player [save folder]: starts the game and reads typed commands, one a line:
-/// wait S, click NAME, tap X Y, show. The end of input ends the program.
+/// wait S, click NAME, tap X Y, drag X Y DX DY, back, show. The end of input ends the program.
 /// </summary>
 public static class Program
 {

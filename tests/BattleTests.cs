@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -453,21 +454,12 @@ public class BattleTests
 		Phone.Click("site1");
 		Transform popup = GameObject.Find("popupBuild").transform;
 		Vector3 popupPos = popup.localPosition;
-		for (int i = 0; i < 6; ++i)
-		{
-			Input.Drag(600 + 10 * i, 360, 10, 0);
-			Engine.Step();
-		}
-		Engine.Step();
-		Assert.Equal(40, map.localPosition.x, 1);
-		Assert.Equal(popupPos.x + 40, popup.localPosition.x, 1);
+		// The first 10 pixels of a drag only tell it from a tap.
+		Assert.True(Player.Execute("drag 600 360 60 0", TextWriter.Null));
+		Assert.Equal(50, map.localPosition.x, 1);
+		Assert.Equal(popupPos.x + 50, popup.localPosition.x, 1);
 		// The map stops at the edge of its pan range (160 at this scale).
-		for (int i = 0; i < 30; ++i)
-		{
-			Input.Drag(660 + 10 * i, 360, 10, 0);
-			Engine.Step();
-		}
-		Engine.Step();
+		Assert.True(Player.Execute("drag 660 360 300 0", TextWriter.Null));
 		Assert.InRange(map.localPosition.x, 150f, 160f);
 
 		// A zoomed map still puts a tower on the site that was touched.

@@ -8,6 +8,11 @@ public class MapTests
 	public void J14_an_open_gate_leads_through_the_map_select_to_the_stage()
 	{
 		Phone.StartInLobby();
+		// The open gate shows its portal and select mark; the locked one neither.
+		string shown = Phone.Show();
+		Assert.Contains("Gate1/Portal", shown);
+		Assert.Contains("Gate1/Raw_Select", shown);
+		Assert.DoesNotContain("Gate2/Portal", shown);
 		Assert.False(Player.Click("Gate2/Body"));
 		Phone.Click("Gate1/Body");
 		PopupMapSelect select = Phone.Find<PopupMapSelect>();
@@ -31,8 +36,8 @@ public class MapTests
 		Globals.instance().save_star(3);
 		SceneLobby.instance().update_ui(true);
 		Assert.True(SceneLobby.instance().m_mapGates[1].m_btnBody.interactable);
-		Assert.True(SceneLobby.instance().m_mapGates[0].m_gateStones[2].activeSelf);
-		Assert.False(SceneLobby.instance().m_mapGates[0].m_gateStones[3].activeSelf);
+		Assert.Contains("Gate1/Stones/Stone3", Phone.Show());
+		Assert.DoesNotContain("Gate1/Stones/Stone4", Phone.Show());
 		Assert.Equal(1, (int)Globals.instance().curTrophy);
 
 		Phone.Click("Gate1/Body");

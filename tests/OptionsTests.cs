@@ -12,6 +12,9 @@ public class OptionsTests
 		Phone.Click("German");
 		Assert.Equal("de", LocalTextLoader.instance().m_language);
 		Assert.Equal("Optionen", Phone.Text("popupOption/Root/Title"));
+		Phone.Click("Korean");
+		Assert.Equal("옵션", Phone.Text("popupOption/Root/Title"));
+		Phone.Click("German");
 
 		Phone.StartInLobby(save);
 		Assert.Equal("de", LocalTextLoader.instance().m_language);

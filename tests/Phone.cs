@@ -137,12 +137,8 @@ static class Phone
 		Engine.Step();
 	}
 
-	/// <summary>The phone's back key, for one frame.</summary>
-	public static void Back()
-	{
-		Input.PressKey(KeyCode.Escape);
-		Engine.Step();
-	}
+	/// <summary>The phone's back key, for one frame, as the player's typed command.</summary>
+	public static void Back() => Assert.True(Player.Execute("back", TextWriter.Null));
 
 	public static string Show()
 	{

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -24,18 +25,17 @@ public class ShopTests
 	{
 		Phone.StartInLobby();
 		Assert.True(Globals.instance().newCountChest > 0);
-		Assert.True(GameObject.Find("Menu/popupStore/Raw_New") != null);
+		Assert.Contains("Menu/popupStore/Raw_New", Phone.Show());
 		PopupShop shop = OpenShop();
-		Assert.True(shop.m_newChest.activeSelf);
-		Assert.True(shop.m_newPackage.activeSelf);
+		Assert.Contains("Tabs/Chest/Raw_New", Phone.Show());
+		Assert.Contains("Tabs/Package/Raw_New", Phone.Show());
 		Phone.Click("Tabs/Package");
 		Assert.Equal(PopupShop.NEW_PACKAGE, PlayerPrefs.GetInt("new_package"));
 		Assert.False(shop.m_newPackage.activeSelf);
 		Assert.Null(GameObject.Find("Scroll_Chest"));
 		Assert.NotNull(GameObject.Find("Scroll_Package"));
 		Phone.Click("Tabs/Chest");
-		Assert.False(shop.m_newChest.activeSelf);
-		Assert.Null(GameObject.Find("Menu/popupStore/Raw_New"));
+		Assert.DoesNotContain("Raw_New", Phone.Show());
 		Phone.NoErrors();
 	}
 
@@ -213,6 +213,11 @@ public class ShopTests
 		Phone.Click("Scroll_Gold/Content/GoldItem(Clone)/Buy");
 		Assert.Equal(0, (int)Globals.instance().curGems);
 		Assert.Equal(1000, (int)Globals.instance().curGold);
+		// The second pack, as the player's click takes the second card of the same name.
+		Globals.instance().curGems = 45;
+		Assert.True(Player.Execute("click Scroll_Gold/Content/GoldItem(Clone)/Buy#2", TextWriter.Null));
+		Assert.Equal(0, (int)Globals.instance().curGems);
+		Assert.Equal(6500, (int)Globals.instance().curGold);
 		Phone.NoErrors();
 	}
 
