@@ -27,7 +27,7 @@ public class LobbyPopupTests
 		Phone.StartInLobby();
 		Phone.Back();
 		Assert.Equal("popupQuit", PopupManager.instance().curPopup.name);
-		Phone.Click("popupQuit/Btn_Close");
+		Phone.Back();
 		Assert.False(PopupManager.instance().is_show_popup());
 
 		Phone.Click("Menu/Btn_Quit");
@@ -41,15 +41,16 @@ public class LobbyPopupTests
 	[Fact]
 	public void J48_new_spirit_pieces_and_heroes_point_at_the_hero_room_once_the_popups_close()
 	{
-		// Closing all popups at once (as the start here does) points out the first spirit piece.
-		Phone.StartInLobby();
+		// A menu tab closes all that is open (the notice here), which points out the first spirit piece.
+		Phone.StartInLobby(dismiss: false);
+		Phone.OpenOptions();
 		Assert.Equal(TutorialProc.TUTO.PNT_GET_HON, TutorialProc.instance().getCurTuto());
 		Assert.Equal(LocalTextLoader.instance().get_string("tuto_12"), Phone.Text("TutorialProc/MentBG/Text"));
 		Assert.Equal(2, PlayerPrefs.GetInt("tuto_get_hon"));
+		Assert.Equal("popupOption", PopupManager.instance().curPopup.name);
 
 		TutorialProc.instance().hide();
 		DataManager.instance().m_userData.add_item(new ItemUserData(2, "Hero", 1, 0));
-		Phone.OpenOptions();
 		Phone.Click("popupOption/Root/Btn_Close");
 		Assert.Equal(TutorialProc.TUTO.PNT_GET_HERO, TutorialProc.instance().getCurTuto());
 		Assert.Equal(2, PlayerPrefs.GetInt("tuto_get_hero"));
@@ -72,14 +73,13 @@ public class LobbyPopupTests
 	}
 
 	[Fact]
-	public void A_menu_tab_opens_its_popup_over_the_open_one_and_every_tab_is_off_once_all_are_closed()
+	public void A_menu_tab_closes_what_is_open_before_it_opens_and_every_tab_is_off_once_all_are_closed()
 	{
 		Phone.StartInLobby();
 		Phone.Click("Menu/popupStore");
 		Phone.Click("Hero2/Info");
 		Phone.Click("Menu/popupDailyReward");
 		Assert.Equal("popupDailyReward", PopupManager.instance().curPopup.name);
-		Phone.Back();
 		Phone.Back();
 		Assert.False(PopupManager.instance().is_show_popup());
 		Assert.DoesNotContain("toggle on", Phone.Show());
