@@ -40,7 +40,6 @@ public class ItemInfoLoader : StaticObject
 
 	void Awake ()
 	{
-        // This runs before load_item, which clears m_items without creating it.
         _Awake();
 
         load_item();
