@@ -49,16 +49,14 @@ public static class Player
 				Engine.Step();
 				return true;
 			case "tap":
-				string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-				if (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float x)
-					|| !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float y)) return false;
-				Input.Tap(x, y);
+				float[] xy = Numbers(arg, 2);
+				if (xy == null) return false;
+				Input.Tap(xy[0], xy[1]);
 				Engine.Step();
 				return true;
 			case "drag":
-				float[] d = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries)
-					.Select(v => float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
-				if (d.Length != 4 || d.Any(float.IsNaN)) return false;
+				float[] d = Numbers(arg, 4);
+				if (d == null) return false;
 				Drag(d[0], d[1], d[2], d[3]);
 				return true;
 			case "back":
@@ -70,6 +68,16 @@ public static class Player
 				return true;
 		}
 		return false;
+	}
+
+	/// <summary>The _count numbers of a command's argument, or null where it holds other than that.</summary>
+	static float[] Numbers(string _arg, int _count)
+	{
+		string[] parts = _arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		var numbers = new float[parts.Length];
+		for (int i = 0; i < parts.Length; ++i)
+			if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i])) return null;
+		return parts.Length == _count ? numbers : null;
 	}
 
 	/// <summary>A finger that touches (x, y), moves by (dx, dy) at most 10 pixels a frame, and lifts.</summary>

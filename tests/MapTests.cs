@@ -36,8 +36,9 @@ public class MapTests
 		Globals.instance().save_star(3);
 		SceneLobby.instance().update_ui(true);
 		Assert.True(SceneLobby.instance().m_mapGates[1].m_btnBody.interactable);
-		Assert.Contains("Gate1/Stones/Stone3", Phone.Show());
-		Assert.DoesNotContain("Gate1/Stones/Stone4", Phone.Show());
+		string shown = Phone.Show();
+		Assert.Contains("Gate1/Stones/Stone3", shown);
+		Assert.DoesNotContain("Gate1/Stones/Stone4", shown);
 		Assert.Equal(1, (int)Globals.instance().curTrophy);
 
 		Phone.Click("Gate1/Body");

@@ -27,8 +27,9 @@ public class ShopTests
 		Assert.True(Globals.instance().newCountChest > 0);
 		Assert.Contains("Menu/popupStore/Raw_New", Phone.Show());
 		PopupShop shop = OpenShop();
-		Assert.Contains("Tabs/Chest/Raw_New", Phone.Show());
-		Assert.Contains("Tabs/Package/Raw_New", Phone.Show());
+		string shown = Phone.Show();
+		Assert.Contains("Tabs/Chest/Raw_New", shown);
+		Assert.Contains("Tabs/Package/Raw_New", shown);
 		Phone.Click("Tabs/Package");
 		Assert.Equal(PopupShop.NEW_PACKAGE, PlayerPrefs.GetInt("new_package"));
 		Assert.False(shop.m_newPackage.activeSelf);
