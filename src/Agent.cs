@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Spine.Unity;
+using System.Globalization;
 
 /// <summary>
 /// A battle unit that fights: the common base of towers, soldiers and monsters. Its skills come
@@ -144,7 +145,7 @@ public class Agent : KgUnit
 					if (func.type != "buff")
 						continue;
 					foreach (KeyValuePair<string, string[]> stat in func.param)
-						m_statRate.add_stat(stat.Key, float.Parse(stat.Value[Mathf.Min(skill.level, stat.Value.Length - 1)]));
+						m_statRate.add_stat(stat.Key, float.Parse(stat.Value[Mathf.Min(skill.level, stat.Value.Length - 1)], CultureInfo.InvariantCulture));
 				}
 			}
 		}
@@ -366,7 +367,7 @@ public class Agent : KgUnit
 		string[] values;
 		if (_func.param == null || !_func.param.TryGetValue(_name, out values))
 			return _default;
-		return float.Parse(values[Mathf.Min(m_nLevel, values.Length - 1)]);
+		return float.Parse(values[Mathf.Min(m_nLevel, values.Length - 1)], CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>

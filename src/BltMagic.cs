@@ -5,6 +5,7 @@ using DG.Tweening;
 using Spine;
 using UnityEngine;
 using AnimationState = Spine.AnimationState;
+using System.Globalization;
 
 /// <summary>
 /// Magic projectile with death-ray, ball, bomb, beam and falling variants. Damage is applied on
@@ -202,7 +203,7 @@ public class BltMagic : KgUnit
         // assumes m_parent is a MagicTower.
         var duration = 1.0f + 1.0f * tower.m_cooltimeTypeAP + tower.m_cooltimeTypeAA;
         var func = m_skill.funcs[m_skill.bullet];
-        var remainTime = float.Parse(func.param["duration"][0]);
+        var remainTime = float.Parse(func.param["duration"][0], CultureInfo.InvariantCulture);
         float startTime = remainTime;
         var index = 0;
         // The loop runs until the "duration" param is used up, the beam is stopped, or the target
@@ -220,7 +221,7 @@ public class BltMagic : KgUnit
             if (startTime - remainTime > duration)
             {
                 startTime -= 1.0f;
-                cb_beam_damage(float.Parse(func.param["damage"][index]));
+                cb_beam_damage(float.Parse(func.param["damage"][index], CultureInfo.InvariantCulture));
                 index++;
                 // Damage values are read one per tick, and the last entry is repeated once the
                 // list runs out.
@@ -321,7 +322,7 @@ public class BltMagic : KgUnit
             var nLevel = func.param["radius"].Length - 1;
             if (nLevel > m_parent.m_nLevel)
                 nLevel = (int)m_parent.m_nLevel;
-            fRange = float.Parse(func.param["radius"][nLevel]);
+            fRange = float.Parse(func.param["radius"][nLevel], CultureInfo.InvariantCulture);
         }
 
         for (var i = 0; i < MonProc.s_listMonster.Count; ++i)
@@ -386,7 +387,7 @@ public class BltMagic : KgUnit
             var nLevel = func.param["radius"].Length - 1;
             if (nLevel > m_parent.m_nLevel)
                 nLevel = (int)m_parent.m_nLevel;
-            fRange = float.Parse(func.param["radius"][nLevel]);
+            fRange = float.Parse(func.param["radius"][nLevel], CultureInfo.InvariantCulture);
         }
 
         for (var i = 0; i < MonProc.s_listMonster.Count; ++i)
@@ -427,7 +428,7 @@ public class BltMagic : KgUnit
                 var nLevel = func.param["radius"].Length - 1;
                 if (nLevel > m_parent.m_nLevel)
                     nLevel = (int)m_parent.m_nLevel;
-                fRange = float.Parse(func.param["radius"][nLevel]);
+                fRange = float.Parse(func.param["radius"][nLevel], CultureInfo.InvariantCulture);
             }
 
             for (var i = 0; i < MonProc.s_listMonster.Count; ++i)

@@ -76,6 +76,7 @@ public class EventPeriodTime : MonoBehaviour
 
 		m_period = _period;
 		m_leftTime = _period;
+		m_done = true;
 	}
 
 	IEnumerator co_init()
@@ -106,7 +107,7 @@ public class EventPeriodTime : MonoBehaviour
 			Debug.Log(www.error);
 			www.Dispose();
 
-			int rand = UnityEngine.Random.Range(0, 1);
+			int rand = UnityEngine.Random.Range(0, 2);
 			if (rand == 0)
 				url = "https://docs.google.com/uc?id=TIME_FILE_ID_1";
 			else
@@ -155,8 +156,9 @@ public class EventPeriodTime : MonoBehaviour
 		www.Dispose();
 
 
-		DateTime curTime = DateTime.UtcNow;
-		DateTime.TryParse(serverTime, out curTime);
+		DateTime curTime;
+		if (!DateTime.TryParse(serverTime, out curTime))
+			curTime = DateTime.UtcNow;
 
 		DateTime savedTime = curTime;
 		string data = string.Empty;
@@ -203,7 +205,7 @@ public class EventPeriodTime : MonoBehaviour
 		// Releases the set_done hold so is_done reflects the new countdown.
 		m_set = false;
 
-		DataManager.instance().m_userData.m_seure[m_name] = System.DateTime.Now.ToString();
+		DataManager.instance().m_userData.m_seure[m_name] = System.DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
 		DataManager.instance().save_etc_data3(true);
 
 		m_leftTime = m_period;
@@ -259,7 +261,7 @@ public class EventPeriodTime : MonoBehaviour
 			Debug.Log(www.error);
 			www.Dispose();
 
-			int rand = UnityEngine.Random.Range(0, 1);
+			int rand = UnityEngine.Random.Range(0, 2);
 			if (rand == 0)
 				url = "https://docs.google.com/uc?id=TIME_FILE_ID_1";
 			else
@@ -306,8 +308,9 @@ public class EventPeriodTime : MonoBehaviour
 		www.Dispose();
 
 
-		DateTime curTime = DateTime.UtcNow;
-		DateTime.TryParse(serverTime, out curTime);
+		DateTime curTime;
+		if (!DateTime.TryParse(serverTime, out curTime))
+			curTime = DateTime.UtcNow;
 
 		m_set = false;
 

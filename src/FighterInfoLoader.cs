@@ -1,6 +1,7 @@
 using System.Xml;
 using System.Collections.Generic;
 using UnityEngine;
+using System.Globalization;
 
 /// <summary>
 /// Singleton that creates its own GameObject on first access and loads every fighter in Awake.
@@ -124,7 +125,7 @@ public class FighterInfoLoader : StaticObject
                         {
                             // These three are written in percent in the data and stored as
                             // fractions. Example: 5 becomes 0.05.
-                            arrfValue[c] = float.Parse(arrValue[c]) * 0.01f;
+                            arrfValue[c] = float.Parse(arrValue[c], CultureInfo.InvariantCulture) * 0.01f;
                         }
                         _data.growth[attr.Name] = arrfValue;
                     }
@@ -133,7 +134,7 @@ public class FighterInfoLoader : StaticObject
                         for (int c = 0; c < arrValue.Length; ++c)
                         {
                             // cri_rate is stored multiplied by 100. Example: 0.02 becomes 2.
-                            arrfValue[c] = float.Parse(arrValue[c]) * 100.0f;
+                            arrfValue[c] = float.Parse(arrValue[c], CultureInfo.InvariantCulture) * 100.0f;
                         }
                         _data.growth[attr.Name] = arrfValue;
                     }
@@ -141,7 +142,7 @@ public class FighterInfoLoader : StaticObject
                     {
                         for (int c = 0; c < arrValue.Length; ++c)
                         {
-                            arrfValue[c] = float.Parse(arrValue[c]);
+                            arrfValue[c] = float.Parse(arrValue[c], CultureInfo.InvariantCulture);
                         }
                         _data.growth[attr.Name] = arrfValue;
                     }

@@ -303,11 +303,10 @@ public class GpgsCloud
                 allowDelete,
                 (status, saveGame) =>
                 {
-                    // Anything other than a selection, including the player backing out, reopens
-                    // the screen, so it can only be left by picking a save.
+                    // Anything other than a selection, including the player backing out or an
+                    // error, closes the screen without a save.
                     if (status != SelectUIStatus.SavedGameSelected)
                     {
-                        ShowSaveSystemUI(user, callback);
                         return;
                     }
                     if (callback != null)

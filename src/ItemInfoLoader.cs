@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Creates itself on first use and parses the item catalogue once in Awake. Items are grouped by
@@ -133,9 +134,9 @@ public class ItemInfoLoader : StaticObject
                 else if (att.Name == "pic")
                     one.strPicFile = att.InnerText;
                 else if (att.Name == "value")
-                    one.fValue = float.Parse(att.InnerText);
+                    one.fValue = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
                 else if (att.Name == "value2")
-                    one.fValue2 = float.Parse(att.InnerText);
+                    one.fValue2 = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
             }
 
             // A missing or zero sale price falls back to the full price, so a price of 120 with no
@@ -283,7 +284,7 @@ public class ItemInfoLoader : StaticObject
                         else if (att.Name == "cash")
                             one.upgradeInfo.cash = int.Parse(att.InnerText);
                         else if (att.Name == "percent")
-                            one.upgradeInfo.percent = float.Parse(att.InnerText);
+                            one.upgradeInfo.percent = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
                     }
                 }
 
@@ -310,7 +311,7 @@ public class ItemInfoLoader : StaticObject
                         else if (att.Name == "max")
                             _subs.max = int.Parse(att.InnerText);
                         else if (att.Name == "percent")
-                            _subs.percent = float.Parse(att.InnerText);
+                            _subs.percent = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
                     }
                     one.upgradeInfo.subItem.Add(_subs);
                 }
@@ -338,7 +339,7 @@ public class ItemInfoLoader : StaticObject
                         else if (att.Name == "max")
                             _subs.max = int.Parse(att.InnerText);
                         else if (att.Name == "percent")
-                            _subs.percent = float.Parse(att.InnerText);
+                            _subs.percent = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
                     }
                     // Nested item nodes are read recursively into a tree of any depth.
                     load_sub_item_xml(ref _subs, item2);
@@ -384,7 +385,7 @@ public class ItemInfoLoader : StaticObject
                     else if (att.Name == "max")
                         _subs.max = int.Parse(att.InnerText);
                     else if (att.Name == "percent")
-                        _subs.percent = float.Parse(att.InnerText);
+                        _subs.percent = float.Parse(att.InnerText, CultureInfo.InvariantCulture);
                 }
                 load_sub_item_xml(ref _subs, item2);
                 _subItem.subItem.Add(_subs);

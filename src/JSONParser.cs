@@ -5,7 +5,7 @@ public class JSONParser
 {
 	public static string Write(JsonData data)
 	{
-		return data.ToString();
+		return data.ToJson();
 	}
 
 	/// <summary>

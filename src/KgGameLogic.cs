@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 /// <summary>
 /// The play scene's controller. Its statics are the battle clock that units, bullets and pools
@@ -344,7 +345,7 @@ public class KgGameLogic : MonoBehaviour
 			foreach (_UpgradeBuff buff in buffs)
 			{
 				if (buff.dicStat.ContainsKey("buy_p"))
-					cut += float.Parse(buff.dicStat["buy_p"][0]) * 0.01f;
+					cut += float.Parse(buff.dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 			}
 		}
 		return price - (int)(price * cut + 0.5f);

@@ -5,6 +5,7 @@ using System;
 using System.Xml;
 using CodeStage.AntiCheat.ObscuredTypes;
 using DG.Tweening;
+using System.Globalization;
 
 /// <summary>
 /// Base for every battle unit. It owns the tween tag, the time scale, pause and neutralize state,
@@ -159,89 +160,89 @@ public class KgUnit : MonoBehaviour {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fHp = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fHp[k] = float.Parse(arrStr[k]);
+						_stat.fHp[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "hp_in") {
 					if (_infinity == true) {
 						string[] arrStr = attr.InnerText.Split(':');
 						_stat.fHp = new float[arrStr.Length];
 						for (int k=0; k<arrStr.Length; ++k) {
-							_stat.fHp[k] = float.Parse(arrStr[k]);
+							_stat.fHp[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 						}
 					}
 				} else if (attr.Name == "speed") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fSpeed = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fSpeed[k] = float.Parse(arrStr[k]);
+						_stat.fSpeed[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "range") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fMoveRange = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fMoveRange[k] = float.Parse(arrStr[k]);
+						_stat.fMoveRange[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "heal") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fHeal = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fHeal[k] = float.Parse(arrStr[k]);
+						_stat.fHeal[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "ap") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fAp = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fAp[k] = float.Parse(arrStr[k]);
+						_stat.fAp[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "ap_max") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fApMax = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fApMax[k] = float.Parse(arrStr[k]);
+						_stat.fApMax[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "dp") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fDp = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fDp[k] = float.Parse(arrStr[k]);
+						_stat.fDp[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "map") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fMap = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fMap[k] = float.Parse(arrStr[k]);
+						_stat.fMap[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "map_max") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fMapMax = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fMapMax[k] = float.Parse(arrStr[k]);
+						_stat.fMapMax[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "mdp") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fMdp = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fMdp[k] = float.Parse(arrStr[k]);
+						_stat.fMdp[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "accuracy") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fAccuracy = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
 						// Accuracy is stored as a fraction, so 75 becomes 0.75.
-						_stat.fAccuracy[k] = float.Parse(arrStr[k]) * 0.01f;
+						_stat.fAccuracy[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture) * 0.01f;
 					}
 				} else if (attr.Name == "critical") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fCritical = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_stat.fCritical[k] = float.Parse(arrStr[k]);
+						_stat.fCritical[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "cri_rate") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_stat.fCriticalRate = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
 						// cri_rate is scaled the other way: 0.05 becomes 5.
-						_stat.fCriticalRate[k] = float.Parse(arrStr[k]) * 100f;
+						_stat.fCriticalRate[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture) * 100f;
 					}
 				}
 			}
@@ -284,7 +285,7 @@ public class KgUnit : MonoBehaviour {
 					string[] arrStr = attr.InnerText.Split(':');
 					_info.arrTrigger[i].fCount = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_info.arrTrigger[i].fCount[k] = float.Parse(arrStr[k]);
+						_info.arrTrigger[i].fCount[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 						// -1 in the data means no limit and is replaced by 100000000, so "-1:3"
 						// becomes [100000000, 3].
 						if (_info.arrTrigger[i].fCount[k] == -1f) {
@@ -295,14 +296,14 @@ public class KgUnit : MonoBehaviour {
 					// text still yields one element, which fails to parse.
 					_info.arrTrigger[i].fRemainCount = _info.arrTrigger[i].fCount[0];
 				} else if (attr.Name == "delay") {
-					_info.arrTrigger[i].fDelay = float.Parse(attr.InnerText);
+					_info.arrTrigger[i].fDelay = float.Parse(attr.InnerText, CultureInfo.InvariantCulture);
 				} else if (attr.Name == "duration") {
-					_info.arrTrigger[i].fDuration = float.Parse(attr.InnerText);
+					_info.arrTrigger[i].fDuration = float.Parse(attr.InnerText, CultureInfo.InvariantCulture);
 				} else if (attr.Name == "coolTime") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_info.arrTrigger[i].fCoolTime = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_info.arrTrigger[i].fCoolTime[k] = float.Parse(arrStr[k]);
+						_info.arrTrigger[i].fCoolTime[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 					// The current cooldown starts full, at the level-0 cooldown.
 					_info.arrTrigger[i].fCurCoolTime = _info.arrTrigger[i].fCoolTime[0];
@@ -344,7 +345,7 @@ public class KgUnit : MonoBehaviour {
 				if (attr.Name == "id") {
 					strId = attr.InnerText;
 				} else if (attr.Name == "coolTime") {
-					_info.arrSkills[i].fCoolTime = float.Parse(attr.InnerText);
+					_info.arrSkills[i].fCoolTime = float.Parse(attr.InnerText, CultureInfo.InvariantCulture);
 				} else if (attr.Name == "open_level") {
 					_info.arrSkills[i].openLevel = int.Parse(attr.InnerText);
 				} else if (attr.Name == "price") {
@@ -363,13 +364,13 @@ public class KgUnit : MonoBehaviour {
 					string[] arrStr = attr.InnerText.Split(':');
 					_info.arrSkills[i].motionRate = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_info.arrSkills[i].motionRate[k] = float.Parse(arrStr[k]);
+						_info.arrSkills[i].motionRate[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "motion_delay") {
 					string[] arrStr = attr.InnerText.Split(':');
 					_info.arrSkills[i].motionDelay = new float[arrStr.Length];
 					for (int k=0; k<arrStr.Length; ++k) {
-						_info.arrSkills[i].motionDelay[k] = float.Parse(arrStr[k]);
+						_info.arrSkills[i].motionDelay[k] = float.Parse(arrStr[k], CultureInfo.InvariantCulture);
 					}
 				} else if (attr.Name == "motion_sound") {
 					string[] arrStr = attr.InnerText.Split(':');
@@ -394,7 +395,7 @@ public class KgUnit : MonoBehaviour {
 				} else if (attr.Name == "bullet") {
 					_info.arrSkills[i].bullet = attr.InnerText;
 				} else if (attr.Name == "exec_delay") {
-					_info.arrSkills[i].fExecuteDelay = float.Parse(attr.InnerText);
+					_info.arrSkills[i].fExecuteDelay = float.Parse(attr.InnerText, CultureInfo.InvariantCulture);
 
 				} else if (attr.Name == "no_target") {
 					_info.arrSkills[i].skillForNoTarget = int.Parse(attr.InnerText);
@@ -430,7 +431,7 @@ public class KgUnit : MonoBehaviour {
 						float[] fArr = new float[arrStr.Length];
 						if (a2.Name == "dp" || a2.Name == "mdp" || a2.Name == "accuracy") {
 							for (int s=0; s<arrStr.Length; ++s) {
-								fArr[s] = float.Parse(arrStr[s]);
+								fArr[s] = float.Parse(arrStr[s], CultureInfo.InvariantCulture);
 							}
 							_info.arrSkills[i].growth[a2.Name] = fArr;
 						} else if (a2.Name == "cri_rate") {
@@ -438,12 +439,12 @@ public class KgUnit : MonoBehaviour {
 								// cri_rate growth uses the same ×100 scale as the base stat, so
 								// 0.01 becomes 1. The dp, mdp and accuracy growth values are not
 								// scaled by 0.01 like the base accuracy.
-								fArr[s] = float.Parse(arrStr[s])*100f;
+								fArr[s] = float.Parse(arrStr[s], CultureInfo.InvariantCulture)*100f;
 							}
 							_info.arrSkills[i].growth[a2.Name] = fArr;
 						} else {
 							for (int s=0; s<arrStr.Length; ++s) {
-								fArr[s] = float.Parse(arrStr[s]);
+								fArr[s] = float.Parse(arrStr[s], CultureInfo.InvariantCulture);
 							}
 							_info.arrSkills[i].growth[a2.Name] = fArr;
 						}
@@ -500,7 +501,7 @@ public class KgUnit : MonoBehaviour {
 						string[] arrStr = attr.InnerText.Split(':');
 						tp.fRx = new float[arrStr.Length];
 						for (int l=0; l<arrStr.Length; ++l) {
-							tp.fRx[l] = float.Parse(arrStr[l]);
+							tp.fRx[l] = float.Parse(arrStr[l], CultureInfo.InvariantCulture);
 						}
 					} else if (attr.Name == "key") {
 						tp.key = attr.InnerText;

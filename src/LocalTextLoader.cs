@@ -108,7 +108,7 @@ public class LocalTextLoader : StaticObject
                 // Escaped "\n" sequences become real newlines, and escaped entities left in the
                 // text are turned back into their characters.
                 if (att.Name == m_language)
-                    textValue = att.InnerText.Replace("\\n", "\n").Replace("&amp;", "&").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"");
+                    textValue = att.InnerText.Replace("\\n", "\n").Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&amp;", "&");
                 else if (att.Name == "id")
                     textKey = att.InnerText;
             }

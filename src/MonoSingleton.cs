@@ -8,7 +8,7 @@ public class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
     {
         if (null != instanceSelf)
         {
-            _Destroy();
+            Destroy(gameObject);
             return;
         }
 

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using System.Globalization;
 
 /// <summary>
 /// Plays m_motions in order on track 0 of a SkeletonAnimation or, failing that, a SkeletonGraphic.
@@ -149,7 +150,7 @@ public class PlaySpine : MonoBehaviour
 			float delay = 0f;
 			if (info2.Length >= 3)
 			{
-				delay = float.Parse(info2[2]);
+				delay = float.Parse(info2[2], CultureInfo.InvariantCulture);
 			}
 
 			m_spineAni.state.AddAnimation(0, info2[0], isLoop2, delay);
@@ -162,7 +163,7 @@ public class PlaySpine : MonoBehaviour
 			// the wait is one frame.
 			if (info2.Length == 4)
 			{
-				yield return new WaitForSeconds(float.Parse(info2[3]));
+				yield return new WaitForSeconds(float.Parse(info2[3], CultureInfo.InvariantCulture));
 			}
 			else
 			{
@@ -218,7 +219,7 @@ public class PlaySpine : MonoBehaviour
 			float delay = 0f;
 			if (info2.Length >= 3)
 			{
-				delay = float.Parse(info2[2]);
+				delay = float.Parse(info2[2], CultureInfo.InvariantCulture);
 			}
 
 			m_spineGraphicAni.AnimationState.AddAnimation(0, info2[0], isLoop2, delay);
@@ -229,7 +230,7 @@ public class PlaySpine : MonoBehaviour
 
 			if (info2.Length == 4)
 			{
-				yield return new WaitForSeconds(float.Parse(info2[3]));
+				yield return new WaitForSeconds(float.Parse(info2[3], CultureInfo.InvariantCulture));
 			}
 			else
 			{

@@ -369,13 +369,14 @@ public class PopupOption : PopupBase
 		string idx = DataManager.instance().m_secureData.name;
 		form.AddField("idx", idx.Substring(4));
 		form.AddField("gameid", "1301");
-		UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Post("http://reward-server.example:33364/VelrovoGameData/GameReward.aspx", form);
+		UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Post("https://reward-server.example:33364/VelrovoGameData/GameReward.aspx", form);
 		www.timeout = 5;
 		yield return www.Send();
 		
 		if(www.isError)
 		{
 			Debug.Log(www.error);
+			www.Dispose();
 			
 			PopupOkCancel.instance().show_msg_popup(LocalTextLoader.instance().get_string("ui_support_fail"), gameObject, false, "supportFail", m_root);
 			while(PopupOkCancel.instance().isOn())
@@ -394,6 +395,7 @@ public class PopupOption : PopupBase
 		{
 			rewards = 0;
 		}
+		www.Dispose();
 		if(rewards > 0)
 		{
 			Globals.instance().curGems += rewards;

@@ -54,13 +54,14 @@ public class PopupReward : PopupBase
         form.AddField("idx", idx.Substring(4));
         // gameid는 게임종류를 의미함.
         form.AddField("gameid", "1301");
-        UnityWebRequest request = UnityWebRequest.Post("http://rewards.example:33364/GameData/GameReward.aspx", form);
+        UnityWebRequest request = UnityWebRequest.Post("https://rewards.example:33364/GameData/GameReward.aspx", form);
         request.timeout = 5;
         yield return request.Send();
 
         if (request.isError)
         {
             Debug.Log(request.error);
+            request.Dispose();
             m_button.SetActive(true);
             m_wait.SetActive(false);
             yield break;
@@ -69,7 +70,10 @@ public class PopupReward : PopupBase
         // 받아오는 결과는 int값이다.
         // 오류가 발생한 경우 0을 반환한다.
         Debug.Log(request.downloadHandler.text);
-        int result = int.Parse(request.downloadHandler.text);
+        int result;
+        if (!int.TryParse(request.downloadHandler.text, out result))
+            result = 0;
+        request.Dispose();
         if (result > 0)
         {
             // 보상지급

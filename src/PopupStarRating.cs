@@ -22,6 +22,7 @@ public class PopupStarRating : PopupBase
         // Works only in an Android player that packages this Java class.
         AndroidJavaClass jc = new AndroidJavaClass("com.quararix.toutiaoads.MyIap");
         jc.CallStatic("query");
+        jc.Dispose();
 
     }
 

@@ -5,6 +5,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using TMPro;
 using Spine.Unity;
 using I2.Loc;
+using System.Globalization;
 
 public class PopupTowerUpgrade : PopupBase {
 	public Transform[] m_pos;
@@ -89,7 +90,7 @@ public class PopupTowerUpgrade : PopupBase {
 				var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 				for (int i = 0; i < upBuffs.Count; i++) {
 					if (upBuffs[i].dicStat.ContainsKey("buy_p"))
-						buffTime += float.Parse(upBuffs[i].dicStat["buy_p"][0]) * 0.01f;
+						buffTime += float.Parse(upBuffs[i].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 				}
 
 				// The discount is rounded to the nearest gold before subtraction. For example, a
@@ -142,7 +143,7 @@ public class PopupTowerUpgrade : PopupBase {
 					var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 					for (int i = 0; i < upBuffs.Count; i++) {
 						if (upBuffs[i].dicStat.ContainsKey("buy_p"))
-							buffTime += float.Parse(upBuffs[i].dicStat["buy_p"][0]) * 0.01f;
+							buffTime += float.Parse(upBuffs[i].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 					}
 
 					price -= (ObscuredInt)((int)price * buffTime + 0.5f);
@@ -190,7 +191,7 @@ public class PopupTowerUpgrade : PopupBase {
 						var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 						for (int o = 0; o < upBuffs.Count; o++) {
 							if (upBuffs[o].dicStat.ContainsKey("buy_p"))
-								buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0]) * 0.01f;
+								buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 						}
 						tierUpgradePrice -= (ObscuredInt)((int)tierUpgradePrice * buffTime + 0.5f);
 					}
@@ -260,7 +261,7 @@ public class PopupTowerUpgrade : PopupBase {
 					var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 					for (int o = 0; o < upBuffs.Count; o++) {
 						if (upBuffs[o].dicStat.ContainsKey("buy_p"))
-							buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0]) * 0.01f;
+							buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 					}
 					tierUpgradePrice -= (ObscuredInt)((int)tierUpgradePrice * buffTime + 0.5f);
 				}
@@ -446,7 +447,7 @@ public class PopupTowerUpgrade : PopupBase {
 			var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 			for (int o = 0; o < upBuffs.Count; o++) {
 				if (upBuffs[o].dicStat.ContainsKey("buy_p"))
-					buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0]) * 0.01f;
+					buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 			}
 			tierUpgradePrice -= (ObscuredInt)((int)tierUpgradePrice * buffTime + 0.5f);
 		}
@@ -538,7 +539,7 @@ public class PopupTowerUpgrade : PopupBase {
 			var upBuffs = KgGameLogic.instance().m_dicUpgradeBuff[strBuff];
 			for (int o = 0; o < upBuffs.Count; o++) {
 				if (upBuffs[o].dicStat.ContainsKey("buy_p"))
-					buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0]) * 0.01f;
+					buffTime += float.Parse(upBuffs[o].dicStat["buy_p"][0], CultureInfo.InvariantCulture) * 0.01f;
 			}
 			price -= (ObscuredInt)((int)price * buffTime + 0.5f);
 		}

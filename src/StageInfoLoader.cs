@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Reward table for a stage; subItem entries either always drop (percent of 100 or more) or compete
@@ -29,7 +30,7 @@ public struct _StageReward
 		List<ItemUserData> rewards = new List<ItemUserData>();
 		
 		// percent 계산
-		float ratio = Random.Range( 0, 99f );
+		float ratio = Random.Range( 0, 100f );
 		
 		// If the chance entries sum to less than the roll, none of them is granted; those at 100
 		// or more are still added.
@@ -334,7 +335,7 @@ public class StageInfoLoader : StaticObject
 					else if (subAttr.Name == "type")		subItem.type = subAttr.InnerText;
 					else if (subAttr.Name == "count")		subItem.count = int.Parse(subAttr.InnerText);
 					else if (subAttr.Name == "max")			subItem.max = int.Parse(subAttr.InnerText);
-					else if (subAttr.Name == "percent")		subItem.percent = float.Parse(subAttr.InnerText);
+					else if (subAttr.Name == "percent")		subItem.percent = float.Parse(subAttr.InnerText, CultureInfo.InvariantCulture);
 				}
 
 				load_sub_item_xml( ref subItem, itemSubItem );
@@ -437,11 +438,11 @@ public class StageInfoLoader : StaticObject
 					XmlAttribute item = attr2[j];
 					if (item.Name == "delay")					
 					{
-						wave.fDelay = float.Parse (item.InnerText);
+						wave.fDelay = float.Parse (item.InnerText, CultureInfo.InvariantCulture);
 					}
 					else if (item.Name == "time_scale")
 					{
-						wave.fTimeScale= float.Parse (item.InnerText);
+						wave.fTimeScale= float.Parse (item.InnerText, CultureInfo.InvariantCulture);
 					}
 				}
 
@@ -510,7 +511,7 @@ public class StageInfoLoader : StaticObject
 								// Delays accumulate within a path element, so each attack's fDelay
 								// is its offset from the start; e.g. delays 1, 2, 0.5 give 1, 3,
 								// 3.5.
-								fSum += float.Parse (subItem.InnerText);
+								fSum += float.Parse (subItem.InnerText, CultureInfo.InvariantCulture);
 								attList.fDelay = fSum;
 							}
 						}
@@ -607,7 +608,7 @@ public class StageInfoLoader : StaticObject
 				else if (subAttr.Name == "type")		subItem.type = subAttr.InnerText;
 				else if (subAttr.Name == "count")		subItem.count = int.Parse(subAttr.InnerText);
 				else if (subAttr.Name == "max")			subItem.max = int.Parse(subAttr.InnerText);
-				else if (subAttr.Name == "percent")		subItem.percent = float.Parse(subAttr.InnerText);
+				else if (subAttr.Name == "percent")		subItem.percent = float.Parse(subAttr.InnerText, CultureInfo.InvariantCulture);
 			}
 	
 			load_sub_item_xml( ref subItem, itemSubItem );

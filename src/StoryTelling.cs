@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using TMPro;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Plays one scene from the storyTelling resource: each act starts its lines and avatars on timers,
@@ -123,7 +124,7 @@ public class StoryTelling : MonoBehaviour
 			    	else if (attribute.Name == "tail")
 			    		ment.m_tail = int.Parse(attribute.InnerText);
 			    	else if (attribute.Name == "delay")
-			    		ment.m_delayTime = float.Parse(attribute.InnerText);
+			    		ment.m_delayTime = float.Parse(attribute.InnerText, CultureInfo.InvariantCulture);
 			    	else if (attribute.Name == "clear")
 			    		ment.m_clear = int.Parse(attribute.InnerText);
 			    }
@@ -154,11 +155,11 @@ public class StoryTelling : MonoBehaviour
 			    	else if (attribute.Name == "y")
 			    		avatar.m_y = int.Parse(attribute.InnerText);
 			    	else if (attribute.Name == "delay")
-			    		avatar.m_delayTime = float.Parse(attribute.InnerText);
+			    		avatar.m_delayTime = float.Parse(attribute.InnerText, CultureInfo.InvariantCulture);
 			    	else if (attribute.Name == "enter")
-			    		avatar.m_enterTime = float.Parse(attribute.InnerText);
+			    		avatar.m_enterTime = float.Parse(attribute.InnerText, CultureInfo.InvariantCulture);
 			    	else if (attribute.Name == "leave")
-			    		avatar.m_leaveTime = float.Parse(attribute.InnerText);
+			    		avatar.m_leaveTime = float.Parse(attribute.InnerText, CultureInfo.InvariantCulture);
 			    	else if (attribute.Name == "show")
 			    		avatar.m_show = attribute.InnerText == "true";
 			    	else if (attribute.Name.Substring(0, 6) == "motion")
@@ -243,7 +244,7 @@ public class StoryTelling : MonoBehaviour
 					
 					float delay = 0;
 					if (info.Length >= 3)
-						delay = float.Parse(info[2]);
+						delay = float.Parse(info[2], CultureInfo.InvariantCulture);
 					
 					m_spineAvatarLeft.AnimationState.AddAnimation(0, info[0], isLoop, delay);
 					
@@ -251,7 +252,7 @@ public class StoryTelling : MonoBehaviour
 					// otherwise it waits one frame.
 					if (info.Length == 4)
 					{
-						float waitTime = float.Parse(info[3]);
+						float waitTime = float.Parse(info[3], CultureInfo.InvariantCulture);
 						yield return new WaitForSeconds(waitTime);
 					}
 					else
@@ -292,12 +293,12 @@ public class StoryTelling : MonoBehaviour
 					
 					float delay = 0;
 					if (info.Length >= 3)
-						delay = float.Parse(info[2]);
+						delay = float.Parse(info[2], CultureInfo.InvariantCulture);
 					
 					m_spineAvatarRight.AnimationState.AddAnimation(0, info[0], isLoop, delay);
 					if (info.Length == 4)
 					{
-						float waitTime = float.Parse(info[3]);
+						float waitTime = float.Parse(info[3], CultureInfo.InvariantCulture);
 						yield return new WaitForSeconds(waitTime);
 					}
 					else

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class TowerInfoLoader : StaticObject 
 {
@@ -75,7 +76,7 @@ public class TowerInfoLoader : StaticObject
 				}
 				else if ( item.Name == "blt_gap" )
 				{
-					info.fBltGapTime = float.Parse( item.InnerText );
+					info.fBltGapTime = float.Parse( item.InnerText, CultureInfo.InvariantCulture );
 				}
 				else if ( item.Name == "buy_price" )
 				{

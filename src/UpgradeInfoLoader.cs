@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Xml;
 using CodeStage.AntiCheat.ObscuredTypes;
+using System.Globalization;
 
 /// <summary>
 /// Singleton that parses the upgrade table once, in Awake, into tower and unit dictionaries keyed
@@ -132,7 +133,7 @@ public class UpgradeInfoLoader : StaticObject
 						else if(xAtt.Name == "acc")						
 							stLv.value = xAtt.InnerText;
 						else if(xAtt.Name == "prev")
-							stLv.prev = float.Parse(xAtt.InnerText);
+							stLv.prev = float.Parse(xAtt.InnerText, CultureInfo.InvariantCulture);
 					}
 										
 					XmlNodeList buffs = xLevel.SelectNodes("buff");

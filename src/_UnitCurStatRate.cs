@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// The sum of the stat changes a unit gets from buffs. Fields ending in P are fractions (a stat
@@ -33,7 +34,7 @@ public struct _UnitCurStatRate
 
 		foreach (KeyValuePair<string, string[]> stat in _buff.dicStat)
 		{
-			add_stat(stat.Key, float.Parse(stat.Value[0]));
+			add_stat(stat.Key, float.Parse(stat.Value[0], CultureInfo.InvariantCulture));
 		}
 	}
 

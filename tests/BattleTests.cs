@@ -65,6 +65,15 @@ public class BattleTests
 		Assert.All(new[] { "site1", "site2", "site3", "site4" }, s => Assert.NotNull(GameObject.Find(s).GetComponent<UnityEngine.UI.Button>()));
 		Assert.Equal(new Vector3(0, -120), Logic.get_nearest_path_pos(new Vector3(0, -30)));
 		Phone.NoErrors();
+
+		// A phone whose locale writes 1,5 reads the data's 1.5 as one and a half all the same.
+		var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+		comma.NumberFormat.NumberDecimalSeparator = ",";
+		comma.NumberFormat.NumberGroupSeparator = ".";
+		try { Play(_inLobby: () => System.Globalization.CultureInfo.CurrentCulture = comma); }
+		finally { System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture; }
+		Assert.Equal(1.5f, Logic.m_curLevelData.listWaves[0].listPathAttacks[0].listttacks[1].fDelay);
+		Assert.Equal(1.5f, TowerInfoLoader.instance().get_data("MT_1").fBltGapTime);
 	}
 
 	[Fact]
