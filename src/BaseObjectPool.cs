@@ -82,7 +82,7 @@ public class BaseObjectPool<T> where T : Object
         // one.
         if (t == null)
         {
-            return create_fn();
+            return create_fn != null ? create_fn() : null;
         }
         return t;
     }

@@ -167,6 +167,7 @@ public class BltArrow : KgUnit
 	public void fire( ref _AgentSkill _skill, Agent _target, Vector3 _ptFrom, Vector3 _ptGuess, bool _bMassArcher = false )
 	{
 		this.m_skill = _skill;
+		this.m_bSkill = false;
 		this.m_target = _target;
 		this.m_bMassArcher = _bMassArcher;
 		this.transform.localPosition = _ptFrom;
@@ -265,6 +266,7 @@ public class BltArrow : KgUnit
 		// Unlike fire with a damage value, this variant does not set m_fDamage; the skill carries
 		// the hit.
 		this.m_skill = _skill;
+		this.m_bSkill = false;
 		this.m_target = _target;
 		this.m_bMassArcher = _bMassArcher;
 		this.transform.localPosition = _ptFrom;
@@ -400,8 +402,7 @@ public class BltArrow : KgUnit
 	public void fire_gun_shot( ref _AgentSkill _skill, Agent monTarget, Vector3 _ptFrom, Vector3 _ptTo )
 	{
 		this.m_skill = _skill;
-		// Marks the arrow as skill fire; this flag is never cleared here, so it persists across
-		// reuse.
+		// Marks the arrow as skill fire; fire and fire_arch clear it for a normal shot.
 		this.m_bSkill = true;
 		this.m_target = monTarget;
 		this.transform.localPosition = _ptFrom;

@@ -32,7 +32,7 @@ public class BltLaser : MonoBehaviour
             // along z, otherwise the fixed far point is used.
             var hit = Physics2D.Raycast(transform.position, transform.forward);
             if (hit && hit.collider) m_lineRenderer.SetPosition(1, hit.point);
-            else m_lineRenderer.SetPosition(1, transform.forward * 5000);
+            else m_lineRenderer.SetPosition(1, transform.position + transform.forward * 5000);
         }
     }
 

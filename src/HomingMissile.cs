@@ -65,9 +65,9 @@ public class HomingMissile : MonoBehaviour
 
         if (m_target)
         {
-            // The Bullet's own target is checked here, not m_target, so a dead enemy ends the
-            // missile even while it is still heading for the dummy.
-            if (m_bullet == null || m_bullet.m_target == null ||  m_bullet.m_target.is_dead())
+            // The Bullet's own target, where there is a Bullet, is checked here, not m_target, so a
+            // dead enemy ends the missile even while it is still heading for the dummy.
+            if (m_bullet != null && (m_bullet.m_target == null ||  m_bullet.m_target.is_dead()))
             {
                 destroy_missile(true);
                 return;

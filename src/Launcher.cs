@@ -144,6 +144,7 @@ public class Launcher : MonoBehaviour
 
     private IEnumerator co_fire_gun_shot()
     {
+        Agent currentTargetFly = m_target;
         Vector3 posTo = m_posTo;
 
         yield return StartCoroutine(KgGameLogic.co_wait_for_time(0));
@@ -152,11 +153,12 @@ public class Launcher : MonoBehaviour
         bltArrow.m_parent = m_parent;
         bltArrow.set_start_tower(0);
 
-        bltArrow.fire_gun_shot(ref m_skill, m_target, KgGameLogic.instance().local_position(this.transform.position), posTo);
+        bltArrow.fire_gun_shot(ref m_skill, currentTargetFly, KgGameLogic.instance().local_position(this.transform.position), posTo);
     }
 
     private IEnumerator co_fire_big_shot()
     {
+        Agent currentTargetFly = m_target;
         Vector3 posTo = m_posTo;
 
         yield return StartCoroutine(KgGameLogic.co_wait_for_time(0));
@@ -165,7 +167,7 @@ public class Launcher : MonoBehaviour
         bltArrow.m_parent = m_parent;
         bltArrow.set_start_tower(0);
 
-        bltArrow.fire_big_shot(ref m_skill, m_target, KgGameLogic.instance().local_position(this.transform.position), posTo);
+        bltArrow.fire_big_shot(ref m_skill, currentTargetFly, KgGameLogic.instance().local_position(this.transform.position), posTo);
     }
 
     IEnumerator co_fire_cannon()

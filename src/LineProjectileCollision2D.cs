@@ -82,6 +82,7 @@ public class LineProjectileCollision2D : MonoBehaviour {
 	void InitializeDefault()
 	{
 		hit = new RaycastHit();
+		oldRaycastHit = new RaycastHit();
 		frameDroped = false;
 		
 		m_curWidth = this.m_width;

@@ -46,7 +46,7 @@ public class PinchMove : MonoBehaviour
     void Update()
     {
         // Only a single finger pans; any other count ends the gesture and turns the close button
-        // back on.
+        // back on, unless no finger is down and the mouse button is held for a mouse pan.
         if (Input.touchCount == 1)
         {
             if (m_isMove)
@@ -79,7 +79,7 @@ public class PinchMove : MonoBehaviour
                 m_delta = Vector2.zero;
             }
         }
-        else
+        else if (Input.touchCount > 0 || !Input.GetMouseButton(0))
         {
             m_isTouch = false;
             m_isMove = false;
@@ -94,7 +94,8 @@ public class PinchMove : MonoBehaviour
     void OnMouseDown()
     {
         m_isTouch = true;
-        // For mouse input m_delta holds the press position, not an accumulated delta.
+        // For mouse input m_delta holds the last mouse position (the press position until the pan
+        // starts), not an accumulated delta.
         m_delta = Input.mousePosition;
     }
 
@@ -169,11 +170,12 @@ public class PinchMove : MonoBehaviour
 
     void update_move_by_mouse()
     {
-        // Reads touch 0 even on the mouse path; GetTouch throws when there are no touches.
-        Vector2 deltaPosition = Input.GetTouch(0).deltaPosition;
+        // The mouse's move since the last frame, as a touch's deltaPosition is.
+        Vector2 deltaPosition = (Vector2)Input.mousePosition - m_delta;
+        m_delta = Input.mousePosition;
 
         Vector3 pos = m_rectMove.localPosition;
-        pos += Input.mousePosition - new Vector3(m_delta.x, m_delta.y);
+        pos += new Vector3(deltaPosition.x, deltaPosition.y);
 
         Vector3 scale = m_rectMove.localScale;
         float range_x = Mathf.Lerp(0f, 560f, (scale.x - 0.8f) / 0.7f);

@@ -65,13 +65,13 @@ public class PinchZoom : MonoBehaviour
                 m_scale.y = MAX_SCALE;
                 // The base distance is shifted by the overshoot, so pinching back in reacts at
                 // once instead of first undoing the extra spread.
-                m_baseDist = dist + 640f - m_scaleValue * 640f;
+                m_baseDist = dist + 640f - m_scale.x * 640f;
             }
             else if (m_scaleValue < MIN_SCALE)
             {
                 m_scale.x = MIN_SCALE;
                 m_scale.y = MIN_SCALE;
-                m_baseDist = dist + 640f - m_scaleValue * 640f;
+                m_baseDist = dist + 640f - m_scale.x * 640f;
             }
 
             transform.localScale = m_scale;

@@ -78,7 +78,6 @@ public class PlaySpine : MonoBehaviour
 		if (m_spineGraphicAni)
 		{
 			StartCoroutine(co_play_graphic());
-			return;
 		}
 
 		StartCoroutine(co_play());

@@ -15,7 +15,7 @@ public class PopupLose : PopupBase
 
     private GameObject m_fx;
 
-    private string[] m_whereToGo;
+    [SerializeField] private string[] m_whereToGo;
 
     void Update()
     {
@@ -32,7 +32,7 @@ public class PopupLose : PopupBase
 
     public void OnDisable()
     {
-
+        m_rawIconGem.DOKill();
     }
 
     private IEnumerator co_trigger_fx()

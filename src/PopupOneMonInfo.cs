@@ -91,10 +91,11 @@ public class PopupOneMonInfo : PopupBase
    
     public void on_btn_mon_clicked()
 	{
-		// Random.Range with int bounds excludes the max, so the last entry of m_listHonMotion is
-		// never picked; with zero or one motion this returns 0 and indexes an empty list when it
-		// has none.
-		int nRandMotion = UnityEngine.Random.Range(0, m_listHonMotion.Count - 1);
+		// Random.Range with int bounds excludes the max, so any entry of m_listHonMotion may be
+		// picked; a skeleton with no action motion plays nothing.
+		if (m_listHonMotion.Count == 0)
+			return;
+		int nRandMotion = UnityEngine.Random.Range(0, m_listHonMotion.Count);
 		m_spineMon.AnimationState.SetAnimation(0, m_listHonMotion[nRandMotion],  false);
 		m_spineMon.AnimationState.AddAnimation(0, "idle", true, 0);  
 	}

@@ -144,6 +144,8 @@ public class PopupWin : PopupBase {
 
 	public void on_btn_quit_game(){
 		SoundPool.instance().play_sound("ui_memu_click2");
+		// The menu buttons lock until the scene loads, so a second tap starts nothing more.
+		for ( int i=0; i < m_btnMenu.Length; i++ ) m_btnMenu[i].interactable = false;
 
 		StartCoroutine( co_show_ads_before_lobby() );
 	}
@@ -171,6 +173,8 @@ public class PopupWin : PopupBase {
 
 	public void on_btn_restart(){
 		SoundPool.instance().play_sound("ui_memu_click2");
+		// The menu buttons lock until the scene loads, so a second tap starts nothing more.
+		for ( int i=0; i < m_btnMenu.Length; i++ ) m_btnMenu[i].interactable = false;
 
 		// Clearing tweens before the reload keeps running tweens from targeting objects the new
 		// scene destroys.
@@ -203,6 +207,8 @@ public class PopupWin : PopupBase {
 
 	public void on_btn_next_stage(){
 		SoundPool.instance().play_sound("ui_memu_click2");
+		// The menu buttons lock until the scene loads, so a second tap starts nothing more.
+		for ( int i=0; i < m_btnMenu.Length; i++ ) m_btnMenu[i].interactable = false;
 
 
         // The level is clamped so "next" on the last stage replays that stage instead of passing

@@ -24,6 +24,7 @@ public class StoryTelling : MonoBehaviour
 
 	private bool m_music = false;
 	private bool m_waitNext = true;
+	private List<Coroutine> m_actRoutines = new List<Coroutine>();
 	private StoryScene m_story = new StoryScene();
 	
 	private static StoryTelling s_instance = null;
@@ -335,7 +336,7 @@ public class StoryTelling : MonoBehaviour
 					if (m_waitNext == false)
 						break;
 					
-					StartCoroutine(co_ment(act.m_ments[j]));
+					m_actRoutines.Add(StartCoroutine(co_ment(act.m_ments[j])));
 				}
 				
 				for (int j = 0; j < act.m_avatars.Count; j++)
@@ -343,14 +344,18 @@ public class StoryTelling : MonoBehaviour
 					if (m_waitNext == false)
 						break;
 					
-					StartCoroutine(co_avatar(act.m_avatars[j]));
+					m_actRoutines.Add(StartCoroutine(co_avatar(act.m_avatars[j])));
 				}
 			}
 		
-			// Started coroutines keep running while this waits, so lines or avatars still in their
-			// delay when next is pressed exit without showing.
+			// Started coroutines keep running while this waits; once next is pressed, those of this
+			// act still running are stopped, so no line or avatar of it shows over the next act.
 			while (m_waitNext)
 				yield return null;
+
+			foreach (Coroutine routine in m_actRoutines)
+				StopCoroutine(routine);
+			m_actRoutines.Clear();
 		}
 		
 		clear_scene();

@@ -936,6 +936,8 @@ namespace UnityEngine
         public static int touchCount => s_touches.Count;
         public static Touch GetTouch(int i) => s_touches[i];
         public static bool GetKeyDown(KeyCode k) => s_keys.Contains(k);
+        /// <summary>As on a phone, the first finger down holds the left mouse button.</summary>
+        public static bool GetMouseButton(int button) => button == 0 && s_touches.Count > 0;
 
         /// <summary>Touches the screen at (x, y) for the next frame.</summary>
         public static void Tap(float x, float y)

@@ -344,6 +344,15 @@ public class BattleTests
 		Assert.Contains("popupMonInfo/spine (0, 0) spine idle", Phone.Show());
 		Phone.Click("popupMonInfo/spine");
 		Assert.DoesNotContain("popupMonInfo/spine (0, 0) spine idle", Phone.Show());
+		// Every action motion of the skeleton (walk, attack, hit) comes up, the last one too.
+		Random.InitState(1);
+		var motions = new System.Collections.Generic.HashSet<string>();
+		for (int i = 0; i < 20; i++)
+		{
+			Phone.Click("popupMonInfo/spine");
+			motions.Add(Phone.Show().Split('\n').First(l => l.Contains("popupMonInfo/spine ")).Split(' ').Last());
+		}
+		Assert.Equal(3, motions.Count);
 		Vector3 pos = MonProc.s_listMonster[0].transform.localPosition;
 		Phone.Wait(1);
 		Assert.Equal(pos, MonProc.s_listMonster[0].transform.localPosition);
@@ -541,6 +550,7 @@ public class BattleTests
 		Assert.True(Phone.WaitFor(() => GameObject.Find("Btn_Next").GetComponent<UnityEngine.UI.Button>().interactable, 5));
 		Assert.Equal(3, GameObject.Find("popupWin/body").GetComponentsInChildren<ItemCard>().Length);
 		Phone.Click("Btn_Next");
+		Assert.False(Player.Click("Btn_Next"), "a second tap on Next");
 		Assert.True(Phone.WaitFor(() => Logic != null && Logic.m_curLevelData.idLevel == 2, 20));
 		Phone.Wait(0.5f);
 		Assert.Equal(15, (int)Logic.m_curGameLife);
