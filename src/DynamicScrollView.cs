@@ -40,6 +40,7 @@ public class DynamicScrollView : MonoBehaviour
 
 	float m_width;
 	float m_height;
+	bool m_sized = false;
 
 	void Awake()
 	{
@@ -76,10 +77,14 @@ public class DynamicScrollView : MonoBehaviour
 
 	public void initialize_list(bool dir = true)
 	{
-		// These sizes are captured before any item is added, and set_content_size never shrinks
-		// below them.
-		m_width = m_scrollContent.rect.width;
-		m_height = m_scrollContent.rect.height;
+		// These sizes are captured on the first build, before any item is added, and
+		// set_content_size never shrinks below them; a rebuild keeps them.
+		if (!m_sized)
+		{
+			m_width = m_scrollContent.rect.width;
+			m_height = m_scrollContent.rect.height;
+			m_sized = true;
+		}
 
 		set_direction(dir);
 		clear_old_element();
@@ -92,15 +97,12 @@ public class DynamicScrollView : MonoBehaviour
 		set_content_size();
 
 		// Show the end where the first item is placed: 1 for a downward vertical list, 0
-		// otherwise.
+		// otherwise; a horizontal list always places it at the left.
 		if(m_scrollRect.vertical && m_direction < 0)
 			m_scrollRect.verticalNormalizedPosition = 1.0f;
 		else
 			m_scrollRect.verticalNormalizedPosition = 0.0f;
-		if (m_scrollRect.horizontal && m_direction < 0)
-			m_scrollRect.horizontalNormalizedPosition = 1.0f;
-		else
-			m_scrollRect.horizontalNormalizedPosition = 0.0f;
+		m_scrollRect.horizontalNormalizedPosition = 0.0f;
 	}
 
 	public void set_direction(bool bDown)
@@ -261,9 +263,9 @@ public class DynamicScrollView : MonoBehaviour
 			if (from == target)
 				return;
 
-			// A coroutine can't start on an inactive object, so in that case the list jumps
-			// straight to the target.
-			if (gameObject.activeSelf)
+			// A coroutine can't start on an object that is inactive, itself or through a parent, so
+			// in that case the list jumps straight to the target.
+			if (gameObject.activeInHierarchy)
 				StartCoroutine(co_move_towards_vertical(_time, from, target));
 			else
 				m_scrollRect.verticalNormalizedPosition = target;
@@ -276,7 +278,7 @@ public class DynamicScrollView : MonoBehaviour
 			if (from == target)
 				return;
 
-			if (gameObject.activeSelf)
+			if (gameObject.activeInHierarchy)
 				StartCoroutine(co_move_towards_horizontal(_time, from, target));
 			else
 				m_scrollRect.horizontalNormalizedPosition = target;

@@ -151,8 +151,7 @@ public class ItemCard : MonoBehaviour
 				m_text.gameObject.SetActive( true );
 				m_text.text = string.Empty + _itemData.cnt;
 				
-				// Here the Hon lookup only guards the early return; the cost shown comes from the
-				// piece's own dicStat.
+				// As in init(ItemUserData), the cost shown comes from the matching "Hon" entry.
 				_ItemInfo honItemInfo = ItemInfoLoader.instance().find_item_by_id( _itemData.id, "Hon" );
 				if( honItemInfo.id <= 0 )
 				{
@@ -160,7 +159,7 @@ public class ItemCard : MonoBehaviour
 				}
 				
 				m_cost.transform.parent.gameObject.SetActive( true );
-				m_cost.text = tmpItemInfo.dicStat[ "cost" ];
+				m_cost.text = honItemInfo.dicStat[ "cost" ];
 				
 				for( int i = 0; i < m_stars.Length; ++i )
 				{
@@ -177,6 +176,8 @@ public class ItemCard : MonoBehaviour
 			break;
 			default :
 			{
+				// Other items take their icon from the item folder, as in init(ItemUserData).
+				m_rawIcon.texture = BundleManager.instance().load_resource< Texture >( "image", tmpItemInfo.strPicFile, "/03_Item/" );
 				m_slider.gameObject.SetActive( false );
 				m_text.gameObject.SetActive( true );
 				m_text.text = string.Empty + _itemData.cnt;

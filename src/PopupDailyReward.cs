@@ -165,8 +165,8 @@ public class PopupDailyReward : PopupBase
 
         www.Dispose();
 
-        m_curTime = DateTime.UtcNow;
-        DateTime.TryParse(serverTime, out m_curTime);
+        if (!DateTime.TryParse(serverTime, out m_curTime))
+            m_curTime = DateTime.UtcNow;
         m_curTimeS = int.Parse(m_curTime.ToString("yyyyMMdd"));
 
         DateTime nextTime = m_curTime.AddDays(1);

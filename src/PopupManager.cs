@@ -291,9 +291,9 @@ public class PopupManager : MonoBehaviour
 							// 다시 넣는다
 							m_stackPopup.Push(go);
 						} else {
-							// A child that is already hidden is only forgotten; the popup stays
-							// popped but still active.
+							// A child that is already hidden is forgotten, and the popup closes.
 							pb.m_curChild = null;
+							go.SetActive(false);
 						}
 					} else {
 						go.SetActive(false);
@@ -374,6 +374,7 @@ public class PopupManager : MonoBehaviour
                         else
                         {
                             pb.m_curChild = null;
+                            go.SetActive(false);
                         }
                     }
                     else

@@ -849,8 +849,11 @@ public class PopupShop : PopupBase
 
     public void on_btn_hero_clicked()
     {
-        // Integer Random.Range excludes its upper bound, so the pick spans indices 0 to Count - 2.
-        int motion = UnityEngine.Random.Range(0, m_listHeroMotion.Count - 1);
+        // Integer Random.Range excludes its upper bound, so the pick spans every index; a hero with
+        // no motion plays nothing.
+        if (m_listHeroMotion.Count == 0)
+            return;
+        int motion = UnityEngine.Random.Range(0, m_listHeroMotion.Count);
         m_avatar.AnimationState.SetAnimation(0, m_listHeroMotion[motion], false);
         // Queues idle to loop after the one-shot motion, so the avatar returns to idle by itself.
         m_avatar.AnimationState.AddAnimation(0, "idle", true, 0.0f);
@@ -1458,7 +1461,9 @@ public class PopupShop : PopupBase
                 if (trPrice != null)
                 {
                     GameObject goPrice = null;
-                    goPrice = GameObject.Instantiate(trPrice.gameObject);
+                    // A copy made by an earlier refresh is reused, so an entry keeps one price block.
+                    Transform made = scroll.transform.Find(trPrice.name + "(Clone)");
+                    goPrice = made != null ? made.gameObject : GameObject.Instantiate(trPrice.gameObject);
                     goPrice.transform.SetParent(scroll.transform);
                     goPrice.transform.localPosition = trPrice.localPosition;
                     goPrice.transform.localScale = trPrice.localScale;
@@ -1797,6 +1802,10 @@ public class PopupShop : PopupBase
             {
                 m_bow.SetActive(false);
             }
+        }
+        else
+        {
+            m_bow.SetActive(false);
         }
 
         // DefencePion

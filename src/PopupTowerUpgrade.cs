@@ -651,6 +651,8 @@ public class PopupTowerUpgrade : PopupBase {
 		if (curTower.info.arrSkills[root_index].maxLevel <= current_level) return;
 
 		int price = curTower.info.arrSkills[root_index].price;
+		// Nor is one the player cannot pay for.
+		if (KgGameLogic.instance().get_game_gold() < price) return;
 
 		KgGameLogic.instance().update_gold(KgGameLogic.instance().get_game_gold() - price);
 

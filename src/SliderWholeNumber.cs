@@ -13,8 +13,8 @@ public class SliderWholeNumber : MonoBehaviour
 	{
 		m_slider = GetComponent<Slider>();
 
-		// 값 셋팅
-		set_value(m_max);
+		// 값 셋팅: the value init_slider sets, which it skips when called before Start.
+		set_value(m_max - 1);
 	}
 
 	private void OnEnable()

@@ -212,7 +212,7 @@ public class TutorialProc : MonoBehaviour
 		m_isTurorial = true;
 
 		if(_closeTime > 0f)
-			StartCoroutine(co_point2(_closeTime));
+			StartCoroutine("co_point2", _closeTime);
 	}
 
 	private IEnumerator co_point2(float _closeTime)
@@ -226,6 +226,8 @@ public class TutorialProc : MonoBehaviour
 	/// </summary>
 	public void hide()
 	{
+		// A timed close still pending is dropped, so it can't hide a later pointer.
+		StopCoroutine("co_point2");
 		m_isTurorial = false;
 		if (m_follow)
 			m_follow.init(false);

@@ -243,6 +243,12 @@ public class BattleTests
 		Assert.Equal(10, Gold);
 		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
 		Assert.Equal(-1, TowerInfoLoader.instance().get_data("AT_3").info.arrOpenSkillLevel[0]);
+		// Gold short of the price buys no level.
+		Phone.Click("tower1");
+		ring.on_btn_skill_upgrade_1();
+		ring.on_btn_skill_upgrade_1();
+		Assert.Equal(10, Gold);
+		Assert.Equal(0, Tower(1).m_unitInfo.arrOpenSkillLevel[0]);
 
 		Logic.update_gold(1000);
 		for (int i = 0; i < 4; i++)

@@ -51,6 +51,12 @@ public class ShopTests
 		Assert.True(list.Find("1/Buy/Button_Buy").GetComponent<UnityEngine.UI.Button>().interactable);
 		Assert.False(list.Find("10").gameObject.activeSelf);
 		Assert.True(list.Find("0").localPosition.x > list.Find("9").localPosition.x);
+
+		// Opened again, a package still has one price block.
+		PopupManager.instance().on_close_all_popup();
+		OpenShop();
+		Transform package = list.Find("1");
+		Assert.Single(System.Linq.Enumerable.Range(0, package.childCount), i => package.GetChild(i).name == "Image_PriceBG(Clone)");
 	}
 
 	[Fact]
