@@ -24,7 +24,6 @@ public class StoryTelling : MonoBehaviour
 
 	private bool m_music = false;
 	private bool m_waitNext = true;
-	private List<Coroutine> m_actRoutines = new List<Coroutine>();
 	private StoryScene m_story = new StoryScene();
 	
 	private static StoryTelling s_instance = null;
@@ -323,6 +322,7 @@ public class StoryTelling : MonoBehaviour
 		if (m_story.m_acts == null)
 			yield break;
 		
+		List<Coroutine> actRoutines = new List<Coroutine>();
 		for (int i = 0; i < m_story.m_acts.Count; i++)
 		{
 			// Reset before each act; a press during the previous act must not skip this one.
@@ -336,7 +336,7 @@ public class StoryTelling : MonoBehaviour
 					if (m_waitNext == false)
 						break;
 					
-					m_actRoutines.Add(StartCoroutine(co_ment(act.m_ments[j])));
+					actRoutines.Add(StartCoroutine(co_ment(act.m_ments[j])));
 				}
 				
 				for (int j = 0; j < act.m_avatars.Count; j++)
@@ -344,7 +344,7 @@ public class StoryTelling : MonoBehaviour
 					if (m_waitNext == false)
 						break;
 					
-					m_actRoutines.Add(StartCoroutine(co_avatar(act.m_avatars[j])));
+					actRoutines.Add(StartCoroutine(co_avatar(act.m_avatars[j])));
 				}
 			}
 		
@@ -353,9 +353,9 @@ public class StoryTelling : MonoBehaviour
 			while (m_waitNext)
 				yield return null;
 
-			foreach (Coroutine routine in m_actRoutines)
+			foreach (Coroutine routine in actRoutines)
 				StopCoroutine(routine);
-			m_actRoutines.Clear();
+			actRoutines.Clear();
 		}
 		
 		clear_scene();
