@@ -259,7 +259,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserData1", 0);
 		string _fileName = "/userData1.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserData1.dat";
 		}
@@ -304,7 +304,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData1", 0);
 		string _fileName = "/userEtcData1.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData1.dat";
 		}
@@ -349,7 +349,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData2", 0);
 		string _fileName = "/userEtcData2.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData2.dat";
 		}
@@ -394,7 +394,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData3", 0);
 		string _fileName = "/userEtcData3.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData3.dat";
 		}
@@ -439,7 +439,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData4", 0);
 		string _fileName = "/userEtcData4.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData4.dat";
 		}
@@ -484,7 +484,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData5", 0);
 		string _fileName = "/userEtcData5.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData5.dat";
 		}
@@ -529,7 +529,7 @@ public class DataManager : StaticObject
 	{
 	    int swap = PlayerPrefs.GetInt("EuserEtcData6", 0);
 		string _fileName = "/userEtcData6.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData6.dat";
 		}
@@ -635,17 +635,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userData1", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserData1", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userData1.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserData1.dat";
 		}
@@ -674,17 +674,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData1", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData1", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData1.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData1.dat";
 		}
@@ -713,17 +713,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData2", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData2", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData2.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData2.dat";
 		}
@@ -752,17 +752,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData3", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData3", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData3.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData3.dat";
 		}
@@ -791,17 +791,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData4", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData4", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData4.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData4.dat";
 		}
@@ -830,17 +830,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData5", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData5", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData5.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData5.dat";
 		}
@@ -869,17 +869,17 @@ public class DataManager : StaticObject
 				FacebookManager.instance().ReportSaveFail("userEtcData6", swapCheck);
 			}
 			
-			if (swap == (int)0)
-				swap = (int)1;
+			if (swap == 0)
+				swap = 1;
 			else
-				swap = (int)0;
+				swap = 0;
 			
 			PlayerPrefs.SetInt("SuserEtcData6", swap);
 			PlayerPrefs.Save();
 		}
 
 		string _fileName = "/userEtcData6.dat";
-		if (swap == (int)1)
+		if (swap == 1)
 		{
 			_fileName = "/BuserEtcData6.dat";
 		}
