@@ -863,7 +863,7 @@ public class Globals : StaticObject
 		for (int i=0; i<DataManager.instance().m_userData.m_listClearedStage.Count; i++)
 		{
 			if (DataManager.instance().m_userData.m_listClearedStage[i].cnt == 0)
-				return ((int)DataManager.instance().m_userData.m_listClearedStage[i].id);
+				return DataManager.instance().m_userData.m_listClearedStage[i].id;
 		}
 
 		if (DataManager.instance().m_userData.m_listClearedStage.Count >= m_stageMax)		return m_stageMax;
@@ -879,7 +879,7 @@ public class Globals : StaticObject
 		for (int i=0; i<DataManager.instance().m_userData.m_listClearedStage.Count; i++)
 		{
 			if (DataManager.instance().m_userData.m_listClearedStage[i].cnt == 0)
-				return ((int)DataManager.instance().m_userData.m_listClearedStage[i].id);
+				return DataManager.instance().m_userData.m_listClearedStage[i].id;
 		}
 
 		if (DataManager.instance().m_userData.m_listClearedStage.Count >= m_stageMax)
@@ -887,7 +887,7 @@ public class Globals : StaticObject
 			for (int i=0; i<DataManager.instance().m_userData.m_listClearedStage.Count; i++)
 			{
 				if (DataManager.instance().m_userData.m_listClearedStage[i].cnt < 6)
-					return ((int)DataManager.instance().m_userData.m_listClearedStage[i].id);
+					return DataManager.instance().m_userData.m_listClearedStage[i].id;
 			}
 
 			return m_stageMax;
@@ -905,7 +905,7 @@ public class Globals : StaticObject
 		{
 			if (DataManager.instance().m_userData.m_listClearedStage[i].cnt == 0)
 			{
-				m_level = (int)DataManager.instance().m_userData.m_listClearedStage[i].id;
+				m_level = DataManager.instance().m_userData.m_listClearedStage[i].id;
 				return;
 			}
 		}
@@ -916,7 +916,7 @@ public class Globals : StaticObject
 			{
 				if (DataManager.instance().m_userData.m_listClearedStage[i].cnt < 6)
 				{
-					m_level = (int)DataManager.instance().m_userData.m_listClearedStage[i].id;
+					m_level = DataManager.instance().m_userData.m_listClearedStage[i].id;
 					return;
 				}
 			}
