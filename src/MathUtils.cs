@@ -154,6 +154,6 @@ static internal class MathUtils
 
     public static float DEGREES_TO_RADIANS(float angle)
     {
-        return angle * 0.017453292f;
+        return angle * Mathf.Deg2Rad;
     }
 }
