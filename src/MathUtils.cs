@@ -94,8 +94,7 @@ static internal class MathUtils
     public static float crossProduct2Vector(Vector2 A, Vector2 B, Vector2 C, Vector2 D)
     {
         //AB交叉乘积
-        float ret = (D.y - C.y) * (B.x - A.x) - (D.x - C.x) * (B.y - A.y);
-        return ret;
+        return (D.y - C.y) * (B.x - A.x) - (D.x - C.x) * (B.y - A.y);
     }
 
     public static bool IsLineIntersect(Vector2 A, Vector2 B, Vector2 C, Vector2 D, ref float S, ref float T)
