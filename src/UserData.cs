@@ -378,9 +378,6 @@ public class UserData
     {
         if (m_itemUserData.ContainsKey(_type))
         {
-            ItemUserData[] temporaryArray = new ItemUserData[m_itemUserData[_type].Count];
-            m_itemUserData[_type].CopyTo(temporaryArray);
-
             return Helper.DeepCopy<List<ItemUserData>>(m_itemUserData[_type]);
         }
             
