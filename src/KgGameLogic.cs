@@ -423,7 +423,7 @@ public class KgGameLogic : MonoBehaviour
 	{
 		++m_spawning;
 		float elapsed = 0f;
-		foreach (_StageAttack one in _attack.listttacks)
+		foreach (_StageAttack one in _attack.listAttacks)
 		{
 			while (elapsed < one.fDelay)
 			{

@@ -547,18 +547,18 @@ public class StageInfoLoader : StaticObject
 				{
 					_StagePathAttack pathAtt = new _StagePathAttack();
 					pathAtt.id = key;
-					pathAtt.listttacks = dicPath[key];
+					pathAtt.listAttacks = dicPath[key];
 					
 					// Marks only the last attack of the path that received the wave's final
 					// attack; structs are copied, so the element is written back.
 					if( idxLast == key )
 					{
-						int ll = pathAtt.listttacks.Count - 1;
+						int ll = pathAtt.listAttacks.Count - 1;
 						if( ll >= 0 )
 						{
-							_StageAttack temp = pathAtt.listttacks[ll];
+							_StageAttack temp = pathAtt.listAttacks[ll];
 							temp.isLastAttackInThisWave = true;
-							pathAtt.listttacks[ll] = temp;
+							pathAtt.listAttacks[ll] = temp;
 						}
 					}
 					

@@ -6,5 +6,5 @@ using System.Collections.Generic;
 public struct _StagePathAttack
 {
 	public int id;
-	public List<_StageAttack> listttacks;
+	public List<_StageAttack> listAttacks;
 }

@@ -72,7 +72,7 @@ public class BattleTests
 		comma.NumberFormat.NumberGroupSeparator = ".";
 		try { Play(_inLobby: () => System.Globalization.CultureInfo.CurrentCulture = comma); }
 		finally { System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture; }
-		Assert.Equal(1.5f, Logic.m_curLevelData.listWaves[0].listPathAttacks[0].listttacks[1].fDelay);
+		Assert.Equal(1.5f, Logic.m_curLevelData.listWaves[0].listPathAttacks[0].listAttacks[1].fDelay);
 		Assert.Equal(1.5f, TowerInfoLoader.instance().get_data("MT_1").fBltGapTime);
 	}
 
