@@ -553,12 +553,12 @@ public class StageInfoLoader : StaticObject
 					// attack; structs are copied, so the element is written back.
 					if( idxLast == key )
 					{
-						int ll = pathAtt.listAttacks.Count - 1;
-						if( ll >= 0 )
+						int last = pathAtt.listAttacks.Count - 1;
+						if( last >= 0 )
 						{
-							_StageAttack temp = pathAtt.listAttacks[ll];
-							temp.isLastAttackInThisWave = true;
-							pathAtt.listAttacks[ll] = temp;
+							_StageAttack lastAttack = pathAtt.listAttacks[last];
+							lastAttack.isLastAttackInThisWave = true;
+							pathAtt.listAttacks[last] = lastAttack;
 						}
 					}
 					
