@@ -478,7 +478,7 @@ public class StageInfoLoader : StaticObject
 					XmlNodeList listSubItem = nodePath.ChildNodes;
 					for( int k=0; k<listSubItem.Count; ++k )
 					{
-						_StageAttack	attList = new _StageAttack();
+						_StageAttack	attack = new _StageAttack();
 
 						// An attack may name its own path, which routes it to that path's list
 						// instead of the enclosing one.
@@ -490,16 +490,16 @@ public class StageInfoLoader : StaticObject
 							XmlAttribute subItem = attrSubItem[l];
 							if (subItem.Name == "id")
 							{
-								attList.strMonName = subItem.InnerText;
-								m_dicName[attList.strMonName] = 1;	// 넣어주겠음.
+								attack.strMonName = subItem.InnerText;
+								m_dicName[attack.strMonName] = 1;	// 넣어주겠음.
 								
-								if( monster.ContainsKey( attList.strMonName ) )
+								if( monster.ContainsKey( attack.strMonName ) )
 								{
-									monster[attList.strMonName] = monster[attList.strMonName] + 1;
+									monster[attack.strMonName] = monster[attack.strMonName] + 1;
 								}
 								else
 								{
-									monster[attList.strMonName] = 1;
+									monster[attack.strMonName] = 1;
 								}
 							}
 							else if (subItem.Name == "path")
@@ -512,7 +512,7 @@ public class StageInfoLoader : StaticObject
 								// is its offset from the start; e.g. delays 1, 2, 0.5 give 1, 3,
 								// 3.5.
 								fSum += float.Parse (subItem.InnerText, CultureInfo.InvariantCulture);
-								attList.fDelay = fSum;
+								attack.fDelay = fSum;
 							}
 						}
 
@@ -520,24 +520,24 @@ public class StageInfoLoader : StaticObject
 						// attack count of this path.
 						if( k == listMode.Count - 1 )
 						{
-							if( attList.fDelay > fFinalAttackTime )
-								fFinalAttackTime = attList.fDelay;
+							if( attack.fDelay > fFinalAttackTime )
+								fFinalAttackTime = attack.fDelay;
 						}
 
-						attList.isLastAttackInThisWave = false;
+						attack.isLastAttackInThisWave = false;
 						if( idxPath != idxChild )
 						{
 							if (!dicPath.ContainsKey(idxChild))
 							{
 								dicPath[idxChild] = new List<_StageAttack>();
 							}
-							dicPath[idxChild].Add( attList );
+							dicPath[idxChild].Add( attack );
 							// idxLast ends as the path of the final attack parsed in this wave.
 							idxLast = idxChild;
 						}
 						else
 						{
-							dicPath[idxPath].Add( attList );
+							dicPath[idxPath].Add( attack );
 							idxLast = idxPath;
 						}
 					}
