@@ -153,7 +153,6 @@ public class StageInfoLoader : StaticObject
 	public IEnumerator co_load( string _name, bool isBattle = true )
 	{
 		XmlDocument xmlDoc = new XmlDocument();
-		string path = Application.dataPath;
 		string filename = string.Format("levelData_{0}", _name );
 		xmlDoc.LoadXml(Helper.getTextFromEncryptedResource( "common/Data/" + filename, filename ) );
 
@@ -176,7 +175,6 @@ public class StageInfoLoader : StaticObject
 			mode = "C";
 
 		XmlDocument xmlDoc = new XmlDocument();
-		string path = Application.dataPath;
 		string filename = string.Format("levelData_{0}{1}", nLevel, mode );
 		xmlDoc.LoadXml(Helper.getTextFromEncryptedResource( "common/Data/" + filename, filename ) );
 
