@@ -309,10 +309,10 @@ public class StageInfoLoader : StaticObject
 			XmlAttributeCollection attrReward = item.Attributes;
 			for( int ii=0; ii<attrReward.Count; ++ii )
 			{
-				XmlAttribute subItem = attrReward[ii];
+				XmlAttribute rewardAttr = attrReward[ii];
 				
-				if (subItem.Name == "id")		reward.id = int.Parse(subItem.InnerText);
-				else if (subItem.Name == "type") reward.type = subItem.InnerText;
+				if (rewardAttr.Name == "id")		reward.id = int.Parse(rewardAttr.InnerText);
+				else if (rewardAttr.Name == "type") reward.type = rewardAttr.InnerText;
 			}
 
 			XmlNodeList listSubItem = item.SelectNodes("item");
