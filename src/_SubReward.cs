@@ -51,9 +51,9 @@ public struct _SubReward
 	}
 	private void set_reward(ref List<ItemUserData> _rewards, _SubReward item)
 	{
-		int cnt=(int)item.count;
-		if ((int)item.max > cnt)
-			cnt=UnityEngine.Random.Range(cnt, (int) item.max);
+		int cnt=item.count;
+		if (item.max > cnt)
+			cnt=UnityEngine.Random.Range(cnt, item.max);
 
 		if (item.subItem != null && item.subItem.Count>0)
 		{
@@ -63,7 +63,7 @@ public struct _SubReward
 				ItemUserData _item=subReward[i];
 				// Nested amounts are multiplied by this roll, e.g. a sub amount of 5 with a roll
 				// of 2 gives 10.
-				_item.cnt=(ObscuredInt)((int) _item.cnt * cnt);
+				_item.cnt=_item.cnt * cnt;
 				_rewards.Add(_item);
 			}
 		}
