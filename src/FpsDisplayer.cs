@@ -23,7 +23,7 @@ public class FpsDisplayer : MonoBehaviour
 			if (m_fElTime >= 1f)
 			{
 			//Get the FPS as a float
-			float fps = ((float)m_cntFrame / m_fElTime);
+			float fps = m_cntFrame / m_fElTime;
 
 			GetComponent<Text>().text = string.Format("fps : {0}", (int)fps);
 
