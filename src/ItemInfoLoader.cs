@@ -463,8 +463,7 @@ public class ItemInfoLoader : StaticObject
                     return one;
             }
         }
-        _ItemInfo _item = new _ItemInfo();
-        return _item;
+        return new _ItemInfo();
     }
 
     public _ItemInfo find_item_by_id(_ItemInfo _item)
@@ -479,8 +478,7 @@ public class ItemInfoLoader : StaticObject
                     return one;
             }
         }
-        _ItemInfo _item2 = new _ItemInfo();
-        return _item2;
+        return new _ItemInfo();
     }
 
     /// <summary>
