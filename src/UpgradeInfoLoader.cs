@@ -172,10 +172,10 @@ public class UpgradeInfoLoader : StaticObject
 						
 						_UpgradeNeedItem stNeedItem = new _UpgradeNeedItem();
 						
-						XmlAttributeCollection xBuffAttCol = xItem.Attributes;
-						for(int n=0; n<xBuffAttCol.Count; ++n)
+						XmlAttributeCollection xItemAttCol = xItem.Attributes;
+						for(int n=0; n<xItemAttCol.Count; ++n)
 						{
-							XmlAttribute xAtt = xBuffAttCol[n];
+							XmlAttribute xAtt = xItemAttCol[n];
 							if(xAtt.Name == "id")						
 								stNeedItem.id = int.Parse(xAtt.InnerText);							
 							else if(xAtt.Name == "type")						
