@@ -49,10 +49,10 @@ public class FighterInfoLoader : StaticObject
         m_fighters.Clear();
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(Helper.getTextFromEncryptedResource("common/Data/monsterData", "monsterData"));
-        XmlNodeList xml = doc.GetElementsByTagName("fighter");
-        for (int i = 0; i < xml.Count; ++i)
+        XmlNodeList fighterNodes = doc.GetElementsByTagName("fighter");
+        for (int i = 0; i < fighterNodes.Count; ++i)
         {
-            XmlNode node = xml[i];
+            XmlNode node = fighterNodes[i];
             _Fighter _data = new _Fighter();
             // Defaults for when the attributes are absent: open, not collected, one life.
             _data.isOpen = true;
