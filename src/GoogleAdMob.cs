@@ -202,7 +202,7 @@ public class GoogleAdMob : StaticObject
         ads.CallStatic("ShowFullScreenVideo");
     }
 
-    public void DestoryInterstitial()
+    public void DestroyInterstitial()
     {
     }
 

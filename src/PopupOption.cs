@@ -502,6 +502,6 @@ public class PopupOption : PopupBase
 	public void on_btn_hide_ads()
 	{
 		SoundPool.instance().play_sound("ui_memu_click2", null);
-		GoogleAdMob.instance().DestoryInterstitial();
+		GoogleAdMob.instance().DestroyInterstitial();
 	}
 }
