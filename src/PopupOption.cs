@@ -113,15 +113,15 @@ public class PopupOption : PopupBase
 	{
 		m_hand.position = m_handPos.position;
 		
-		bool aa = false;
+		bool enable = false;
 		if(GpgsCloud.instance() != null)
 		{
-			aa = GpgsCloud.instance().Authenticated;
+			enable = GpgsCloud.instance().Authenticated;
 		}
 		
 		if(PopupUpdateApp.m_network == false)
 		{
-			aa = false;
+			enable = false;
 		}
 		
 		if(DataManager.instance().isLoadCloudData == true || DataManager.instance().isSaveCloudData == true)
@@ -130,7 +130,7 @@ public class PopupOption : PopupBase
 			m_cover.SetActive(true);
 			StartCoroutine(co_check_cloud_working());
 			
-			aa = false;			
+			enable = false;			
 		}
 		else
 		{
@@ -138,10 +138,10 @@ public class PopupOption : PopupBase
 			m_cover.SetActive(false);
 		}
 		
-		m_btnCloudSave.interactable = aa;
-		m_btnCloudLoad.interactable = aa;
+		m_btnCloudSave.interactable = enable;
+		m_btnCloudLoad.interactable = enable;
 		RawImage icon = m_btnCloudSave.transform.Find("Raw_Icon").GetComponent<RawImage>();
-		if(aa == true)
+		if(enable == true)
 		{
 			icon.color = Color.white;
 		}
@@ -151,7 +151,7 @@ public class PopupOption : PopupBase
 		}
 		
 		icon = m_btnCloudLoad.transform.Find("Raw_Icon").GetComponent<RawImage>();
-		if(aa == true)
+		if(enable == true)
 		{
 			icon.color = Color.white;
 		}
@@ -160,8 +160,8 @@ public class PopupOption : PopupBase
 			icon.color = Color.black;
 		}
 		
-		m_btnCloudSave.transform.Find("Button_Tooltip").gameObject.SetActive(!aa);
-		m_btnCloudLoad.transform.Find("Button_Tooltip").gameObject.SetActive(!aa);
+		m_btnCloudSave.transform.Find("Button_Tooltip").gameObject.SetActive(!enable);
+		m_btnCloudLoad.transform.Find("Button_Tooltip").gameObject.SetActive(!enable);
 	}
 	
 	IEnumerator co_check_cloud_working()
