@@ -46,7 +46,7 @@ public class GpgsCloud
     public bool m_isSuccess = false;
     public EWork m_prevWork = EWork.eNone;
 
-    static Action<SelectUIStatus, ISavedGameMetadata> fek;
+    static Action<SelectUIStatus, ISavedGameMetadata> s_selectUICallback;
 
     List<_CloudSaveData> m_listSaveData = new List<_CloudSaveData>();
     List<_CloudLoadData> m_listLoadData = new List<_CloudLoadData>();
