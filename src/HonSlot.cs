@@ -20,7 +20,7 @@ public class HonSlot : MonoBehaviour
     [HideInInspector]
     public int m_summonCount = 0;
 
-    bool m_isDiable = false;
+    bool m_isDisabled = false;
 
     // Use this for initialization
     void Start()
@@ -60,12 +60,12 @@ public class HonSlot : MonoBehaviour
         if (pet.gLv + 1 > _level)
         {
 
-            m_isDiable = false;
+            m_isDisabled = false;
             m_cost.color = Color.white;
         }
         else
         {
-            m_isDiable = true;
+            m_isDisabled = true;
             m_cost.color = Color.gray;
         }
         // Every init leaves the button off; update_cost turns it on once enough cost is held.
@@ -115,13 +115,13 @@ public class HonSlot : MonoBehaviour
         if (_limit > _level && userdata != null)
         {
             m_lock.SetActive(false);
-            m_isDiable = false;
+            m_isDisabled = false;
             m_cost.color = Color.white;
         }
         else
         {
             m_lock.SetActive(_limit <= _level);
-            m_isDiable = true;
+            m_isDisabled = true;
             m_cost.color = Color.gray;
         }
         m_button.interactable = false;
@@ -134,7 +134,7 @@ public class HonSlot : MonoBehaviour
     /// </summary>
     public void update_cost(int _cost)
     {
-        if (m_isDiable)
+        if (m_isDisabled)
             return;
 
         if (_cost >= m_honCost && m_summonCount < 7)
@@ -155,7 +155,7 @@ public class HonSlot : MonoBehaviour
     /// </summary>
     public void on_btn_disable()
     {
-        if (m_isDiable)
+        if (m_isDisabled)
         {
             if (m_lock.activeSelf)
             {
