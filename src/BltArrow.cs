@@ -245,7 +245,7 @@ public class BltArrow : KgUnit
 		// The arrow faces along the first path segment before it is shown, so it does not flash at
 		// a stale angle.
 		Vector3 dir = path[1] - path[0];
-		float angle = Mathf.Atan2( dir.y, dir.x ) * 57.29578f;
+		float angle = Mathf.Atan2( dir.y, dir.x ) * Mathf.Rad2Deg;
 		transform.eulerAngles = new Vector3( 0, 0, angle );
 		
 		m_head.enabled = true;
@@ -378,7 +378,7 @@ public class BltArrow : KgUnit
 		
 		
 		Vector3 dir = path1[1] - path1[0];
-		float angle = Mathf.Atan2( dir.y, dir.x ) * 57.29578f;
+		float angle = Mathf.Atan2( dir.y, dir.x ) * Mathf.Rad2Deg;
 		transform.eulerAngles = new Vector3( 0, 0, angle );
 		
 		m_head.enabled = true;
@@ -420,7 +420,7 @@ public class BltArrow : KgUnit
 		yield return StartCoroutine( co_wait_for_time( 0 ) );
 
 		Vector3 vDir = _ptTo - _ptFrom;
-		float angle = Mathf.Atan2( vDir.y, vDir.x ) * 57.29578f;
+		float angle = Mathf.Atan2( vDir.y, vDir.x ) * Mathf.Rad2Deg;
 		this.transform.eulerAngles = new Vector3( 0, 0, angle );
 		
 		m_head.enabled = true;
@@ -454,7 +454,7 @@ public class BltArrow : KgUnit
 		yield return StartCoroutine( co_wait_for_time( 0 ) );
 		
 		Vector3 vDir = _ptTo - _ptFrom;
-		float angle = Mathf.Atan2( vDir.y, vDir.x ) * 57.29578f;
+		float angle = Mathf.Atan2( vDir.y, vDir.x ) * Mathf.Rad2Deg;
 		this.transform.eulerAngles = new Vector3( 0, 0, angle );
 		
 		m_head.enabled = true;
@@ -538,7 +538,7 @@ public class BltArrow : KgUnit
 		// the vector points backward; m_prevPos must be refreshed every update or the turn would
 		// lag.
 		Vector3 vDir = m_prevPos - transform.localPosition;
-		float angle = Mathf.Atan2( vDir.y, vDir.x ) * 57.29578f;
+		float angle = Mathf.Atan2( vDir.y, vDir.x ) * Mathf.Rad2Deg;
 		transform.eulerAngles = new Vector3( 0, 0, angle + 180 );
 		m_prevPos = transform.localPosition;
 		// The tail only moves to the Effect layer after the third update, so it keeps its starting
