@@ -471,7 +471,7 @@ public class BltArrow : KgUnit
 	{ 
 		// Draw order falls as y rises, e.g. y = 100.4 rounds to 100 and gives order 380, so arrows
 		// lower on screen draw in front.
-		set_end( (int)(480-((int)(transform.localPosition.y+0.5f))));
+		set_end( 480-((int)(transform.localPosition.y+0.5f)));
 		StartCoroutine( co_finalize() ); 
 	}
 	IEnumerator co_finalize()
@@ -486,7 +486,7 @@ public class BltArrow : KgUnit
 
 	void cb_finalize_gun_shot()
 	{ 
-		set_end( (int)(480-((int)(transform.localPosition.y+0.5f))));
+		set_end( 480-((int)(transform.localPosition.y+0.5f)));
 		StartCoroutine( co_finalize_gun_shot() ); 
 	}
 	public IEnumerator co_finalize_gun_shot()
@@ -512,7 +512,7 @@ public class BltArrow : KgUnit
 	}
 	void cb_finalize_big_shot()
 	{ 
-		set_end( (int)(480-((int)(transform.localPosition.y+0.5f))));
+		set_end( 480-((int)(transform.localPosition.y+0.5f)));
 		StartCoroutine( co_finalize_big_shot() ); 
 	}
 	public IEnumerator co_finalize_big_shot()
