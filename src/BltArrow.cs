@@ -206,11 +206,11 @@ public class BltArrow : KgUnit
 	private void _fire_arch( Vector3 _ptFrom, Vector3 _ptTo, float duration = 0.75f )
 	{
 		float yaspan = _ptFrom.y - _ptTo.y;
-		float ymax = _ptTo.y;
+		float ymin = _ptTo.y;
 		if( yaspan < 0 )
 		{
 			yaspan = - yaspan;
-			ymax = _ptFrom.y;
+			ymin = _ptFrom.y;
 		}
 
 		// Arc height scales with distance in units of 240, with a floor of 0.5 so very short shots
@@ -219,14 +219,14 @@ public class BltArrow : KgUnit
 		if( curDis < 0.5f )
 			curDis = 0.5f;
 
-		// The control points sit above the higher of the two ends by the full height difference
-		// plus the extra lift, so the arc always peaks above both ends.
-		float maxy = ymax + yaspan + 30 * curDis ;
-		float xmax = (_ptFrom.x + _ptTo.x) * 0.5f;
+		// The control points sit the extra lift above the higher end (the lower end plus the full height
+		// difference), so the arc always peaks above both ends.
+		float maxy = ymin + yaspan + 30 * curDis ;
+		float xmid = (_ptFrom.x + _ptTo.x) * 0.5f;
 		// Control x values are at one quarter and three quarters of the way across, so the curve
 		// is symmetric in x.
-		float fxa = (_ptFrom.x + xmax) * 0.5f;
-		float fxb = (_ptTo.x + xmax) * 0.5f;
+		float fxa = (_ptFrom.x + xmid) * 0.5f;
+		float fxb = (_ptTo.x + xmid) * 0.5f;
 
 		_fire_arch( _ptFrom, _ptTo, fxa, fxb, maxy, maxy, duration );
 	}
@@ -323,21 +323,21 @@ public class BltArrow : KgUnit
 	private void _fire_arch3( Vector3 _ptFrom, Vector3 _ptTo, float duration = 0.75f )
 	{
 		float yaspan = _ptFrom.y - _ptTo.y;
-		float ymax = _ptTo.y;
+		float ymin = _ptTo.y;
 		if( yaspan < 0 )
 		{
 			yaspan = - yaspan;
-			ymax = _ptFrom.y;
+			ymin = _ptFrom.y;
 		}
 		
 		float curDis = Vector2.Distance( _ptFrom, _ptTo ) / 240;
 		if( curDis < 0.5f )
 			curDis = 0.5f;
 		
-		float maxy = ymax + yaspan + 30 * curDis ;
-		float xmax = (_ptFrom.x + _ptTo.x) * 0.5f;
-		float fxa = (_ptFrom.x + xmax) * 0.5f;
-		float fxb = (_ptTo.x + xmax) * 0.5f;
+		float maxy = ymin + yaspan + 30 * curDis ;
+		float xmid = (_ptFrom.x + _ptTo.x) * 0.5f;
+		float fxa = (_ptFrom.x + xmid) * 0.5f;
+		float fxb = (_ptTo.x + xmid) * 0.5f;
 		
 		_fire_arch3( _ptFrom, _ptTo, fxa, fxb, maxy, maxy, duration );
 	}
