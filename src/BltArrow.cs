@@ -179,7 +179,7 @@ public class BltArrow : KgUnit
 		StartCoroutine( co_fire( _ptFrom, _target, _ptGuess ) );
 	}
 
-	IEnumerator co_fire( Vector3 _ptFrom, Agent _target, Vector3 _ptPrev )
+	IEnumerator co_fire( Vector3 _ptFrom, Agent _target, Vector3 _ptGuess )
 	{
 		yield return StartCoroutine( co_wait_for_time( 0 ) );
 		
@@ -191,7 +191,7 @@ public class BltArrow : KgUnit
 
 		// A dead target gives no lead; the guessed point passed in by the caller is used instead.
 		if(_target.is_dead())
-			ptTo = _ptPrev;
+			ptTo = _ptGuess;
 		else
 		{
 			// Leads the shot by moving the aim point along the target's heading for as long as the
@@ -277,7 +277,7 @@ public class BltArrow : KgUnit
 
 		StartCoroutine( co_fire_arch( _ptFrom, _target, _ptGuess ) );
 	}
-	IEnumerator co_fire_arch( Vector3 _ptFrom, Agent _target, Vector3 _ptPrev )
+	IEnumerator co_fire_arch( Vector3 _ptFrom, Agent _target, Vector3 _ptGuess )
 	{
 		yield return StartCoroutine( co_wait_for_time( 0 ) );
 		
@@ -289,7 +289,7 @@ public class BltArrow : KgUnit
 		float duration = ( targetDis + 200 ) / 700 * 1.5f / KgGameLogic.get_game_speed();
 		
 		if(_target.is_dead())
-			ptTo = _ptPrev;
+			ptTo = _ptGuess;
 		else
 		{
 			ptTo += _target.get_direction() * ( duration * _target.get_move_speed() );
