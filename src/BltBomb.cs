@@ -385,10 +385,8 @@ public class BltBomb : KgUnit
 			// Scatter point is 10–90 units left or right and 10–20 units up or down from the
 			// destination, never closer to it on either axis.
 			Vector3 vDest = new Vector3(m_vDestPos.x + (fRateX * fValX), m_vDestPos.y + (fRateY * fValY), 0);
-			var temp = PrefabPool.instance().pop_unit("blt_bomb_1", "prefab", "/Bullet/");
-			BltBomb bomb = temp.GetComponent<BltBomb>();
-			Vector3 vTarget = vDest;
-			bomb.fire_direct(ref m_skill, 2, transform.localPosition, vTarget);
+			BltBomb bomb = PrefabPool.instance().pop_unit("blt_bomb_1", "prefab", "/Bullet/").GetComponent<BltBomb>();
+			bomb.fire_direct(ref m_skill, 2, transform.localPosition, vDest);
 			SoundPool.instance().play_sound("tower3_shoot_1-1");
 
 			yield return StartCoroutine(co_wait_for_time(delay));
