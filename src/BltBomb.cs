@@ -66,8 +66,8 @@ public class BltBomb : KgUnit
 		// Lead time for the enemy position: flight time grows with distance, e.g. 400 units gives
 		// (400+300)/700*0.625 = 0.625 s at speed 1, divided by game speed; the target is shifted
 		// along its direction by that time times its move speed.
-		float fTimeTemp = (fDist + 300.0f) / 700.0f * 0.625f / KgGameLogic.get_game_speed();
-		Vector2 ptOffset = _target.get_direction() * (fTimeTemp * _target.get_move_speed());
+		float fLeadTime = (fDist + 300.0f) / 700.0f * 0.625f / KgGameLogic.get_game_speed();
+		Vector2 ptOffset = _target.get_direction() * (fLeadTime * _target.get_move_speed());
 		ptTo += new Vector3(ptOffset.x, ptOffset.y, 0f);
 
 		StartCoroutine(co_fire(_posIndex, _ptFrom, ptTo, _type));
@@ -443,11 +443,11 @@ public class BltBomb : KgUnit
 		if (m_tween != null)
 		{
 			float t = m_tween.ElapsedPercentage();
-			float val = Mathf.Lerp(m_startY, m_endY, t);
+			float fSortY = Mathf.Lerp(m_startY, m_endY, t);
 			// Sorting follows the Y interpolated from start to end by tween progress, not the arc
 			// height, so a shell drawn high on the arc still sorts as if on the ground line; lower
 			// Y gives a higher order, e.g. Y 80 gives 400.
-			gameObject.GetComponent<SpriteRenderer>().sortingOrder = 480 - (int)(val + 0.5f);
+			gameObject.GetComponent<SpriteRenderer>().sortingOrder = 480 - (int)(fSortY + 0.5f);
 		}
 	}
 }
