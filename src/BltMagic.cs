@@ -364,7 +364,7 @@ public class BltMagic : KgUnit
         // The "wood" fall only adds 100 gold and deals no damage.
         if (m_bullet == "wood")
         {
-            KgGameLogic.instance().update_gold((ObscuredInt)((int)KgGameLogic.instance().get_game_gold() + 100));
+            KgGameLogic.instance().update_gold(KgGameLogic.instance().get_game_gold() + 100);
             release(0.25f + duration);
             return;
         }
