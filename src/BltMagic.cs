@@ -201,7 +201,7 @@ public class BltMagic : KgUnit
 
         // Interval between beam ticks, which grows with the tower's cooldown values. This cast
         // assumes m_parent is a MagicTower.
-        var duration = 1.0f + 1.0f * tower.m_cooltimeTypeAP + tower.m_cooltimeTypeAA;
+        var tickInterval = 1.0f + 1.0f * tower.m_cooltimeTypeAP + tower.m_cooltimeTypeAA;
         var func = m_skill.funcs[m_skill.bullet];
         var remainTime = float.Parse(func.param["duration"][0], CultureInfo.InvariantCulture);
         float startTime = remainTime;
@@ -218,7 +218,7 @@ public class BltMagic : KgUnit
             remainTime -= Time.deltaTime;
             // A tick fires when elapsed time passes the interval. startTime then moves back only 1
             // second, so after the first tick the following ones come about every second.
-            if (startTime - remainTime > duration)
+            if (startTime - remainTime > tickInterval)
             {
                 startTime -= 1.0f;
                 cb_beam_damage(float.Parse(func.param["damage"][index], CultureInfo.InvariantCulture));
