@@ -226,7 +226,7 @@ public class Launcher : MonoBehaviour
         HomingMissile bomb = obj.GetComponent<HomingMissile>();
         // Called when the missile loses its target. It takes the first monster in list order that
         // is valid and attackable and fits the skill's layer, and returns false when none is left.
-        CheckDelegate rollback = delegate ()
+        CheckDelegate retargeting = delegate ()
         {
             for (int index = 0; index < MonProc.s_listMonster.Count; index++)
             {
@@ -260,7 +260,7 @@ public class Launcher : MonoBehaviour
             return false;
         };
 
-        bomb.init(m_pathDummy, m_target.m_skeletonUnit.gameObject, rollback);
+        bomb.init(m_pathDummy, m_target.m_skeletonUnit.gameObject, retargeting);
     }
 
     IEnumerator co_fire_cannon_pos(float _lastTime, float _triggerTime)
