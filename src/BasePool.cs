@@ -103,7 +103,7 @@ public class BasePool<T>
 
 		if (m_deletable)
 		{
-			T t = m_pool.Pop();
+			m_pool.Pop();
 		}
 		else
 		{
