@@ -98,8 +98,7 @@ public class PrefabPool : MonoBehaviour
 		if(null == pool)
 			return null;
 		
-		GameObject res = pool.pop();
-		return res;			
+		return pool.pop();
 	}
 	
 	public GameObject pop_unit(string _type, string _path, string _pathMid = null)
@@ -111,8 +110,7 @@ public class PrefabPool : MonoBehaviour
 		if(null == pool)
 			return null;
 		
-		GameObject res = pool.pop();
-		return res;
+		return pool.pop();
 	}	
 	
 	public void return_to_pool(string _type, GameObject _unit, float _delay)
