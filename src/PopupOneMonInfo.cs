@@ -146,7 +146,7 @@ public class PopupOneMonInfo : PopupBase
         _UnitStat stat = fighter.stat;
         int hp = 0; 
         hp = (int)stat.fHp[0]; 
-        m_hpMon.text = ((int)hp).ToString();
+        m_hpMon.text = hp.ToString();
 
         // When fMapMax is present the attack range is read from the fMap pair instead of
         // fAp/fApMax.
@@ -208,6 +208,6 @@ public class PopupOneMonInfo : PopupBase
 
 		int speed = 0;  
         speed += (int)stat.fSpeed[0];
-        m_mobilityMon.text = ((int)speed).ToString(); 
+        m_mobilityMon.text = speed.ToString(); 
 	}
 }
