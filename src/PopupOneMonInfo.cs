@@ -140,7 +140,6 @@ public class PopupOneMonInfo : PopupBase
 
 	void update_hon_info() 
 	{
-        int nMonsterIndex = m_honIndex;
 
         _Fighter fighter = FighterInfoLoader.instance().get_data(m_key);
         _UnitStat stat = fighter.stat;
