@@ -39,7 +39,7 @@ public class PopupLose : PopupBase
     {
         // The fee grows with each continue, e.g. a fee of 10 gives 10, 20, 30 for the first,
         // second and third continue.
-        ObscuredFloat multiply = (ObscuredFloat)(float)(KgGameLogic.s_continueCount + 1);
+        ObscuredFloat multiply = KgGameLogic.s_continueCount + 1;
         int fee = KgGameLogic.s_continueFee * (int)multiply;
         m_textContinue.text = "-" + fee;
         yield return new WaitForSeconds(0.3f);
@@ -117,7 +117,7 @@ public class PopupLose : PopupBase
 
     public void on_btn_continue()
     {
-        ObscuredFloat multiple = (ObscuredFloat)(float)(KgGameLogic.s_continueCount + 1);
+        ObscuredFloat multiple = KgGameLogic.s_continueCount + 1;
         // Checked before any gem is spent, so a failed continue changes no state.
         if (Globals.instance().curGems < KgGameLogic.s_continueFee * (float)multiple)
         {
