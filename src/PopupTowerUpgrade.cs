@@ -335,8 +335,8 @@ public class PopupTowerUpgrade : PopupBase {
 			}
 
 			m_selectedButton = btn;
-			var transform = m_selectedButton.transform.Find("rawCheck");
-			transform.gameObject.SetActive(true);
+			var rawCheck = m_selectedButton.transform.Find("rawCheck");
+			rawCheck.gameObject.SetActive(true);
 
 			var curr = TowerInfoLoader.instance().get_data(m_selectedTower.m_strDataKey);			// 현재 타워 정보
 			// An empty id means the lookup found nothing, so the preview stops with the check mark
@@ -375,23 +375,23 @@ public class PopupTowerUpgrade : PopupBase {
 			var attr = next.id.Substring(0, 2);
 
 			if (attr == "AT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
-				transform.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
+				rawCheck.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
 
-				transform.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fAp[0], next.info.arrSkills[0].fCoolTime);
+				rawCheck.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fAp[0], next.info.arrSkills[0].fCoolTime);
 			}
 			else if (attr == "BT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
-				transform.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
+				rawCheck.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
 
 				// Barracks preview the soldier stats of fighter "war" plus the next tower's grade,
 				// not the tower's own stats.
 				_Fighter data = FighterInfoLoader.instance().get_data("war" + next.nGrade);
-				transform.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, data.stat.fHp[0], data.stat.fAp[0], data.stat.fDp[0]);
+				rawCheck.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, data.stat.fHp[0], data.stat.fAp[0], data.stat.fDp[0]);
 			}
 			else if (attr == "CT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
-				transform.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
+				rawCheck.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
 
 				string cantStr = "0";
 				// Without a bullet, the shown area is the buffed range. With a bullet, it is the
@@ -403,13 +403,13 @@ public class PopupTowerUpgrade : PopupBase {
 					cantStr = next.info.arrSkills[0].funcs[next.info.arrSkills[0].bullet].param["radius"][0];
 				}
 
-				transform.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fAp[0], next.info.arrSkills[0].fCoolTime, cantStr);
+				rawCheck.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fAp[0], next.info.arrSkills[0].fCoolTime, cantStr);
 			}
 			else if (attr == "MT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
-				transform.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".name");
+				rawCheck.Find("Tower_Ex/Desc").GetComponent<Text>().text = LocalTextLoader.instance().get_string("tower_" + nextKey + ".desc");
 
-				transform.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fMap[0], next.info.arrSkills[0].fCoolTime);
+				rawCheck.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = string.Format(tip, next.stat.fMap[0], next.info.arrSkills[0].fCoolTime);
 			}
 
 
@@ -487,32 +487,32 @@ public class PopupTowerUpgrade : PopupBase {
 			}
 
 			m_selectedButton = btn;
-			var transform = m_selectedButton.transform.Find("rawCheck");
-			transform.gameObject.SetActive(true);
+			var rawCheck = m_selectedButton.transform.Find("rawCheck");
+			rawCheck.gameObject.SetActive(true);
 
 			string str = string.Empty;
 			var tip = LocalTextLoader.instance().get_string("tower_" + tower_key + ".info");
 			var attr = tower_key.Substring(0, 2);
 
 			if (attr == "AT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
 			}
 			else if (attr == "BT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
 				str = string.Format(LocalTextLoader.instance().get_string("Barrack_Skill3.buff"), next_level) + "\n";
 			}
 			else if (attr == "CT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
 			}
 			else if (attr == "MT") {
-				transform.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
+				rawCheck.Find("Tower_Ex/TMP_Title").GetComponent<TextMeshProUGUI>().text = LocalTextLoader.instance().get_string("tower_" + tower_key + ".name");
 			}
 
 			// This line is appended for every tower type. Barracks also get an extra first line,
 			// so the preview shows 2 × next_level as its value.
 			str += string.Format(LocalTextLoader.instance().get_string("Archer_Skill0.buff"), 2 * next_level);
 
-			transform.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = str;
+			rawCheck.Find("Tower_Ex/TMP_Info").GetComponent<TextMeshProUGUI>().text = str;
 
 			SoundPool.instance().play_sound("ui_memu_click2");
 			return;
@@ -628,8 +628,8 @@ public class PopupTowerUpgrade : PopupBase {
 			}
 
 			m_selectedButton = btn;
-			var transform = m_selectedButton.transform.Find("rawCheck");
-			transform.gameObject.SetActive(true);
+			var rawCheck = m_selectedButton.transform.Find("rawCheck");
+			rawCheck.gameObject.SetActive(true);
 
 			var curr = TowerInfoLoader.instance().get_data(m_selectedTower.m_strDataKey);			// 현재 타워 정보
 			if (curr.id.Length == 0) return;
