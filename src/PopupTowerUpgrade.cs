@@ -57,8 +57,8 @@ public class PopupTowerUpgrade : PopupBase {
 		}
 	}
 
-    public void init(Agent one) {
-		m_selectedTower = one;
+    public void init(Agent _tower) {
+		m_selectedTower = _tower;
 		m_selectedButton = null;
 
         refresh_ui();
