@@ -140,8 +140,8 @@ public class StoryTelling : MonoBehaviour
 				avatar.m_motions = new List<string[]>();
 				avatar.m_show = true;
 				
-				XmlNode nodeMent = avatarList[j];
-				XmlAttributeCollection attributes = nodeMent.Attributes;
+				XmlNode nodeAvatar = avatarList[j];
+				XmlAttributeCollection attributes = nodeAvatar.Attributes;
 			    for (int k = 0; k < attributes.Count; k++)
 			    {
 			    	XmlAttribute attribute = attributes[k];
