@@ -94,8 +94,8 @@ public class StoryTelling : MonoBehaviour
 		// leaves m_story partly filled.
 		for (int i = 0; i < scene.Count; i++)
 		{
-			StoryAct story = new StoryAct();
-			story.m_id = i + 1;
+			StoryAct act = new StoryAct();
+			act.m_id = i + 1;
 			
 			XmlNode nodeAct = scene[i];
 			XmlAttributeCollection attrbutes = nodeAct.Attributes;
@@ -103,11 +103,11 @@ public class StoryTelling : MonoBehaviour
 		    {
 		    	XmlAttribute attribute = attrbutes[j];
 		    	if (attribute.Name == "name")
-		    		story.m_name = attribute.InnerText;
+		    		act.m_name = attribute.InnerText;
 		    }
 			
 			XmlNodeList mentList = nodeAct.SelectNodes("ment");
-			story.m_ments = new List<StoryMent>();
+			act.m_ments = new List<StoryMent>();
 			for (int j = 0; j < mentList.Count; j++)
 			{
 				StoryMent ment = new StoryMent();
@@ -129,11 +129,11 @@ public class StoryTelling : MonoBehaviour
 			    		ment.m_clear = int.Parse(attribute.InnerText);
 			    }
 				
-				story.m_ments.Add(ment);
+				act.m_ments.Add(ment);
 			}
 			
 			XmlNodeList avatarList = nodeAct.SelectNodes("avatar");
-			story.m_avatars = new List<StoryAvatar>();
+			act.m_avatars = new List<StoryAvatar>();
 			for (int j = 0; j < avatarList.Count; j++)
 			{
 				StoryAvatar avatar = new StoryAvatar();
@@ -166,10 +166,10 @@ public class StoryTelling : MonoBehaviour
 			    		avatar.m_motions.Add(attribute.InnerText.Split(','));
 			    }
 				
-				story.m_avatars.Add(avatar);
+				act.m_avatars.Add(avatar);
 			}
 			
-			m_story.m_acts.Add(story);
+			m_story.m_acts.Add(act);
 		}
 	}
 	
