@@ -195,7 +195,7 @@ public class PopupShop : PopupBase
         Transform withrawal = transform.Find("Root/Scroll_Gem/Withdrawal");
         if (withrawal)
         {
-            withrawal.gameObject.SetActive(Globals.instance().selectedLanguage == 23);
+            withrawal.gameObject.SetActive(Globals.instance().selectedLanguage == (int)Globals.LANGUAGE.kor);
         }
         yield return null;
 
