@@ -192,10 +192,10 @@ public class PopupShop : PopupBase
         yield return null;
 
         // 환불
-        Transform withrawal = transform.Find("Root/Scroll_Gem/Withdrawal");
-        if (withrawal)
+        Transform withdrawal = transform.Find("Root/Scroll_Gem/Withdrawal");
+        if (withdrawal)
         {
-            withrawal.gameObject.SetActive(Globals.instance().selectedLanguage == (int)Globals.LANGUAGE.kor);
+            withdrawal.gameObject.SetActive(Globals.instance().selectedLanguage == (int)Globals.LANGUAGE.kor);
         }
         yield return null;
 
