@@ -303,7 +303,7 @@ public class PopupShop : PopupBase
 
                 int itemIndex = 0;
                 Transform itemList = m_itemList.m_scrollContent.transform;
-                Transform tuText = itemList.GetChild(0);
+                Transform tutoItem = itemList.GetChild(0);
                 for (int i = 0; i < itemList.childCount; i++)
                 {
                     ScrollViewItem scroll = itemList.GetChild(i).GetComponent<ScrollViewItem>();
@@ -316,7 +316,7 @@ public class PopupShop : PopupBase
                     // check. If nothing matches, child 0 stays as the target.
                     if (ItemInfoLoader.instance().m_items["InGameShop"][i].fValue == itemId)
                     {
-                        tuText = scroll.transform;
+                        tutoItem = scroll.transform;
                         itemIndex = i;
                         break;
                     }
@@ -324,7 +324,7 @@ public class PopupShop : PopupBase
 
                 // Converts the row index to a normalized scroll position. Example: index 3 among 7
                 // children gives 3 / 6 = 0.5, which is mid-list.
-                StartCoroutine(co_tutorial_have_count((float)itemIndex / (float)(itemList.childCount - 1), tuText));
+                StartCoroutine(co_tutorial_have_count((float)itemIndex / (float)(itemList.childCount - 1), tutoItem));
             }
         }
         else if (m_newPackage.activeSelf)
