@@ -206,7 +206,7 @@ public class PopupShop : PopupBase
 
         ObscuredString count = "0";
         if (DataManager.instance().m_userData.m_seure.ContainsKey("silverCount"))
-            count = (ObscuredString)DataManager.instance().m_userData.m_seure["silverCount"];
+            count = DataManager.instance().m_userData.m_seure["silverCount"];
         // int.Parse throws on anything but a whole number, so the stored "silverCount" must stay
         // numeric text.
         SceneLobby.instance().m_silverChestCount = int.Parse(count);
@@ -1398,7 +1398,7 @@ public class PopupShop : PopupBase
                 if (haveItem != null)
                     haveCount.text = string.Format(LocalTextLoader.instance().get_string("ui_have_count"), (int)haveItem.cnt);
                 else
-                    haveCount.text = string.Format(LocalTextLoader.instance().get_string("ui_have_count"), (int)0);
+                    haveCount.text = string.Format(LocalTextLoader.instance().get_string("ui_have_count"), 0);
             }
 
             Transform buyFree = scroll.transform.Find("Buy_Free");
@@ -1643,7 +1643,7 @@ public class PopupShop : PopupBase
         // come first, then owned ones. Example: 5 children gives -(2250)/2 + 225 = -900, so the
         // slots are -900, -450, 0, 450, 900. With 4 children the slots are -675, -225, 225, 675.
         // The count uses childCount, so hidden entries still widen the span.
-        int halfSize = -((int)listContent.childCount * 450) / 2 + 225;
+        int halfSize = -(listContent.childCount * 450) / 2 + 225;
 
         int offset = 0;
 
