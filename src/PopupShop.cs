@@ -1085,16 +1085,16 @@ public class PopupShop : PopupBase
     {
         if (null != m_gemList)
         {
-            int newValue = 0;
+            int closedCount = 0;
 
             for (int i = 0; i < ItemInfoLoader.instance().m_items["Gem"].Count; i++)
             {
                 if (ItemInfoLoader.instance().m_items["Gem"][i].isOpen == false)
-                    newValue++;
+                    closedCount++;
             }
             // The item count excludes closed rows, so the list creates exactly one child per open
             // row.
-            m_gemList.m_noOfItems = ItemInfoLoader.instance().m_items["Gem"].Count - newValue;
+            m_gemList.m_noOfItems = ItemInfoLoader.instance().m_items["Gem"].Count - closedCount;
 
             m_gemList.initialize_list(true);
 
@@ -1228,14 +1228,14 @@ public class PopupShop : PopupBase
         if (null == m_goldList)
             return;
 
-        int newValue = 0;
+        int closedCount = 0;
 
         for (int i = 0; i < ItemInfoLoader.instance().m_items["Gold"].Count; i++)
         {
             if (ItemInfoLoader.instance().m_items["Gold"][i].isOpen == false)
-                newValue++;
+                closedCount++;
         }
-        m_goldList.m_noOfItems = ItemInfoLoader.instance().m_items["Gold"].Count - newValue; ;
+        m_goldList.m_noOfItems = ItemInfoLoader.instance().m_items["Gold"].Count - closedCount; ;
         m_goldList.initialize_list(true);
 
         int listIndex = -1;
