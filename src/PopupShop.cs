@@ -1235,7 +1235,7 @@ public class PopupShop : PopupBase
             if (ItemInfoLoader.instance().m_items["Gold"][i].isOpen == false)
                 closedCount++;
         }
-        m_goldList.m_noOfItems = ItemInfoLoader.instance().m_items["Gold"].Count - closedCount; ;
+        m_goldList.m_noOfItems = ItemInfoLoader.instance().m_items["Gold"].Count - closedCount;
         m_goldList.initialize_list(true);
 
         int listIndex = -1;
