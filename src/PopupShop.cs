@@ -992,7 +992,7 @@ public class PopupShop : PopupBase
     ////////////////////////////////////////////////////////////////////
     private void refresh_chest_list()
     {
-        Transform v1 = m_scrollRectChest.transform.Find("ScrollContent");
+        Transform listContent = m_scrollRectChest.transform.Find("ScrollContent");
 
         // Only the first four "Gacha" rows are shown, and child i of the content must be the chest
         // for row i. Closed rows leave their child untouched.
@@ -1003,7 +1003,7 @@ public class PopupShop : PopupBase
             if (!itemInfo.isOpen)
                 continue;
 
-            ScrollViewItem scroll = v1.GetChild(i).GetComponent<ScrollViewItem>();
+            ScrollViewItem scroll = listContent.GetChild(i).GetComponent<ScrollViewItem>();
 
             Transform sale = scroll.transform.Find("Raw_Sale");
             if (sale)
