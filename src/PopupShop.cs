@@ -1493,11 +1493,10 @@ public class PopupShop : PopupBase
             }
 
             Button btnBuy = scroll.transform.Find("Buy/Button_Buy").GetComponent<Button>();
-            int index = scrollIndex;
             // An entry counts as owned when its hero exists, or when its mercenary exists with a
             // level above 0. Owned entries get a disabled buy button and are sorted after unowned
             // ones. Cases 2, 6, 10 and 11 are always buyable.
-            switch (index)
+            switch (scrollIndex)
             {
                 case 0:
                     {
