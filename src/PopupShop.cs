@@ -1776,20 +1776,20 @@ public class PopupShop : PopupBase
                         up = (int)data.info.arrSkills[1].growth["ap"][nSkillLv2];
                     }
 
-                    int i = 0;
+                    int bowMin = 0;
                     // "aap" takes priority over "ap" for the lower bound. The upper bound always
                     // comes from "ap_max".
                     if (func.param.ContainsKey("aap"))
                     {
-                        i = int.Parse(func.param["aap"][0]) + up;
+                        bowMin = int.Parse(func.param["aap"][0]) + up;
                     }
                     else
                     {
-                        i = int.Parse(func.param["ap"][0]) + up;
+                        bowMin = int.Parse(func.param["ap"][0]) + up;
                     }
-                    int j = int.Parse(func.param["ap_max"][0]) + up;
-                    m_attackBow.text = i.ToString() + "~" + j.ToString();
-                    m_sliderBow.value = (i + j) * 0.5f / 200;
+                    int bowMax = int.Parse(func.param["ap_max"][0]) + up;
+                    m_attackBow.text = bowMin.ToString() + "~" + bowMax.ToString();
+                    m_sliderBow.value = (bowMin + bowMax) * 0.5f / 200;
                     m_bow.SetActive(true);
                 }
                 else
