@@ -81,11 +81,11 @@ public class PopupOpenChest : PopupBase
 
         // Chest level is index+1, capped at 5, and picks both the title key and the m_names entry;
         // index 0 (the free chest) shows level 1.
-        int nT = m_itemIndex + 1;
-        if (nT > 5) nT = 5;
-        m_title.text = LocalTextLoader.instance().get_string("chest_" + nT);
+        int chestLevel = m_itemIndex + 1;
+        if (chestLevel > 5) chestLevel = 5;
+        m_title.text = LocalTextLoader.instance().get_string("chest_" + chestLevel);
 
-        string sz_ani = m_names[nT];
+        string sz_ani = m_names[chestLevel];
         m_spineBox.skeletonDataAsset = BundleManager.instance().load_resource<SkeletonDataAsset>("common", sz_ani, "/Ani_Spine/UI/");
         m_spineBox.Initialize(true);
 
