@@ -125,9 +125,9 @@ public class PopupManager : MonoBehaviour
 						closeBtn.gameObject.SetActive(false);
 					}
 
-					Transform tm = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
-					if( tm ) {
-						tm.gameObject.SetActive(true);
+					Transform closeBtn0 = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
+					if( closeBtn0 ) {
+						closeBtn0.gameObject.SetActive(true);
 					}
 				}
 
@@ -142,9 +142,9 @@ public class PopupManager : MonoBehaviour
 					if( closeBtn ) {
 						closeBtn.gameObject.SetActive(true);
 					}
-					Transform tm = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
-					if( tm ) {
-						tm.gameObject.SetActive(false);
+					Transform closeBtn0 = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
+					if( closeBtn0 ) {
+						closeBtn0.gameObject.SetActive(false);
 					}
 				}
 			}
@@ -462,9 +462,9 @@ public class PopupManager : MonoBehaviour
 					closeBtn.gameObject.SetActive(true);
 				}
 
-				Transform tm = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
-				if( tm ) {
-					tm.gameObject.SetActive(false);
+				Transform closeBtn0 = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close0");
+				if( closeBtn0 ) {
+					closeBtn0.gameObject.SetActive(false);
 				}
 			}
 
