@@ -115,9 +115,9 @@ public class PopupManager : MonoBehaviour
 					{
 						uiRoot.localPosition = new Vector3(-58.0f, -52.0f);
 
-						Transform c = uiRoot.transform.Find("Raw_Root" + "/" + "Img_Ribbon");
-						if( c ) {
-							c.localPosition = new Vector3(-273.0f, 291.0f);
+						Transform ribbon = uiRoot.transform.Find("Raw_Root" + "/" + "Img_Ribbon");
+						if( ribbon ) {
+							ribbon.localPosition = new Vector3(-273.0f, 291.0f);
 						}
 					}
 					Transform closeBtn = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close");
@@ -452,9 +452,9 @@ public class PopupManager : MonoBehaviour
 			if( uiRoot ) {
 				uiRoot.localPosition = new Vector3(0.0f, -32.0f);
 
-				Transform c = uiRoot.transform.Find("Raw_Root" + "/" + "Img_Ribbon");
-				if( c ) {
-					c.localPosition = new Vector3(0.0f, 291.0f);
+				Transform ribbon = uiRoot.transform.Find("Raw_Root" + "/" + "Img_Ribbon");
+				if( ribbon ) {
+					ribbon.localPosition = new Vector3(0.0f, 291.0f);
 				}
 
 				Transform closeBtn = uiRoot.transform.Find("Raw_Root" + "/" + "Btn_Close");
