@@ -572,10 +572,10 @@ public class ItemCard : MonoBehaviour
 		if( tooltipKey != string.Empty )
 		{
             PopupManager.instance().on_add_popup( "popupTooltip" );
-            PopupTooltip popupToolPtip = PopupManager.instance().curPopup.GetComponent< PopupTooltip >();
-            if( popupToolPtip )
+            PopupTooltip popupTooltip = PopupManager.instance().curPopup.GetComponent< PopupTooltip >();
+            if( popupTooltip )
             {
-				popupToolPtip.set_key( LocalTextLoader.instance().get_string( tooltipKey ), transform.position, new Vector3( 0.0f, 180.0f ), true );
+				popupTooltip.set_key( LocalTextLoader.instance().get_string( tooltipKey ), transform.position, new Vector3( 0.0f, 180.0f ), true );
 			}
 		}
 	}
