@@ -447,8 +447,8 @@ public class ItemCard : MonoBehaviour
 			case "Monster":
 			{
 				// A stored value of "0" means the monster's info is hidden, so the cover is shown.
-				bool showInfo = Globals.instance().get_showMonsterInfo( "mon" + _id ) == "0";
-				m_cover.SetActive( showInfo );
+				bool hideInfo = Globals.instance().get_showMonsterInfo( "mon" + _id ) == "0";
+				m_cover.SetActive( hideInfo );
 				m_text.text = LocalTextLoader.instance().get_string( "mon" + _id + ".name" );
 			}
 			break;
