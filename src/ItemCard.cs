@@ -218,17 +218,17 @@ public class ItemCard : MonoBehaviour
 				m_cost.transform.parent.gameObject.SetActive( true );
 				
 				int honID = _itemData.id;
-				ItemUserData hondpiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
+				ItemUserData honPiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
 
 				m_rawNew.gameObject.SetActive( false );
 				// Unlock on display: the first piece found turns a locked hero into level 1 and
 				// shows the "new" mark, so calling this twice does not spend a second piece.
-				if( _itemData.gLv == 0 && hondpiece.cnt > 0 )
+				if( _itemData.gLv == 0 && honPiece.cnt > 0 )
 				{
 					m_rawNew.gameObject.SetActive( true );
 					_itemData.gLv = 1;
 					_itemData.gExp = 1;
-					DataManager.instance().m_userData.delete_item( hondpiece, 1 );
+					DataManager.instance().m_userData.delete_item( honPiece, 1 );
 				}
 
 				// The cover must be set after the unlock above so a hero unlocked here is shown
@@ -253,7 +253,7 @@ public class ItemCard : MonoBehaviour
 					// against a need of 4 gives gauge 1.5, drawn full in orange with the bobbing
 					// up arrow.
 					int needDpieceForLevelUp = ( int )PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
-					float gauge = ( int )hondpiece.cnt / ( float )needDpieceForLevelUp;
+					float gauge = ( int )honPiece.cnt / ( float )needDpieceForLevelUp;
 					// Enough pieces for the next level (gauge 1.0 or more) show the level-up cue.
 					if( gauge >= 1.0f )
 					{
@@ -273,13 +273,13 @@ public class ItemCard : MonoBehaviour
 						m_slider.fillRect.GetComponent< Image >().color = new Color( 24.0f / 255.0f, 130.0f / 255.0f, 230.0f / 255.0f );
 						m_slider.value = gauge;
 					}
-					m_textValue.text = hondpiece.cnt.ToString() + "/" + needDpieceForLevelUp;
+					m_textValue.text = honPiece.cnt.ToString() + "/" + needDpieceForLevelUp;
 				}
 				else
 				{
 					m_slider.value = 0.0f;
 					// A locked hero needs one piece to unlock, hence "/1".
-					m_textValue.text = hondpiece.cnt.ToString() + "/1";
+					m_textValue.text = honPiece.cnt.ToString() + "/1";
 				}
 				m_cost.text = hon.dicStat[ "cost" ];
 
@@ -339,15 +339,15 @@ public class ItemCard : MonoBehaviour
 				m_cost.transform.parent.gameObject.SetActive( true );
 				
 				int honID = _itemData.id;
-				ItemUserData hondpiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
+				ItemUserData honPiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
 
 				m_rawNew.gameObject.SetActive( false );
-				if( _itemData.gLv == 0 && hondpiece.cnt > 0 )
+				if( _itemData.gLv == 0 && honPiece.cnt > 0 )
 				{
 					m_rawNew.gameObject.SetActive( true );
 					_itemData.gLv = 1;
 					_itemData.gExp = 1;
-					DataManager.instance().m_userData.delete_item( hondpiece, 1 );
+					DataManager.instance().m_userData.delete_item( honPiece, 1 );
 				}
 
 				m_cover.SetActive( _itemData.gLv <= 0 );
@@ -480,7 +480,7 @@ public class ItemCard : MonoBehaviour
 				m_cost.transform.parent.gameObject.SetActive( true );
 
 				int honID = _itemData.id;
-				ItemUserData hondpiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
+				ItemUserData honPiece = DataManager.instance().m_userData.find_item( honID, "HonPiece", true );
 				
 				if( _itemData.gExp > 0 )
 				{
@@ -489,7 +489,7 @@ public class ItemCard : MonoBehaviour
 					// int.Parse throws if the "piece" value is not an integer.
 					needDpieceForLevelUp = int.Parse( levelInfo.dicInfo[ "piece" ] );
 
-					float gauge = ( int )hondpiece.cnt / ( float )needDpieceForLevelUp;
+					float gauge = ( int )honPiece.cnt / ( float )needDpieceForLevelUp;
 					if( gauge > 1.0f )
 					{
 						m_slider.value = 1.0f;
@@ -498,12 +498,12 @@ public class ItemCard : MonoBehaviour
 					{
 						m_slider.value = gauge;
 					}
-					m_textValue.text = hondpiece.cnt.ToString() + "/" + needDpieceForLevelUp;
+					m_textValue.text = honPiece.cnt.ToString() + "/" + needDpieceForLevelUp;
 				}
 				else
 				{
 					m_slider.value = 0.0f;
-					m_textValue.text = hondpiece.cnt.ToString() + "/1";
+					m_textValue.text = honPiece.cnt.ToString() + "/1";
 				}
 				m_cost.text = tmpItemInfo.dicStat[ "cost" ];
 				
