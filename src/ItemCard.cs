@@ -252,8 +252,8 @@ public class ItemCard : MonoBehaviour
 					// Pieces needed come from a per-level table indexed by gLv; e.g. 6 pieces
 					// against a need of 4 gives gauge 1.5, drawn full in orange with the bobbing
 					// up arrow.
-					int needDpieceForLevelUp = ( int )PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
-					float gauge = ( int )honPiece.cnt / ( float )needDpieceForLevelUp;
+					int needPieceForLevelUp = ( int )PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
+					float gauge = ( int )honPiece.cnt / ( float )needPieceForLevelUp;
 					// Enough pieces for the next level (gauge 1.0 or more) show the level-up cue.
 					if( gauge >= 1.0f )
 					{
@@ -273,7 +273,7 @@ public class ItemCard : MonoBehaviour
 						m_slider.fillRect.GetComponent< Image >().color = new Color( 24.0f / 255.0f, 130.0f / 255.0f, 230.0f / 255.0f );
 						m_slider.value = gauge;
 					}
-					m_textValue.text = honPiece.cnt.ToString() + "/" + needDpieceForLevelUp;
+					m_textValue.text = honPiece.cnt.ToString() + "/" + needPieceForLevelUp;
 				}
 				else
 				{
@@ -484,12 +484,12 @@ public class ItemCard : MonoBehaviour
 				
 				if( _itemData.gExp > 0 )
 				{
-					int needDpieceForLevelUp;
+					int needPieceForLevelUp;
 					_ItemLevel levelInfo = tmpItemInfo.levels[ ( int )_itemData.gLv ];
 					// int.Parse throws if the "piece" value is not an integer.
-					needDpieceForLevelUp = int.Parse( levelInfo.dicInfo[ "piece" ] );
+					needPieceForLevelUp = int.Parse( levelInfo.dicInfo[ "piece" ] );
 
-					float gauge = ( int )honPiece.cnt / ( float )needDpieceForLevelUp;
+					float gauge = ( int )honPiece.cnt / ( float )needPieceForLevelUp;
 					if( gauge > 1.0f )
 					{
 						m_slider.value = 1.0f;
@@ -498,7 +498,7 @@ public class ItemCard : MonoBehaviour
 					{
 						m_slider.value = gauge;
 					}
-					m_textValue.text = honPiece.cnt.ToString() + "/" + needDpieceForLevelUp;
+					m_textValue.text = honPiece.cnt.ToString() + "/" + needPieceForLevelUp;
 				}
 				else
 				{
