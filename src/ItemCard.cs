@@ -252,7 +252,7 @@ public class ItemCard : MonoBehaviour
 					// Pieces needed come from a per-level table indexed by gLv; e.g. 6 pieces
 					// against a need of 4 gives gauge 1.5, drawn full in orange with the bobbing
 					// up arrow.
-					int needPieceForLevelUp = ( int )PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
+					int needPieceForLevelUp = PopupHeroRoom.s_needCardPerHonLevel[( int )_itemData.gLv];
 					float gauge = ( int )honPiece.cnt / ( float )needPieceForLevelUp;
 					// Enough pieces for the next level (gauge 1.0 or more) show the level-up cue.
 					if( gauge >= 1.0f )
