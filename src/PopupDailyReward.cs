@@ -89,9 +89,9 @@ public class PopupDailyReward : PopupBase
 
     IEnumerator co_enable()
     {
-        update_achieve_reward("story", (_AchieveReward[])s_achieveStory, m_rewardAchieveStory);
-        update_achieve_reward("challenge", (_AchieveReward[])s_achieveChallenge, m_rewardAchieveChallenge);
-        update_achieve_reward("hard", (_AchieveReward[])s_achieveHard, m_rewardAchieveHard);
+        update_achieve_reward("story", s_achieveStory, m_rewardAchieveStory);
+        update_achieve_reward("challenge", s_achieveChallenge, m_rewardAchieveChallenge);
+        update_achieve_reward("hard", s_achieveHard, m_rewardAchieveHard);
         m_root.SetActive(false);
 
         // 현재 시간 가져오기                    
@@ -533,7 +533,7 @@ public class PopupDailyReward : PopupBase
             PopupManager.instance().on_add_popup("popupItemInfo");
             PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(title, desc, itemInfo.strPicFile, null, false);
 
-            update_achieve_reward("story", (_AchieveReward[])s_achieveStory, m_rewardAchieveStory);
+            update_achieve_reward("story", s_achieveStory, m_rewardAchieveStory);
         }
     }
 
@@ -568,7 +568,7 @@ public class PopupDailyReward : PopupBase
             PopupManager.instance().on_add_popup("popupItemInfo");
             PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(title, desc, itemInfo.strPicFile, null, false);
 
-            update_achieve_reward("challenge", (_AchieveReward[])s_achieveChallenge, m_rewardAchieveChallenge);
+            update_achieve_reward("challenge", s_achieveChallenge, m_rewardAchieveChallenge);
         }
     }
 
@@ -602,7 +602,7 @@ public class PopupDailyReward : PopupBase
 
             PopupManager.instance().on_add_popup("popupItemInfo");
             PopupManager.instance().curPopup.GetComponent<PopupItemInfo>().set_key(title, desc, itemInfo.strPicFile, null, false);
-            update_achieve_reward("hard", (_AchieveReward[])s_achieveHard, m_rewardAchieveHard);
+            update_achieve_reward("hard", s_achieveHard, m_rewardAchieveHard);
         }
     }
 
