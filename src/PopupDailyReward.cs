@@ -920,9 +920,7 @@ public class PopupDailyReward : PopupBase
 
             RawImage rawImage = null;
             var info = rewards[i];
-            var _id = info.id;
-            var type = info.type;
-            _ItemInfo itemInfo = ItemInfoLoader.instance().find_item_by_id(_id, type);
+            _ItemInfo itemInfo = ItemInfoLoader.instance().find_item_by_id(info.id, info.type);
             if(info.type == "Cash" || info.type == "Money")
             {
                 imageCash.gameObject.SetActive(true);
