@@ -187,12 +187,12 @@ public class DynamicScrollView : MonoBehaviour
 			RectTransform[] rectTransforms = new_obj.GetComponentsInChildren<RectTransform>();
 			for (int i = 0; i < rectTransforms.Length; i++)
 			{
-				Button temp = rectTransforms[i].GetComponent<Button>();
-				if (null != temp)
+				Button button = rectTransforms[i].GetComponent<Button>();
+				if (null != button)
 				{
 					// Listeners are added only if a callback exists when the item is created. Each
 					// one passes its own Button and reads m_callback at click time.
-					temp.onClick.AddListener(delegate { m_callback(temp); });
+					button.onClick.AddListener(delegate { m_callback(button); });
 				}
 			}
 		}
