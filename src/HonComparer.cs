@@ -22,8 +22,8 @@ public class HonComparer : IComparer
 		_ItemInfo ii0 = ItemInfoLoader.instance().find_item_by_id((int)x, "Hon");
 		_ItemInfo ii1 = ItemInfoLoader.instance().find_item_by_id((int)y, "Hon");
 				
-		// Casts to int before comparing, so levels that differ only in fraction compare equal and
-		// fall through to cost.
+		// gLv is an ObscuredInt: the casts compare the plain levels, and equal levels fall through
+		// to cost.
 		if ((int)uud0.gLv < (int)uud1.gLv)
 		{			
 			return 1;
