@@ -148,7 +148,7 @@ static internal class MathUtils
 
     public static float RADIANS_TO_DEGREES(float angle)
     {
-        return angle * 57.29578f;
+        return angle * Mathf.Rad2Deg;
     }
 
     public static float DEGREES_TO_RADIANS(float angle)

@@ -257,8 +257,8 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
+        public const float Deg2Rad = PI * 2F / 360F;
+        public const float Rad2Deg = 1F / Deg2Rad;
         public const float Epsilon = float.Epsilon;
         public const float Infinity = float.PositiveInfinity;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
