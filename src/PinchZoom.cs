@@ -78,28 +78,28 @@ public class PinchZoom : MonoBehaviour
 
             // After scaling, the position is clamped to the pan range for the new scale, the same
             // formula PinchMove uses.
-            float range1 = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
+            float range_x = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
             float x = transform.localPosition.x;
 
-            if (-range1 > x)
+            if (-range_x > x)
             {
-                x = -range1;
+                x = -range_x;
             }
-            else if (range1 < x)
+            else if (range_x < x)
             {
-                x = range1;
+                x = range_x;
             }
 
-            float range2 = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
+            float range_y = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
             float y = transform.localPosition.y;
 
-            if (-range2 > y)
+            if (-range_y > y)
             {
-                y = -range2;
+                y = -range_y;
             }
-            else if (range2 < y)
+            else if (range_y < y)
             {
-                y = range2;
+                y = range_y;
             }
 
             transform.localPosition = new Vector3(x, y);
@@ -132,28 +132,28 @@ public class PinchZoom : MonoBehaviour
         m_scale = new Vector3(MIN_SCALE, MIN_SCALE);
         transform.localScale = m_scale;
 
-        float range1 = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
+        float range_x = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
         float x = transform.localPosition.x;
 
-        if (-range1 > x)
+        if (-range_x > x)
         {
-            x = -range1;
+            x = -range_x;
         }
-        else if (range1 < x)
+        else if (range_x < x)
         {
-            x = range1;
+            x = range_x;
         }
 
-        float range2 = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
+        float range_y = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
         float y = transform.localPosition.y;
 
-        if (-range2 > y)
+        if (-range_y > y)
         {
-            y = -range2;
+            y = -range_y;
         }
-        else if (range2 < y)
+        else if (range_y < y)
         {
-            y = range2;
+            y = range_y;
         }
 
         transform.localPosition = new Vector3(x, y);
@@ -164,28 +164,28 @@ public class PinchZoom : MonoBehaviour
         m_scale = new Vector3(1f, 1f);
         transform.localScale = m_scale;
 
-        float range1 = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
+        float range_x = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
         float x = transform.localPosition.x;
 
-        if (-range1 > x)
+        if (-range_x > x)
         {
-            x = -range1;
+            x = -range_x;
         }
-        else if (range1 < x)
+        else if (range_x < x)
         {
-            x = range1;
+            x = range_x;
         }
 
-        float range2 = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
+        float range_y = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
         float y = transform.localPosition.y;
 
-        if (-range2 > y)
+        if (-range_y > y)
         {
-            y = -range2;
+            y = -range_y;
         }
-        else if (range2 < y)
+        else if (range_y < y)
         {
-            y = range2;
+            y = range_y;
         }
 
         transform.localPosition = new Vector3(x, y);
@@ -207,28 +207,28 @@ public class PinchZoom : MonoBehaviour
     /// </summary>
     public Vector3 set_available_pos(Vector3 _pos)
     {
-        float range1 = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
+        float range_x = Mathf.Lerp(0f, 560f, (m_scale.x - 0.8f) / 0.7f);
         float x = _pos.x;
 
-        if (-range1 > x)
+        if (-range_x > x)
         {
-            x = -range1;
+            x = -range_x;
         }
-        else if (range1 < x)
+        else if (range_x < x)
         {
-            x = range1;
+            x = range_x;
         }
 
-        float range2 = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
+        float range_y = Mathf.Lerp(0f, m_height, (m_scale.y - 0.8f) / 0.7f);
         float y = _pos.y;
 
-        if (-range2 > y)
+        if (-range_y > y)
         {
-            y = -range2;
+            y = -range_y;
         }
-        else if (range2 < y)
+        else if (range_y < y)
         {
-            y = range2;
+            y = range_y;
         }
 
         return new Vector3(x, y);
@@ -241,27 +241,27 @@ public class PinchZoom : MonoBehaviour
     {
         float w = KgGameLogic.instance().m_mapPixelSize.x * m_scale.x;
 
-        float range1 = (w - 1280f) * 0.5f;
-        float range2 = (KgGameLogic.instance().m_mapPixelSize.y * m_scale.y - Globals.instance().m_newHeight) * 0.5f;
+        float range_x = (w - 1280f) * 0.5f;
+        float range_y = (KgGameLogic.instance().m_mapPixelSize.y * m_scale.y - Globals.instance().m_newHeight) * 0.5f;
 
         float x = _pos.x;
-        if (-range1 > x)
+        if (-range_x > x)
         {
-            x = -range1;
+            x = -range_x;
         }
-        else if (range1 < x)
+        else if (range_x < x)
         {
-            x = range1;
+            x = range_x;
         }
 
         float y = _pos.y;
-        if (-range2 > y)
+        if (-range_y > y)
         {
-            y = -range2;
+            y = -range_y;
         }
-        else if (range2 < y)
+        else if (range_y < y)
         {
-            y = range2;
+            y = range_y;
         }
 
         return new Vector3(x, y);
@@ -274,31 +274,31 @@ public class PinchZoom : MonoBehaviour
     {
         float w = KgGameLogic.instance().m_mapPixelSize.x * m_scale.x;
 
-        float range1 = (w - 1280f) * 0.5f;
-        float range2 = (KgGameLogic.instance().m_mapPixelSize.y * m_scale.y - Globals.instance().m_newHeight) * 0.5f;
+        float range_x = (w - 1280f) * 0.5f;
+        float range_y = (KgGameLogic.instance().m_mapPixelSize.y * m_scale.y - Globals.instance().m_newHeight) * 0.5f;
 
         float x = _pos.x;
-        if (-range1 > x)
+        if (-range_x > x)
         {
-            _diff.x -= -range1 - x;
-            x = -range1;
+            _diff.x -= -range_x - x;
+            x = -range_x;
         }
-        else if (range1 < x)
+        else if (range_x < x)
         {
-            _diff.x += x - range1;
-            x = range1;
+            _diff.x += x - range_x;
+            x = range_x;
         }
 
         float y = _pos.y;
-        if (-range2 > y)
+        if (-range_y > y)
         {
-            _diff.y -= -range2 - y;
-            y = -range2;
+            _diff.y -= -range_y - y;
+            y = -range_y;
         }
-        else if (range2 < y)
+        else if (range_y < y)
         {
-            _diff.y += y - range2;
-            y = range2;
+            _diff.y += y - range_y;
+            y = range_y;
         }
 
         return new Vector3(x, y);
